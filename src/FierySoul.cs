@@ -1,0 +1,176 @@
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Stacking buff granted by casting Light Strike Array: each cast adds one stack, up to three, and
+/// the stacks reset ten seconds after the last cast.
+/// </summary>
+public class FierySoul : MonoBehaviour
+{
+    public bool BotSkill;
+    public SkillPicker SkillPickerScript;
+    public Button SkillButton;
+    private Controller _playerController;
+    private PlayerCharacteristics _playerCharacteristics;
+    private int _score;
+    private float _lastScoreActive;
+    public int AdditionalSpeedOfMove = 5;
+    public int AdditionalSpeedOfAttack = 40;
+    private float _lastSpeedOfAttack;
+    /// <summary>
+    /// Move speed measured before the first stack; the percentage bonus is always computed from
+    /// this base.
+    /// </summary>
+    private double _lastSpeedOfMove;
+    private float _lastSpeedOfAttackNew;
+    /// <summary>
+    /// Total bonus currently applied on top of the base values, so it can be subtracted again
+    /// exactly when the buff expires.
+    /// </summary>
+    private double _lastSpeedOfMoveNew;
+    private int _lastLevel;
+
+    private void Start()
+    {
+        if (SkillButton)
+        {
+            SkillButton.enabled = false;
+        }
+
+        // Set to -1 so the first level check in Update never equals a real skill level.
+        _lastLevel = -1;
+    }
+
+    private void SetDefs()
+    {
+        if (BotSkill)
+        {
+            _playerController = GetComponentInParent<Controller>();
+            _playerCharacteristics = GetComponentInParent<PlayerCharacteristics>();
+        }
+        else
+        {
+            if (Picker.MainPlayer == null)
+            {
+                return;
+            }
+
+            _playerController = Picker.MainController;
+            _playerCharacteristics = Picker.MainCharacteristics;
+        }
+    }
+
+    private void Update()
+    {
+        if (_playerCharacteristics == null)
+        {
+            return;
+        }
+
+        // Only the owning client changes the stats; remote copies of the hero are synchronized by
+        // other means.
+        if (!_playerController.PhotonViewObject.isMine)
+        {
+            return;
+        }
+
+        if (_playerCharacteristics.Model.Skill03Level > -1 && _score > 0)
+        {
+            if (Time.time <= _lastScoreActive + 10)
+            {
+                // Recalculate when the skill level changes, or when something else has changed
+                // speed so that the current value minus the base no longer equals the bonus we
+                // applied.
+                if (_lastLevel != _playerCharacteristics.Model.Skill03Level || !(_playerCharacteristics.Model.SpeedOfMove - _lastSpeedOfMove).Equals(_lastSpeedOfMoveNew) ||
+                    !(_playerCharacteristics.UppedSpeedOfAttack - _lastSpeedOfAttack).Equals(_lastSpeedOfAttackNew))
+                {
+                    CalculateAttribs();
+                }
+            }
+            else
+            {
+                _score = 0;
+                // Expiry removes only the bonus this script added, not speed granted by other
+                // sources.
+                _playerCharacteristics.Model.SpeedOfMove -= Convert.ToInt32(_lastSpeedOfMoveNew);
+                _playerCharacteristics.UppedSpeedOfAttack -= Convert.ToInt32(_lastSpeedOfAttackNew);
+            }
+        }
+
+        if (SkillButton)
+        {
+            // The button is a passive indicator: it is enabled only while the skill is unlearned
+            // and interactive only once it is learned.
+            SkillButton.enabled = _playerCharacteristics.Model.Skill03Level == -1;
+            SkillButton.interactable = !(_playerCharacteristics.Model.Skill03Level == -1);
+        }
+    }
+
+    private void FixedUpdate()
+    {
+        if (_playerController == null)
+        {
+            SetDefs();
+            if (_playerController == null)
+            {
+                return;
+            }
+        }
+
+        // While reconnecting, drop the cached references so SetDefs picks them up again on the
+        // next FixedUpdate.
+        if (SkillPickerScript && SkillPickerScript.PhotonConnectorScript.WaitingForReConnecting)
+        {
+            StopSkill();
+        }
+    }
+
+    public void SetScore()
+    {
+        if (_playerCharacteristics.Model.Skill03Level == -1)
+        {
+            return;
+        }
+
+        // The stack count is capped at three, but every cast still refreshes the ten second
+        // window.
+        if (_score < 3)
+        {
+            if (_score == 0)
+            {
+                // Record the base values only on the first stack, so that later stacks do not
+                // count earlier bonuses as part of the base.
+                _lastSpeedOfAttack = _playerCharacteristics.UppedSpeedOfAttack;
+                _lastSpeedOfMove = _playerCharacteristics.Model.SpeedOfMove;
+            }
+
+            _score++;
+            CalculateAttribs();
+        }
+
+        _lastScoreActive = Time.time;
+    }
+
+    private void CalculateAttribs()
+    {
+        _lastLevel = _playerCharacteristics.Model.Skill03Level;
+
+        // Example at level 1 with 2 stacks: attack speed +(2*40 + 1*15*2) = +110, and move speed
+        // +base*(2*5 + 1*2)/100 = +12% of base.
+        _playerCharacteristics.UppedSpeedOfAttack += _score * 40 +
+                                                     _playerCharacteristics.Model.Skill03Level * 15 * _score;
+        _playerCharacteristics.Model.SpeedOfMove += _lastSpeedOfMove * (_score * 5 + _playerCharacteristics.Model.Skill03Level * _score) / 100;
+
+        // The adds accumulate on top of the previous bonus, so the difference from the base is the
+        // whole applied bonus.
+        _lastSpeedOfAttackNew = _playerCharacteristics.UppedSpeedOfAttack - _lastSpeedOfAttack;
+        _lastSpeedOfMoveNew = _playerCharacteristics.Model.SpeedOfMove - _lastSpeedOfMove;
+    }
+
+    private void StopSkill()
+    {
+        _playerCharacteristics = null;
+        _playerController = null;
+    }
+}

@@ -1,0 +1,25 @@
+using Holoville.HOTween;
+
+using UnityEngine;
+using System.Collections.Generic;
+
+/// <summary>
+/// Добавление спрайтов для скиллов бота.
+/// </summary>
+public class ImagesForNPC : MonoBehaviour
+{
+    public Sprite Avatar;
+
+    public UnityEngine.U2D.SpriteAtlas SpriteAtlasModule;
+
+    public List<Sprite> SkillList;
+
+    private void OnEnable()
+    {
+        var temp = new Sprite[4];
+        // The four-slot array takes at most the first four sprites the atlas returns.
+        SpriteAtlasModule.GetSprites(temp);
+        SkillList = new List<Sprite>(temp);
+    }
+    
+}
