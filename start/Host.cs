@@ -1,0 +1,139 @@
+// The host's part: the typed commands. Each command is followed by one frame; `wait` runs more.
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace GameStart
+{
+    public class Host
+    {
+        public Host()
+        {
+            Engine.Reset();
+            Scenes.Register();
+        }
+
+        public bool Quit { get { return Engine.QuitRequested; } }
+
+        /// <summary>Loads the first scene and runs its first frame.</summary>
+        public string Load(string scene)
+        {
+            Engine.LoadNow(scene);
+            Engine.Frame();
+            return "";
+        }
+
+        /// <summary>Runs one typed command and returns what it prints.</summary>
+        public string Run(string line)
+        {
+            var words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0) return "";
+            var name = words.Length > 1 ? words[1] : null;
+            try
+            {
+                switch (words[0])
+                {
+                    case "click":
+                        var button = Find<Button>(name);
+                        if (button == null || !button.interactable) return "no active button " + name + "\n";
+                        button.onClick.Invoke();
+                        break;
+                    case "type":
+                        var field = Find<InputField>(name);
+                        if (field == null || !field.interactable) return "no active input field " + name + "\n";
+                        var text = string.Join(" ", words.Skip(2));
+                        field.text = text;
+                        field.onEndEdit.Invoke(text);
+                        break;
+                    case "toggle":
+                        var toggle = Find<Toggle>(name);
+                        if (toggle == null || !toggle.interactable) return "no active toggle " + name + "\n";
+                        toggle.isOn = words.Length > 2 && words[2] == "on";
+                        break;
+                    case "wait":
+                        Engine.Run(float.Parse(name, CultureInfo.InvariantCulture));
+                        return "";
+                    case "show":
+                        Engine.Frame();
+                        return ScreenText.Show(name);
+                    case "quit":
+                        Application.Quit();
+                        return "";
+                    default:
+                        return "unknown command " + words[0] + "\n";
+                }
+            }
+            catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentNullException)
+            {
+                return "cannot read: " + line + "\n";
+            }
+            Engine.Frame();
+            return "";
+        }
+
+        /// <summary>A component on the object that NAME (a name or a path) names, if that object is on screen.</summary>
+        public static T Find<T>(string name) where T : Component
+        {
+            if (name == null) return null;
+            var go = GameObject.Find(name);
+            if (go == null || !ScreenText.Visible(go)) return null;
+            return go.GetComponent<T>();
+        }
+    }
+
+    /// <summary>What the screen shows: texts, buttons, fields and toggles of every visible object.</summary>
+    public static class ScreenText
+    {
+        public static bool Visible(GameObject go)
+        {
+            if (!go.activeInHierarchy) return false;
+            for (var t = go.transform; t != null; t = t.parent)
+            {
+                var canvas = t.GetComponent<Canvas>();
+                if (canvas != null && !canvas.enabled) return false;
+            }
+            return true;
+        }
+
+        public static string Show(string name)
+        {
+            var sb = new StringBuilder();
+            var roots = name == null
+                ? Engine.Objects.Where(g => g.transform.parent == null).ToList()
+                : new[] { GameObject.Find(name) }.Where(g => g != null).ToList();
+            if (roots.Count == 0) return name == null ? "(nothing on screen)\n" : "nothing named " + name + "\n";
+            foreach (var root in roots) Print(root.transform, 0, sb);
+            return sb.ToString();
+        }
+
+        static void Print(Transform t, int depth, StringBuilder sb)
+        {
+            var go = t.gameObject;
+            if (!go.activeSelf) return;
+            var canvas = go.GetComponent<Canvas>();
+            if (canvas != null && !canvas.enabled) return;
+            var line = Describe(go);
+            if (line != null) sb.Append(new string(' ', depth * 2)).Append(line).Append('\n');
+            foreach (Transform child in t) Print(child, line != null ? depth + 1 : depth, sb);
+        }
+
+        static string Describe(GameObject go)
+        {
+            var parts = new StringBuilder();
+            var input = go.GetComponent<InputField>();
+            var button = go.GetComponent<Button>();
+            var toggle = go.GetComponent<Toggle>();
+            var text = go.GetComponent<Text>();
+            var image = go.GetComponent<Image>();
+            if (input != null) parts.Append("[" + input.text + "]");
+            else if (toggle != null) parts.Append(toggle.isOn ? "(on)" : "(off)");
+            else if (button != null) parts.Append(button.interactable ? "<button>" : "<button, disabled>");
+            if (text != null && text.enabled && text.text.Length > 0 && input == null) parts.Append((parts.Length > 0 ? " " : "") + "\"" + text.text + "\"");
+            if (image != null && image.enabled && image.fillAmount < 1f) parts.Append(" fill " + image.fillAmount.ToString("0.00", CultureInfo.InvariantCulture));
+            return parts.Length == 0 ? null : go.name + ": " + parts.ToString().Trim();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for the Photon PUN client and the Photon server (not Photon itself).
+public static class PhotonNetwork
+{
+    public static bool connected { get; private set; }
+
+    public static void Disconnect()
+    {
+        connected = false;
+    }
+}
