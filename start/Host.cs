@@ -13,6 +13,8 @@ namespace GameStart
         public Host()
         {
             Engine.Reset();
+            PhotonNetwork.NewProcess();
+            PhotonNetwork.PrefabPool = new Prefabs();
             Scenes.Register();
         }
 
@@ -59,6 +61,14 @@ namespace GameStart
                     case "show":
                         Engine.Frame();
                         return ScreenText.Show(name);
+                    case "peer":
+                        var who = words[2];
+                        var said = name == "join" ? PhotonServer.PeerJoin(who)
+                            : name == "leave" ? PhotonServer.PeerLeave(who)
+                            : name == "room" ? PhotonServer.PeerRoom(who, words.Length > 3 ? words[3] : null)
+                            : "peer join|leave|room NAME";
+                        Engine.Frame();
+                        return said + "\n";
                     case "quit":
                         Application.Quit();
                         return "";

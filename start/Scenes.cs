@@ -69,7 +69,7 @@ namespace GameStart
         static InputField Field(string name, Transform parent, UnityAction<string> onChange)
         {
             var field = With<InputField>(Node(name, parent));
-            field.onValueChanged.AddListener(onChange);
+            if (onChange != null) field.onValueChanged.AddListener(onChange);
             return field;
         }
 

@@ -119,8 +119,16 @@ namespace UnityEngine.UI
         public ToggleGroup group
         {
             get { return _group; }
-            set { _group = value; if (value != null && !value.toggles.Contains(this)) value.toggles.Add(this); }
+            set
+            {
+                if (_group != null) _group.toggles.Remove(this);
+                _group = value;
+                if (value != null && isActiveAndEnabled && !value.toggles.Contains(this)) value.toggles.Add(this);
+            }
         }
+
+        void OnEnable() { if (_group != null && !_group.toggles.Contains(this)) _group.toggles.Add(this); }
+        void OnDisable() { if (_group != null) _group.toggles.Remove(this); }
 
         public bool isOn
         {

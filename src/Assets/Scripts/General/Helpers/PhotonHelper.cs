@@ -1,5 +1,4 @@
 using ExitGames.Client.Photon;
-using UnityEngine.Assertions;
 
 namespace Assets.Scripts.General.Helpers
 {
