@@ -35,14 +35,12 @@ public class Ads : MonoBehaviour
     {
         // Polls every frame until the interstitial is shown once. It waits for the purchase state
         // to load so that a player who bought ad removal never sees the ad.
-        if (!_isShownInterstitial)
+        if (IsInterstitial && !_isShownInterstitial)
         {
             if (AdsRemover.IsLoaded)
             {
                 if (!AdsRemover.GetPurchased())
                 {
-                    // With IsInterstitial false, _interstitial stays null, so this path needs the
-                    // interstitial mode.
                     ShowInterstitial();
                 }
             }

@@ -13,6 +13,7 @@ namespace GameStart
         public Host()
         {
             Engine.Reset();
+            GoogleMobileAds.ShownAds.List.Clear();
             Scenes.Register();
         }
 
@@ -53,6 +54,13 @@ namespace GameStart
                         if (toggle == null || !toggle.interactable) return "no active toggle " + name + "\n";
                         toggle.isOn = words.Length > 2 && words[2] == "on";
                         break;
+                    case "choose":
+                        var dropdown = Find<Dropdown>(name);
+                        if (dropdown == null || !dropdown.interactable) return "no active dropdown " + name + "\n";
+                        var index = int.Parse(words[2]);
+                        if (index < 0 || index >= dropdown.options.Count) return "no choice " + index + " in " + name + "\n";
+                        dropdown.value = index;
+                        break;
                     case "wait":
                         Engine.Run(float.Parse(name, CultureInfo.InvariantCulture));
                         return "";
@@ -84,7 +92,7 @@ namespace GameStart
         }
     }
 
-    /// <summary>What the screen shows: texts, buttons, fields and toggles of every visible object.</summary>
+    /// <summary>What the screen shows: texts, buttons, fields, toggles, lists, images and music of every visible object, and the ads shown.</summary>
     public static class ScreenText
     {
         public static bool Visible(GameObject go)
@@ -106,6 +114,11 @@ namespace GameStart
                 : new[] { GameObject.Find(name) }.Where(g => g != null).ToList();
             if (roots.Count == 0) return name == null ? "(nothing on screen)\n" : "nothing named " + name + "\n";
             foreach (var root in roots) Print(root.transform, 0, sb);
+            if (name == null)
+            {
+                foreach (var ad in GoogleMobileAds.ShownAds.List) sb.Append("ad shown: " + ad + "\n");
+                GoogleMobileAds.ShownAds.List.Clear();
+            }
             return sb.ToString();
         }
 
@@ -128,11 +141,17 @@ namespace GameStart
             var toggle = go.GetComponent<Toggle>();
             var text = go.GetComponent<Text>();
             var image = go.GetComponent<Image>();
+            var dropdown = go.GetComponent<Dropdown>();
+            var audio = go.GetComponent<AudioSource>();
             if (input != null) parts.Append("[" + input.text + "]");
             else if (toggle != null) parts.Append(toggle.isOn ? "(on)" : "(off)");
+            else if (dropdown != null) parts.Append("{" + (dropdown.value < dropdown.options.Count ? dropdown.options[dropdown.value].text : "") + "}");
             else if (button != null) parts.Append(button.interactable ? "<button>" : "<button, disabled>");
             if (text != null && text.enabled && text.text.Length > 0 && input == null) parts.Append((parts.Length > 0 ? " " : "") + "\"" + text.text + "\"");
+            if (image != null && image.enabled && image.sprite != null)
+                parts.Append(" image " + (image.sprite.name.Length > 0 ? image.sprite.name : image.sprite.texture.width + "x" + image.sprite.texture.height));
             if (image != null && image.enabled && image.fillAmount < 1f) parts.Append(" fill " + image.fillAmount.ToString("0.00", CultureInfo.InvariantCulture));
+            if (audio != null && audio.enabled && audio.isPlaying) parts.Append(" playing " + (audio.clip != null ? audio.clip.name : "sound"));
             return parts.Length == 0 ? null : go.name + ": " + parts.ToString().Trim();
         }
     }

@@ -17,7 +17,6 @@ namespace GameStart
             SceneManager.Register("mainMap", MainMap);
         }
 
-        static void MenuScene() { }
         static void MainMap() { }
 
         // ---- helpers for building objects ----------------------------------------------
@@ -69,14 +68,14 @@ namespace GameStart
         static InputField Field(string name, Transform parent, UnityAction<string> onChange)
         {
             var field = With<InputField>(Node(name, parent));
-            field.onValueChanged.AddListener(onChange);
+            if (onChange != null) field.onValueChanged.AddListener(onChange);
             return field;
         }
 
         static Toggle Toggle(string name, Transform parent, UnityAction<bool> onChange, string key = null)
         {
             var toggle = With<Toggle>(Node(name, parent));
-            toggle.onValueChanged.AddListener(onChange);
+            if (onChange != null) toggle.onValueChanged.AddListener(onChange);
             if (key != null) Localized(name + "Label", toggle.transform, key);
             return toggle;
         }

@@ -1,5 +1,5 @@
-// Stand-in for the game's web server (not the real one): keeps accounts in memory and answers each
-// page that the scripts call, in the form they parse, from what was registered.
+// Stand-in for the game's web server (not the real one): keeps accounts and the news in memory and
+// answers each page that the scripts call, in the form they parse, from what was registered and bought.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -12,14 +12,31 @@ namespace AccountServer
 {
     public class Account
     {
+        /// <summary>What a new account holds: enough for one menu item.</summary>
+        public const int StartingCoins = 550;
         public string Login, Hash, Imei, Ip;
         public int Version;
+        public int Wins, Games, Rate, Gold = StartingCoins;
+        public string Nick = "", Ticket;
+        /// <summary>Codes of the menu items bought, in the order bought.</summary>
+        public readonly List<string> Items = new List<string>();
+        public bool SawNews;
+    }
+
+    /// <summary>The news the menu shows: text in two languages, an image, and an offer (action 1: buy coins).</summary>
+    public class News
+    {
+        public string English = "A new season has started.", Russian = "Начался новый сезон.";
+        public string Action = "1", ActionParameter = "550", ActionEnglish = "Buy 550 coins", ActionRussian = "Купить 550 монет";
+        /// <summary>A blank 64x32 PNG: the news image is art, which this stand-in lacks.</summary>
+        public byte[] Image = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAEAAAAAgCAIAAAAt/+nTAAAAM0lEQVR42u3PMQ0AAAwDoPo33WrYuQQckD4XAQEBAQEBAQEBAQEBAQEBAQEBAQEBAYGrAX6h6VrZbbgHAAAAAElFTkSuQmCC");
     }
 
     public class Server : IDisposable
     {
         readonly HttpListener _listener = new HttpListener();
         readonly Dictionary<string, Func<NameValueCollection, HttpListenerRequest, string>> _pages;
+        public readonly News News = new News();
         public readonly Dictionary<string, Account> Accounts = new Dictionary<string, Account>(StringComparer.OrdinalIgnoreCase);
         public int Port { get; private set; }
 
@@ -33,6 +50,15 @@ namespace AccountServer
                 ["/login.php"] = (q, r) => Find(q) is Account a && a.Hash == q["hash"] ? "success: " + a.Version : "failed",
                 ["/updateVer.php"] = (q, r) => Find(q) is Account a && Version(q["ver"], out a.Version) ? "success" : "failed",
                 ["/updatePass.php"] = (q, r) => UpdatePass(q),
+                ["/getPlayerInfo.php"] = (q, r) => Find(q) is Account a ? string.Join(":", a.Wins, a.Games, a.Nick, a.Gold, string.Join("/", a.Items), a.Rate) : "None",
+                ["/setNickname.php"] = (q, r) => Find(q) is Account a && !string.IsNullOrEmpty(q["nickname"]) ? Set(() => a.Nick = q["nickname"]) : "failed",
+                ["/purchaseItem.php"] = (q, r) => PurchaseItem(q),
+                ["/setCoins.php"] = (q, r) => Find(q) is Account a && int.TryParse(q["coinsCount"], out var coins) ? (a.Gold += coins).ToString() : "",
+                ["/purchaseTicket.php"] = (q, r) => Find(q) is Account a ? Set(() => a.Ticket = q["ticketInfo"]) : "failed",
+                ["/hasSawUpdate.php"] = (q, r) => Find(q) is Account a && !a.SawNews ? Set(() => a.SawNews = true, "Update") : "NoUpdate",
+                ["/thed2s/news/english.php"] = (q, r) => News.English,
+                ["/thed2s/news/russian.php"] = (q, r) => News.Russian,
+                ["/thed2s/news/lastUpdateActionInfo.php"] = (q, r) => "A-" + News.Action + ":AO-" + News.ActionParameter + ":DE-" + News.ActionEnglish + ":DR-" + News.ActionRussian,
             };
         }
 
@@ -74,7 +100,8 @@ namespace AccountServer
             lock (Accounts)
             {
                 Func<NameValueCollection, HttpListenerRequest, string> page;
-                if (_pages.TryGetValue(path, out page)) body = Encoding.UTF8.GetBytes(page(query, context.Request));
+                if (path == "/thed2s/news/mainPageUpd.png") body = News.Image;
+                else if (_pages.TryGetValue(path, out page)) body = Encoding.UTF8.GetBytes(page(query, context.Request));
                 else { context.Response.StatusCode = 404; body = Encoding.UTF8.GetBytes("not found"); }
             }
             context.Response.ContentLength64 = body.Length;
@@ -120,6 +147,24 @@ namespace AccountServer
             if (a.Imei != q["imei"]) return "imeinotexists";
             a.Hash = q["hash"];
             return "success";
+        }
+
+        static string Set(Action change, string answer = "success")
+        {
+            change();
+            return answer;
+        }
+
+        /// <summary>Takes the price asked from the account's coins and adds the item.</summary>
+        string PurchaseItem(NameValueCollection q)
+        {
+            var a = Find(q);
+            int price;
+            if (a == null || string.IsNullOrEmpty(q["itemID"]) || !int.TryParse(q["price"], out price)) return "failed";
+            if (a.Gold < price) return "NO_COINS";
+            a.Gold -= price;
+            a.Items.Add(q["itemID"]);
+            return "SUCCESS";
         }
 
         public void Dispose() { _listener.Close(); }

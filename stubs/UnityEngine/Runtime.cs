@@ -77,6 +77,24 @@ namespace UnityEngine
         }
     }
 
+    public static class QualitySettings
+    {
+        static int _level;
+        public static void SetQualityLevel(int index) { _level = index; }
+        public static int GetQualityLevel() { return _level; }
+    }
+
+    public class AudioClip : Object { }
+
+    /// <summary>Plays nothing: keeps whether its clip is playing, so that the screen can say it.</summary>
+    public class AudioSource : Behaviour
+    {
+        public AudioClip clip;
+        public bool isPlaying { get; private set; }
+        public void Play() { isPlaying = true; }
+        public void Stop() { isPlaying = false; }
+    }
+
     public static class SystemInfo
     {
         public static string deviceUniqueIdentifier
@@ -181,6 +199,8 @@ namespace UnityEngine
                 text = "";
             }
         }
+
+        public void LoadImageIntoTexture(Texture2D texture) { texture.LoadImage(bytes ?? new byte[0]); }
 
         public Texture2D texture
         {

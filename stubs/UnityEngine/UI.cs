@@ -148,6 +148,18 @@ namespace UnityEngine.UI
         public IEnumerable<Toggle> ActiveToggles() { return toggles.Where(t => t.isOn); }
     }
 
+    /// <summary>A list to pick from: value is the index of the option picked.</summary>
+    public class Dropdown : Selectable
+    {
+        public class OptionData
+        {
+            public string text;
+            public OptionData(string text) { this.text = text; }
+        }
+        public List<OptionData> options = new List<OptionData>();
+        public int value;
+    }
+
     public class InputField : Selectable
     {
         public class OnChangeEvent : UnityEvent<string> { }
