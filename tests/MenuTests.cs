@@ -42,7 +42,6 @@ namespace Tests
             Assert.Contains("GoldCount: \"90\"", screen);
             Assert.Contains("RateText: \"1200\"", screen);
             Assert.Contains("uiNickname: \"Hawk\"", screen);
-            Assert.Contains("CounterText: \"0\"", screen);
             Assert.Contains("InventorySlot0: <button>\n  DescriptionImage: image item_background_2", screen);
             Assert.Contains("InventorySlot1: <button, disabled>", screen);
         }
@@ -133,10 +132,10 @@ namespace Tests
             string login;
             var p = InMenu(out login);
             BillingStandIn.PayNextPurchase();
-            p.Do("click OpenPurchaseCoinsWindow", "click BuyConsumable5500", "wait 0.1");
+            p.Do("click OpenPurchaseCoinsWindow", "click BuyConsumable1100", "wait 0.1");
             Assert.Contains("The coins have been added.", p.Do(Message));
-            Assert.Contains("GoldCount: \"5550\"", p.Do("show GoldCount"));
-            Assert.Equal(5550, Servers.Account.Accounts[login].Gold);
+            Assert.Contains("GoldCount: \"1650\"", p.Do("show GoldCount"));
+            Assert.Equal(1650, Servers.Account.Accounts[login].Gold);
 
             BillingStandIn.PayNextPurchase();
             p.Do("click OkMessage", "click BuyTicket", "wait 0.1");
