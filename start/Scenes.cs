@@ -17,7 +17,6 @@ namespace GameStart
             SceneManager.Register("mainMap", MainMap);
         }
 
-        static void MenuScene() { }
         static void MainMap() { }
 
         // ---- helpers for building objects ----------------------------------------------
@@ -76,7 +75,7 @@ namespace GameStart
         static Toggle Toggle(string name, Transform parent, UnityAction<bool> onChange, string key = null)
         {
             var toggle = With<Toggle>(Node(name, parent));
-            toggle.onValueChanged.AddListener(onChange);
+            if (onChange != null) toggle.onValueChanged.AddListener(onChange);
             if (key != null) Localized(name + "Label", toggle.transform, key);
             return toggle;
         }

@@ -58,7 +58,7 @@ namespace Tests
             Assert.Equal("secret", PlayerPrefs.GetString("PASS"));
 
             p = new Player(device: first.Device);
-            p.Do("toggle RememberMe off", "type LoginFieldText " + login, "type PassFieldText secret", "click StartLogin", "wait 0.1");
+            p.Do("wait 3", "toggle RememberMe off", "type LoginFieldText " + login, "type PassFieldText secret", "click StartLogin", "wait 0.1");
             Assert.Equal("NULL", PlayerPrefs.GetString("PASS"));
         }
 

@@ -69,7 +69,16 @@ namespace UnityEngine
                 if (!mb.destroyed && mb.enabled && mb.gameObject.activeInHierarchy) Call(mb, method);
         }
 
+        static bool _startPhase;
+
         static void RunStarts()
+        {
+            _startPhase = true;
+            try { RunStartBatches(); }
+            finally { _startPhase = false; }
+        }
+
+        static void RunStartBatches()
         {
             while (_pendingStart.Count > 0)
             {
@@ -312,7 +321,8 @@ namespace UnityEngine
 
         static void Step(Routine r)
         {
-            r.steppedFrame = Time.frameCount;
+            // A routine begun by Start goes on after Update in the same frame, as in the engine.
+            r.steppedFrame = _startPhase ? -1 : Time.frameCount;
             r.ready = null;
             while (r.stack.Count > 0)
             {

@@ -110,20 +110,19 @@ namespace UnityEngine
         public void SendMessage(string method, SendMessageOptions o) { Engine.Send(this, method, null, false); }
         public void BroadcastMessage(string method, object value = null, SendMessageOptions o = SendMessageOptions.RequireReceiver) { Engine.Send(this, method, value, true); }
 
-        /// <summary>The active object with this name, or at this path ("Parent/Child").</summary>
+        /// <summary>The active object with this name, or at this path ("Parent/Child"; "/Root/Child" from a root).</summary>
         public static GameObject Find(string name)
         {
-            if (name.Contains("/"))
-            {
-                var parts = name.TrimStart('/').Split('/');
-                foreach (var root in Engine.Objects.Where(g => g.transform.parent == null && g.name == parts[0] && g.activeInHierarchy))
-                {
-                    var t = root.transform.Find(string.Join("/", parts.Skip(1)));
-                    if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-                }
-                return null;
-            }
-            return Engine.Objects.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+            var parts = name.TrimStart('/').Split('/');
+            bool fromRoot = name.StartsWith("/");
+            return Engine.Objects.FirstOrDefault(g => g.activeInHierarchy && g.name == parts[parts.Length - 1] && PathEndsHere(g.transform, parts, fromRoot));
+        }
+
+        static bool PathEndsHere(Transform t, string[] parts, bool fromRoot)
+        {
+            for (int i = parts.Length - 1; i >= 0; i--, t = t.parent)
+                if (t == null || t.name != parts[i]) return false;
+            return !fromRoot || t == null;
         }
         public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
         public static GameObject FindGameObjectWithTag(string tag) { return Engine.Objects.FirstOrDefault(g => g.tag == tag && g.activeInHierarchy); }
