@@ -3,7 +3,10 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using CnControls;
 using UnityEngine;
+using UnityEngine.AI;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace GameStart
@@ -53,8 +56,40 @@ namespace GameStart
                         if (toggle == null || !toggle.interactable) return "no active toggle " + name + "\n";
                         toggle.isOn = words.Length > 2 && words[2] == "on";
                         break;
+                    case "press":
+                        var pressed = GameObject.Find(name);
+                        if (pressed == null || !ScreenText.Visible(pressed)) return "no active object " + name + "\n";
+                        EventSystem.Press(pressed);
+                        break;
+                    case "release":
+                        var released = GameObject.Find(name);
+                        if (released == null || !EventSystem.Release(released)) return name + " is not pressed\n";
+                        break;
+                    case "tap":
+                        if (Camera.main == null) return "no camera\n";
+                        var finger = Input.Press(ScreenPoint(words[1], words[2]));
+                        Engine.Frame();
+                        Input.Lift(finger);
+                        break;
+                    case "drag":
+                        if (Camera.main == null) return "no camera\n";
+                        Vector2 from = ScreenPoint(words[1], words[2]), to = ScreenPoint(words[3], words[4]);
+                        var dragging = Input.Press(from);
+                        Engine.Frame();
+                        for (int i = 1; i <= DragFrames; i++)
+                        {
+                            Input.MoveTo(dragging, from + (to - from) * ((float)i / DragFrames));
+                            Engine.Frame();
+                        }
+                        Input.Lift(dragging);
+                        break;
+                    case "stick":
+                        var stick = UnityEngine.Object.FindObjectOfType<SimpleJoystick>();
+                        if (stick == null) return "no joystick\n";
+                        stick.Hold(Number(words[1]), Number(words[2]));
+                        break;
                     case "wait":
-                        Engine.Run(float.Parse(name, CultureInfo.InvariantCulture));
+                        Engine.Run(Number(name));
                         return "";
                     case "show":
                         Engine.Frame();
@@ -74,6 +109,14 @@ namespace GameStart
             return "";
         }
 
+        /// <summary>A drag moves the finger over this many frames.</summary>
+        const int DragFrames = 5;
+
+        static float Number(string word) { return float.Parse(word, CultureInfo.InvariantCulture); }
+
+        /// <summary>The screen point over the world point (X, 0, Z), seen through Camera.main.</summary>
+        static Vector2 ScreenPoint(string x, string z) { return Camera.main.WorldToScreenPoint(new Vector3(Number(x), 0, Number(z))); }
+
         /// <summary>A component on the object that NAME (a name or a path) names, if that object is on screen.</summary>
         public static T Find<T>(string name) where T : Component
         {
@@ -84,7 +127,10 @@ namespace GameStart
         }
     }
 
-    /// <summary>What the screen shows: texts, buttons, fields and toggles of every visible object.</summary>
+    /// <summary>
+    /// What the screen shows: texts, buttons, fields and toggles of every visible object, where each
+    /// visible unit stands, and (for the whole scene) the sounds played since the last show.
+    /// </summary>
     public static class ScreenText
     {
         public static bool Visible(GameObject go)
@@ -106,6 +152,8 @@ namespace GameStart
                 : new[] { GameObject.Find(name) }.Where(g => g != null).ToList();
             if (roots.Count == 0) return name == null ? "(nothing on screen)\n" : "nothing named " + name + "\n";
             foreach (var root in roots) Print(root.transform, 0, sb);
+            var played = name == null ? AudioSource.TakePlayed() : null;
+            if (played != null && played.Count > 0) sb.Append("sounds: ").Append(string.Join(", ", played)).Append('\n');
             return sb.ToString();
         }
 
@@ -118,6 +166,18 @@ namespace GameStart
             var line = Describe(go);
             if (line != null) sb.Append(new string(' ', depth * 2)).Append(line).Append('\n');
             foreach (Transform child in t) Print(child, line != null ? depth + 1 : depth, sb);
+        }
+
+        /// <summary>
+        /// A unit: an object that walks (a NavMeshAgent) or is animated with no walker above it, shown
+        /// when it has no renderer or an enabled one (fog of war switches them off).
+        /// </summary>
+        static bool IsUnit(GameObject go)
+        {
+            bool walks = go.GetComponent<NavMeshAgent>() != null;
+            if (!walks && (go.GetComponent<Animator>() == null || go.GetComponentInParent<NavMeshAgent>() != null)) return false;
+            var renderers = go.GetComponentsInChildren<Renderer>();
+            return renderers.Length == 0 || renderers.Any(r => r.enabled);
         }
 
         static string Describe(GameObject go)
@@ -133,6 +193,7 @@ namespace GameStart
             else if (button != null) parts.Append(button.interactable ? "<button>" : "<button, disabled>");
             if (text != null && text.enabled && text.text.Length > 0 && input == null) parts.Append((parts.Length > 0 ? " " : "") + "\"" + text.text + "\"");
             if (image != null && image.enabled && image.fillAmount < 1f) parts.Append(" fill " + image.fillAmount.ToString("0.00", CultureInfo.InvariantCulture));
+            if (IsUnit(go)) parts.Append(" at " + go.transform.position.x.ToString("0.0", CultureInfo.InvariantCulture) + ", " + go.transform.position.z.ToString("0.0", CultureInfo.InvariantCulture));
             return parts.Length == 0 ? null : go.name + ": " + parts.ToString().Trim();
         }
     }

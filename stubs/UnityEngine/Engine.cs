@@ -17,6 +17,8 @@ namespace UnityEngine
         public static readonly List<Exception> Errors = new List<Exception>();
         /// <summary>Runs after each FixedUpdate: the physics step of the physics stand-in.</summary>
         public static event Action FixedStep;
+        /// <summary>Runs on Reset: the stand-ins drop what they keep between frames (touches, presses, axes, sounds).</summary>
+        internal static event Action Resetting;
         public static bool QuitRequested;
 
         static readonly List<MonoBehaviour> _pendingStart = new List<MonoBehaviour>();
@@ -30,6 +32,7 @@ namespace UnityEngine
             foreach (var go in Objects.ToList()) Kill(go);
             Objects.Clear(); Errors.Clear(); _pendingStart.Clear(); _routines.Clear(); _invokes.Clear(); _destroys.Clear();
             QuitRequested = false;
+            Resetting?.Invoke();
             Time.Reset();
             SceneManagement.SceneManager.Reset();
         }

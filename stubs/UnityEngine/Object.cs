@@ -19,7 +19,9 @@ namespace UnityEngine
         public virtual string name { get { return _name; } set { _name = value; } }
         public int GetInstanceID() { return _id; }
         public override string ToString() { return name; }
-        internal Object ShallowCopy() { var o = (Object)MemberwiseClone(); o._id = ++_nextId; return o; }
+        internal Object ShallowCopy() { var o = (Object)MemberwiseClone(); o._id = ++_nextId; o.Copied(); return o; }
+        /// <summary>Runs on a fresh copy (Instantiate), so that it can take its own lists.</summary>
+        internal virtual void Copied() { }
 
         public static implicit operator bool(Object o) { return !ReferenceEquals(o, null) && !o.destroyed; }
         public static bool operator ==(Object a, Object b)
@@ -78,6 +80,8 @@ namespace UnityEngine
         public Transform transform { get { return (Transform)components[0]; } }
         public GameObject gameObject { get { return this; } }
         public bool activeSelf { get { return activeSelfFlag; } }
+        /// <summary>The engine's old name for activeSelf and SetActive.</summary>
+        public bool active { get { return activeSelfFlag; } set { SetActive(value); } }
         public bool activeInHierarchy { get { return activeSelfFlag && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
         public bool CompareTag(string t) { return tag == t; }
 

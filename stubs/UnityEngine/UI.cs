@@ -101,6 +101,7 @@ namespace UnityEngine.UI
         public bool interactable = true;
         public Graphic targetGraphic;
         public Image image { get { return GetComponent<Image>(); } }
+        public bool IsInteractable() { return interactable; }
     }
 
     public class Button : Selectable
