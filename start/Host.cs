@@ -3,7 +3,10 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using CnControls;
 using UnityEngine;
+using UnityEngine.AI;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace GameStart
@@ -59,12 +62,44 @@ namespace GameStart
                     case "choose":
                         var dropdown = Find<Dropdown>(name);
                         if (dropdown == null || !dropdown.interactable) return "no active dropdown " + name + "\n";
-                        var index = int.Parse(words[2]);
+                        var index = int.Parse(words[2], CultureInfo.InvariantCulture);
                         if (index < 0 || index >= dropdown.options.Count) return "no choice " + index + " in " + name + "\n";
                         dropdown.value = index;
                         break;
+                    case "press":
+                        var pressed = GameObject.Find(name);
+                        if (pressed == null || !ScreenText.Visible(pressed)) return "no active object " + name + "\n";
+                        EventSystem.Press(pressed);
+                        break;
+                    case "release":
+                        var released = GameObject.Find(name);
+                        if (released == null || !EventSystem.Release(released)) return name + " is not pressed\n";
+                        break;
+                    case "tap":
+                        if (Camera.main == null) return "no camera\n";
+                        var finger = Input.Press(ScreenPoint(words[1], words[2]));
+                        Engine.Frame();
+                        Input.Lift(finger);
+                        break;
+                    case "drag":
+                        if (Camera.main == null) return "no camera\n";
+                        Vector2 from = ScreenPoint(words[1], words[2]), to = ScreenPoint(words[3], words[4]);
+                        var dragging = Input.Press(from);
+                        Engine.Frame();
+                        for (int i = 1; i <= DragFrames; i++)
+                        {
+                            Input.MoveTo(dragging, from + (to - from) * ((float)i / DragFrames));
+                            Engine.Frame();
+                        }
+                        Input.Lift(dragging);
+                        break;
+                    case "stick":
+                        var stick = UnityEngine.Object.FindObjectOfType<SimpleJoystick>();
+                        if (stick == null) return "no joystick\n";
+                        stick.Hold(Number(words[1]), Number(words[2]));
+                        break;
                     case "wait":
-                        Engine.Run(float.Parse(name, CultureInfo.InvariantCulture));
+                        Engine.Run(Number(name));
                         return "";
                     case "show":
                         Engine.Frame();
@@ -92,6 +127,14 @@ namespace GameStart
             return "";
         }
 
+        /// <summary>A drag moves the finger over this many frames.</summary>
+        const int DragFrames = 5;
+
+        static float Number(string word) { return float.Parse(word, CultureInfo.InvariantCulture); }
+
+        /// <summary>The screen point over the world point (X, 0, Z), seen through Camera.main.</summary>
+        static Vector2 ScreenPoint(string x, string z) { return Camera.main.WorldToScreenPoint(new Vector3(Number(x), 0, Number(z))); }
+
         /// <summary>A component on the object that NAME (a name or a path) names, if that object is on screen.</summary>
         public static T Find<T>(string name) where T : Component
         {
@@ -102,7 +145,10 @@ namespace GameStart
         }
     }
 
-    /// <summary>What the screen shows: texts, buttons, fields, toggles, lists, images and music of every visible object, and the ads shown.</summary>
+    /// <summary>
+    /// What the screen shows: texts, buttons, fields, toggles, lists, images and music of every visible object,
+    /// where each visible unit stands, and (for the whole scene) the ads shown and the sounds played since the last show.
+    /// </summary>
     public static class ScreenText
     {
         public static bool Visible(GameObject go)
@@ -129,6 +175,8 @@ namespace GameStart
                 foreach (var ad in GoogleMobileAds.ShownAds.List) sb.Append("ad shown: " + ad + "\n");
                 GoogleMobileAds.ShownAds.List.Clear();
             }
+            var played = name == null ? AudioSource.TakePlayed() : null;
+            if (played != null && played.Count > 0) sb.Append("sounds: ").Append(string.Join(", ", played)).Append('\n');
             return sb.ToString();
         }
 
@@ -141,6 +189,18 @@ namespace GameStart
             var line = Describe(go);
             if (line != null) sb.Append(new string(' ', depth * 2)).Append(line).Append('\n');
             foreach (Transform child in t) Print(child, line != null ? depth + 1 : depth, sb);
+        }
+
+        /// <summary>
+        /// A unit: an object that walks (a NavMeshAgent) or is animated with no walker above it, shown
+        /// when it has no renderer or an enabled one (fog of war switches them off).
+        /// </summary>
+        static bool IsUnit(GameObject go)
+        {
+            bool walks = go.GetComponent<NavMeshAgent>() != null;
+            if (!walks && (go.GetComponent<Animator>() == null || go.GetComponentInParent<NavMeshAgent>() != null)) return false;
+            var renderers = go.GetComponentsInChildren<Renderer>();
+            return renderers.Length == 0 || renderers.Any(r => r.enabled);
         }
 
         static string Describe(GameObject go)
@@ -162,6 +222,7 @@ namespace GameStart
                 parts.Append(" image " + (image.sprite.name.Length > 0 ? image.sprite.name : image.sprite.texture.width + "x" + image.sprite.texture.height));
             if (image != null && image.enabled && image.fillAmount < 1f) parts.Append(" fill " + image.fillAmount.ToString("0.00", CultureInfo.InvariantCulture));
             if (audio != null && audio.enabled && audio.isPlaying) parts.Append(" playing " + (audio.clip != null ? audio.clip.name : "sound"));
+            if (IsUnit(go)) parts.Append(" at " + go.transform.position.x.ToString("0.0", CultureInfo.InvariantCulture) + ", " + go.transform.position.z.ToString("0.0", CultureInfo.InvariantCulture));
             return parts.Length == 0 ? null : go.name + ": " + parts.ToString().Trim();
         }
     }

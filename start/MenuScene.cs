@@ -17,7 +17,7 @@ namespace GameStart
             var purchaser = With<CoinsPurchaser>(managers);
             With<Ads>(Node("BannerAds"), a => { a.appId = "menu-app"; a.adUnitId = "menu-banner"; });
             With<Ads>(Node("InterstitialAds"), a => { a.appId = "menu-app"; a.adUnitInterstitialId = "menu-interstitial"; a.IsInterstitial = true; });
-            var music = With<AudioSource>(Node("MainMenuMusic"), a => a.clip = new AudioClip { name = "menu_music" });
+            var music = With<AudioSource>(Node("MainMenuMusic"), a => { a.clip = new AudioClip("menu_music"); a.loop = true; });
 
             var canvas = Canvas("MenuCanvas").transform;
             var background = With<Image>(Node("MainBackground", canvas), i => i.sprite = Placeholder("menu_background"));

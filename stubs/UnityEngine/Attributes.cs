@@ -1,23 +1,24 @@
-// Stand-in for the Unity engine (not the engine itself): inspector attributes, which change nothing here.
+// Stand-in for the Unity engine's inspector attributes (not the engine itself): they mark fields and
+// classes for the editor and do nothing here.
 using System;
 
 namespace UnityEngine
 {
     [AttributeUsage(AttributeTargets.Field)]
-    public class SerializeField : Attribute { }
+    public sealed class SerializeField : Attribute { }
 
     [AttributeUsage(AttributeTargets.Field)]
-    public class HideInInspector : Attribute { }
+    public sealed class HideInInspector : Attribute { }
 
-    [AttributeUsage(AttributeTargets.Field)]
-    public class HeaderAttribute : Attribute
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
+    public sealed class HeaderAttribute : Attribute
     {
         public HeaderAttribute(string header) { }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public class RequireComponent : Attribute
+    public sealed class RequireComponent : Attribute
     {
-        public RequireComponent(Type type) { }
+        public RequireComponent(Type requiredComponent) { }
     }
 }
