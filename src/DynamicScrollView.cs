@@ -14,7 +14,7 @@ public class DynamicScrollView : MonoBehaviour
     {
         var element = Instantiate(ElementTemplate, Content);
         element.name = roomName;
-        element.GetComponentInChildren<Text>().text = roomName;
+        element.GetComponentInChildren<Text>(true).text = roomName;
         element.GetComponent<Toggle>().group = Group;
         element.SetActive(true);
         return element;

@@ -36,6 +36,7 @@ namespace Tests
             Environment.SetEnvironmentVariable("GAME_LANGUAGE", language);
             Environment.SetEnvironmentVariable("GAME_SERVER", "127.0.0.1:" + Servers.Account.Port);
             _host = new Host();
+            if (device == null) PhotonServer.Reset();
             _host.Load(scene);
         }
 

@@ -10,7 +10,7 @@ namespace Tests
         const string Message = "show Message";
 
         /// <summary>Registers a new account on a new device and enters the menu.</summary>
-        static Player InMenu(out string login)
+        internal static Player InMenu(out string login)
         {
             login = Player.Unique("menu");
             var p = new Player();
@@ -19,7 +19,7 @@ namespace Tests
         }
 
         /// <summary>A new start on the same device: the saved login logs in, then the menu.</summary>
-        static Player Restarted(Player p)
+        internal static Player Restarted(Player p)
         {
             p = new Player(device: p.Device);
             p.Do("wait 0.2", "click EnterMenuFromLogin", "wait 0.1");

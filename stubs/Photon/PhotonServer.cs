@@ -31,6 +31,9 @@ public static class PhotonServer
     /// <summary>The server's clock in seconds; it runs with the client's frames.</summary>
     public static double Clock { get; private set; }
 
+    /// <summary>A server started anew: no rooms.</summary>
+    public static void Reset() { Rooms.Clear(); }
+
     internal static IEnumerable<ServerRoom> Listed { get { return Rooms.Where(r => !r.Removed && !r.Offline && r.IsVisible); } }
     internal static ServerRoom Find(string name) { return Rooms.FirstOrDefault(r => !r.Removed && r.Name == name); }
     internal static int OnlinePeers { get { return Rooms.Where(r => !r.Removed).Sum(r => r.Active.Count(p => !p.IsLocal)); } }
@@ -67,6 +70,7 @@ public static class PhotonServer
         player.IsInactive = false;
         room.Players.Add(player);
         if (room.MasterId == 0 || room.Players.All(p => p.ID != room.MasterId || p.IsInactive)) room.MasterId = player.ID;
+        PeerActs(room);
     }
 
     /// <summary>A player leaves: with a PlayerTtl its slot stays, inactive, for a rejoin.</summary>
@@ -131,7 +135,6 @@ public static class PhotonServer
         var room = Create(name, new RoomOptions { MaxPlayers = 4, PlayerTtl = 300000 }, false);
         if (!string.IsNullOrEmpty(password)) room.Properties["PWD"] = password;
         Add(room, Peer("host"));
-        PeerActs(room);
         return "host opened room " + name;
     }
 
@@ -144,7 +147,6 @@ public static class PhotonServer
         var peer = Peer(name);
         Add(room, peer);
         PhotonNetwork.Callback("OnPhotonPlayerConnected", peer);
-        PeerActs(room);
         return name + " joined " + room.Name;
     }
 
