@@ -6,6 +6,12 @@ using UnityEngine;
 /// </summary>
 public class AnimatorClass : MonoBehaviour
 {
+	/// <summary>Values of the Animator's "Skill" parameter.</summary>
+	public enum Animations
+	{
+		Skill01 = 1
+	}
+
 	private void FixedUpdate()
 	{
 		if (this.PlayerAnimator != null)

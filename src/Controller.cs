@@ -776,16 +776,16 @@ public class Controller : MonoBehaviour
         bool isMoving = _lastFollowingTransform != null;
         if (!isMoving && !isEnemy)
         {
-            Controller followingControllerScript = _followingTransform.GetComponentInParent<Controller>();
+            Controller followingControllerScript = targetTransform.GetComponentInParent<Controller>();
             PlayerCharacteristics followingPlayerCharacteristicsScript = null;
             Tower followingTowerScript = null;
             if (followingControllerScript)
             {
                 followingPlayerCharacteristicsScript = followingControllerScript.GetComponent<PlayerCharacteristics>();
             }
-            else if (_followingTransform.name == "TowerShower")
+            else if (targetTransform.name == "TowerShower")
             {
-                followingTowerScript = _followingTransform.parent.GetComponentInChildren<Tower>();
+                followingTowerScript = targetTransform.parent.GetComponentInChildren<Tower>();
             }
 
             // Allies and friendly towers are walked toward even when they are within attack range.

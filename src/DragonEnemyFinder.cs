@@ -1,13 +1,8 @@
-using Holoville.HOTween;
 
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using ExitGames.Client.Photon.Chat.Demo;
-using Game.Events;
-using Hover.Core.Utils;
-using Kakera;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 using Random = UnityEngine.Random;
 

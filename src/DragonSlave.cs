@@ -1,12 +1,9 @@
-using Holoville.HOTween;
 
 using UnityEngine;
 using UnityEngine.UI;
 
 using System.Collections;
 using System.Linq;
-using ExitGames.Client.Photon.Chat.Demo;
-using Tallanex;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 public class DragonSlave : MonoBehaviour
@@ -184,7 +181,7 @@ public class DragonSlave : MonoBehaviour
 					new Vector3(_dragonPositionTarget.x, _playerController.transform.position.y, _dragonPositionTarget.z));
 
 				
-				_playerController.Skill = (int) AnimationClass.Animations.Skill01;
+				_playerController.Skill = (int) AnimatorClass.Animations.Skill01;
 				
 				DragonRange = 1000f;
 				// Example: at skill level 2, damage is 85 + 150 = 235.

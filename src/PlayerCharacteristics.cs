@@ -9,7 +9,6 @@ using System.ComponentModel;
 using UnityEngine;
 
 using UnityEngine.SceneManagement;
-using UnityEngine.Networking;
 
 using UnityEngine.Purchasing;
 
@@ -20,7 +19,6 @@ using ExitGames.Client.Photon;
 using PhotonHashtable = System.Collections.Generic.Dictionary<object, object>;
 using HashT = ExitGames.Client.Photon.Hashtable;
 
-using UnityEngine.Purchasing.Security;
 
 public class PlayerCharacteristics : MonoBehaviour
 {
@@ -190,8 +188,7 @@ public class PlayerCharacteristics : MonoBehaviour
 						}
 
 						// Levelling happens only on the owning client. Setting Model.Level fires
-						// "Level", which sends SetLevelUp to everyone and recomputes _maxExpCount
-						// before the exp is reduced below.
+						// "Level", which sends SetLevelUp to everyone and recomputes _maxExpCount.
 						if (Model.Exp >= _maxExpCount)
 						{
 							// Level 25 is the cap. At the cap the surplus exp is kept rather than
@@ -201,6 +198,11 @@ public class PlayerCharacteristics : MonoBehaviour
 								return;
 							}
 
+							// The threshold is saved before the "Level" handler raises it, so
+							// only the old threshold is subtracted. For example, 230 exp at level
+							// 1 with a threshold of 200 leaves 30. Writing Exp again re-enters
+							// this case, so a large gain can level up several times in a row.
+							int oldMaxExpCount = _maxExpCount;
 							Model.Level++;
 							if (!IsCreep)
 							{
@@ -208,11 +210,6 @@ public class PlayerCharacteristics : MonoBehaviour
 								_skillPickerScript.StartLevelUp();
 							}
 							
-							// The threshold is saved before CalculateMaxExpCount raises it, so
-							// only the old threshold is subtracted. For example, 230 exp at level
-							// 1 with a threshold of 200 leaves 30. Writing Exp again re-enters
-							// this case, so a large gain can level up several times in a row.
-							int oldMaxExpCount = _maxExpCount;
 							CalculateMaxExpCount();
 							Model.Exp = Model.Exp - oldMaxExpCount;
 						}

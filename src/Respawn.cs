@@ -1,10 +1,6 @@
-using Holoville.HOTween;
 
 using UnityEngine;
 using System;
-using ExitGames.Client.Photon.Chat.Demo;
-using Facebook.Unity;
-using Photon;
 using UnityEngine.AI;
 using Assets.Scripts.General.Helpers;
 using ExitGames.Client.Photon;

@@ -86,3 +86,6 @@ public class PhotonView : UnityEngine.MonoBehaviour
         return args.ToArray();
     }
 }
+
+/// <summary>Sends its transform to the other players; here they are played by the server, so it only holds enabled.</summary>
+public class PhotonTransformView : UnityEngine.MonoBehaviour { }

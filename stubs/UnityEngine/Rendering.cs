@@ -8,6 +8,7 @@ namespace UnityEngine
     {
         internal Vector2 _offset;
         public Vector2 mainTextureScale = Vector2.one;
+        public Color color = Color.white;
         public void SetTextureOffset(string propertyName, Vector2 offset) { _offset = offset; }
     }
 

@@ -150,6 +150,13 @@ namespace UnityEngine.UI
         }
     }
 
+    public class Slider : Selectable
+    {
+        public float minValue, maxValue = 1f;
+        float _value;
+        public float value { get { return _value; } set { _value = Mathf.Clamp(value, minValue, maxValue); } }
+    }
+
     public class ToggleGroup : EventSystems.UIBehaviour
     {
         internal readonly List<Toggle> toggles = new List<Toggle>();
