@@ -148,7 +148,7 @@ public class ArcLightning : MonoBehaviour
                     if (_catchedEnemy != null && _enemyCharacteristics==null)
                     {
                         _enemyCharacteristics = _catchedEnemy.GetComponentInParent<PlayerCharacteristics>();
-                        _enemyController = _enemyCharacteristics.GetComponent<Controller>();
+                        _enemyController = _enemyCharacteristics ? _enemyCharacteristics.GetComponent<Controller>() : null;
                         _nextEnemyController = _enemyController;
                     }
                     // Allies and objects without characteristics are ignored; the skill stays

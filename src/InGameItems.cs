@@ -39,7 +39,8 @@ public class Clarity : MonoBehaviour
         if (Picker.MainPlayer && !Picker.MainController.IsDie)
         {
             _lastHealth = Picker.MainCharacteristics.Model.HealthCurrent;
-            _lastManaBonuses = Picker.MainCharacteristics.Model.ManaRegenBonuses;
+            if (!_startedHealing)
+                _lastManaBonuses = Picker.MainCharacteristics.Model.ManaRegenBonuses;
             Picker.MainCharacteristics.Model.ManaRegenBonuses = 1.4;
             _timeToStop = Time.time;
             _startedHealing = true;
@@ -94,7 +95,8 @@ public class HealingSalve : MonoBehaviour
         if (Picker.MainPlayer && !Picker.MainController.IsDie )
         {
             _lastHealth = Picker.MainCharacteristics.Model.HealthCurrent;
-            _lastHealthBonuses = Picker.MainCharacteristics.Model.HealthRegenBonuses;
+            if (!_startedHealing)
+                _lastHealthBonuses = Picker.MainCharacteristics.Model.HealthRegenBonuses;
             Picker.MainCharacteristics.Model.HealthRegenBonuses = 40;
             _timeToStop = Time.time;
             _startedHealing = true;

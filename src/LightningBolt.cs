@@ -127,7 +127,7 @@ public class LightningBolt : MonoBehaviour
                     if (_catchedEnemy != null && _enemyCharacteristics == null)
                     {
                         _enemyCharacteristics = _catchedEnemy.gameObject.GetComponentInParent<PlayerCharacteristics>();
-                        _enemyController = _enemyCharacteristics.GetComponent<Controller>();
+                        _enemyController = _enemyCharacteristics ? _enemyCharacteristics.GetComponent<Controller>() : null;
                     }
                     // Allied picks are discarded and the cast falls back to the ground point.
                     if (_enemyCharacteristics == null || (_enemyCharacteristics.IsSentinel == _playerCharacteristics.IsSentinel))
