@@ -17,8 +17,6 @@ namespace GameStart
             SceneManager.Register("mainMap", MainMap);
         }
 
-        static void MainMap() { }
-
         // ---- helpers for building objects ----------------------------------------------
 
         static GameObject Node(string name, Transform parent = null, bool active = true)
