@@ -63,6 +63,7 @@ namespace GameStart
             LayerMask.Register(ProjectilesLayer, "Projectiles");
             for (int layer = 0; layer < 32; layer++)
             {
+                Physics.IgnoreLayerCollision(FogLayer, layer);
                 Physics.IgnoreLayerCollision(2, layer, layer != BodiesLayer);
                 Physics.IgnoreLayerCollision(ProjectilesLayer, layer, layer != BodiesLayer);
             }
@@ -178,7 +179,7 @@ namespace GameStart
             Capsule(u.Body, BodiesLayer, 1.5f);
             var fog = Node("FogShower", u.Body.transform);
             u.Fog = With<MeshRenderer>(fog);
-            With<SphereCollider>(Layer(fog, FogLayer), s => { s.radius = 0.5f; s.isTrigger = true; });
+            With<SphereCollider>(Layer(fog, FogLayer), s => s.radius = 0.5f);
             u.Npc = Node("NPC", u.Body.transform);
             With<GeneralNPCScript>(u.Npc, n => n.MainPlayer = u.Body);
             var detect = Node("DetectRaycasts", u.Npc.transform);
@@ -241,7 +242,8 @@ namespace GameStart
 
         /// <summary>
         /// An animator controller with the states and clips the scripts read: death, stun, skills, the attacks
-        /// (each sends Attack at 40 %, at the speed the controller works out) and the run (two steps).
+        /// (each sends Attack at 40 %, at the speed the controller works out; at least two, which the first
+        /// swings alternate) and the run (two steps).
         /// </summary>
         static RuntimeAnimatorController Animations(string name, int attacks)
         {
@@ -252,7 +254,7 @@ namespace GameStart
                 new AnimatorState(new AnimationClip("Skill01", 1.2f)).When("Skill", 1),
                 new AnimatorState(new AnimationClip("Skill02", 1.2f)).When("Skill", 2),
             };
-            for (int i = 1; i <= attacks; i++)
+            for (int i = 1; i <= Math.Max(2, attacks); i++)
                 states.Add(new AnimatorState(new AnimationClip("Attack" + i, 1f, new AnimationEvent("Attack", 0.4f)))
                     .When("IsAttack", true).When("AttackAnim", i).SpeedFrom("AnimationMultiplier"));
             states.Add(new AnimatorState(new AnimationClip("Run", 1f, new AnimationEvent("Step", 0.25f), new AnimationEvent("Step", 0.75f)))
@@ -308,6 +310,18 @@ namespace GameStart
                 m.SpecialElementForSkill3 = Node("SpecialElementForSkill3", model.transform, false);
                 m.MaterialsForSkillActive = new List<Renderer>();
             });
+            if (hero == "lina")
+            {
+                // Dragon Slave's flame, which the skill sends forward from the hero.
+                var flame = Node("DragonFlame", model.GetComponent<MainElements>().SpecialElementForSkill.transform);
+                With<DragonEnemyFinder>(flame, d =>
+                {
+                    d.PhotonView = u.View;
+                    d.PlayerController = u.Controller;
+                    d.SpeedOfSizing = 0.05f;
+                    d.Collider = Capsule(flame, ProjectilesLayer, 0.1f, 2f, true);
+                });
+            }
             return model;
         }
 

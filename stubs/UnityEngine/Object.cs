@@ -98,10 +98,28 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             var c = (Component)Activator.CreateInstance(type, true);
+            if (c is MonoBehaviour) SerializedDefaults(c);
             c.gameObject = this;
             components.Add(c);
             if (activeInHierarchy) Engine.Activated(this);
             return c;
+        }
+
+        /// <summary>
+        /// As the engine's serializer does for a new script: a serialized list or array field (public, or
+        /// marked SerializeField) that the script leaves null starts empty, as the inspector shows it.
+        /// </summary>
+        static void SerializedDefaults(Component c)
+        {
+            for (var type = c.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+                foreach (var f in type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+                {
+                    if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsNotSerialized || f.GetValue(c) != null) continue;
+                    var element = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.IsGenericType ? f.FieldType.GetGenericArguments()[0] : null;
+                    if (element == null || typeof(Delegate).IsAssignableFrom(element)) continue;
+                    if (f.FieldType.IsArray) f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+                    else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(f.FieldType));
+                }
         }
 
         public T GetComponent<T>() { return transform.GetComponent<T>(); }

@@ -29,6 +29,8 @@ namespace UnityEngine
         public void SetParent(Transform p) { SetParent(p, true); }
         public void SetParent(Transform p, bool worldPositionStays)
         {
+            // As in the engine, an object cannot become a child of itself or of its own child.
+            if (p != null && p.IsChildOf(this)) { Debug.LogError("Cannot make " + name + " a child of itself"); return; }
             var pos = position; var rot = rotation;
             bool wasActive = gameObject.activeInHierarchy;
             if (_parent != null) _parent.children.Remove(this);
