@@ -113,6 +113,7 @@ public static class PhotonNetwork
         {
             _lastRoomName = _room.Name;
             PhotonServer.Remove(_room.Source, player, keepSlot);
+            LocalCleanupAnythingInstantiated();
         }
         _room = null;
         insideLobby = false;
@@ -269,6 +270,47 @@ public static class PhotonNetwork
         if (created) Callback("OnCreatedRoom");
         Callback("OnJoinedRoom");
         SyncScene(r);
+        if (r.Cache.Count > 0) _replay = r;
+    }
+
+    /// <summary>A room joined with cached events: they are replayed once the room's level is loaded.</summary>
+    static PhotonServer.ServerRoom _replay;
+
+    /// <summary>
+    /// The server's cached events, as a joining client gets them: each object instantiated and not
+    /// destroyed is built again with its view ids, owner and data, and each buffered RPC runs again, in order.
+    /// </summary>
+    static void Replay(PhotonServer.ServerRoom r)
+    {
+        foreach (var e in r.Cache.ToList())
+        {
+            if (e.Prefab != null)
+            {
+                var go = PrefabPool.Instantiate(e.Prefab, e.Position, e.Rotation);
+                if (go == null) continue;
+                var views = go.GetComponentsInChildren<PhotonView>(true);
+                for (int i = 0; i < views.Length && i < e.ViewIds.Length; i++)
+                {
+                    views[i].viewID = e.ViewIds[i];
+                    views[i].ownerId = e.OwnerId;
+                    views[i].instantiationData = e.Data;
+                    views[i].isRuntimeInstantiated = true;
+                }
+                go.SetActive(true);
+            }
+            else
+            {
+                var view = PhotonView.Find(e.ViewId);
+                if (view != null) view.ExecuteRpc(e.Method, e.Parameters, e.Sender);
+            }
+        }
+    }
+
+    /// <summary>As the client does when it leaves its room: every object instantiated over the network goes.</summary>
+    static void LocalCleanupAnythingInstantiated()
+    {
+        foreach (var view in UnityEngine.Object.FindObjectsOfType<PhotonView>().Where(v => v.isRuntimeInstantiated).ToList())
+            if (view) UnityEngine.Object.Destroy(view.gameObject);
     }
 
     /// <summary>With automaticallySyncScene, a client follows the level that the master client loaded.</summary>
@@ -303,6 +345,12 @@ public static class PhotonNetwork
             view.instantiationData = data;
             view.isRuntimeInstantiated = true;
         }
+        if (!_room.Source.Offline)
+            _room.Source.Cache.Add(new PhotonServer.CachedEvent
+            {
+                Prefab = prefabName, Position = position, Rotation = rotation, OwnerId = player.ID, Data = data,
+                ViewIds = go.GetComponentsInChildren<PhotonView>(true).Select(v => v.viewID).ToArray()
+            });
         go.SetActive(true);
         go.SendMessage("OnPhotonInstantiate", new PhotonMessageInfo(player, Time.time, go.GetComponent<PhotonView>()));
         return go;
@@ -310,9 +358,15 @@ public static class PhotonNetwork
 
     public static void Destroy(PhotonView view) { if (view != null) Destroy(view.gameObject); }
 
+    /// <summary>Destroys the object here and for all: the server forgets its instantiation and its buffered RPCs.</summary>
     public static void Destroy(GameObject go)
     {
         if (go == null) return;
+        if (inRoom)
+        {
+            var ids = go.GetComponentsInChildren<PhotonView>(true).Select(v => v.viewID).ToList();
+            _room.Source.Cache.RemoveAll(e => e.Prefab != null ? e.ViewIds.Any(ids.Contains) : ids.Contains(e.ViewId));
+        }
         if (PrefabPool != null) PrefabPool.Destroy(go);
         else UnityEngine.Object.Destroy(go);
     }
@@ -329,7 +383,8 @@ public static class PhotonNetwork
         bool here = target != PhotonTargets.Others && target != PhotonTargets.OthersBuffered
                     && (target != PhotonTargets.MasterClient || isMasterClient);
         var sender = player;
-        if (buffered) _room.Source.Buffered.Add(() => { if (view) view.ExecuteRpc(method, parameters, sender); });
+        if (buffered && !_room.Source.Offline)
+            _room.Source.Cache.Add(new PhotonServer.CachedEvent { ViewId = view.viewID, Method = method, Parameters = parameters, Sender = sender });
         if (here) view.ExecuteRpc(method, parameters, sender);
     }
 
@@ -361,6 +416,13 @@ public static class PhotonNetwork
     internal static void Dispatch()
     {
         PhotonServer.Tick(Time.deltaTime);
+        var level = _replay == null ? null : _replay.Properties["curScn"] as string;
+        if (_replay != null && (level == null || SceneManager.GetActiveScene().name == level))
+        {
+            var r = _replay;
+            _replay = null;
+            if (InRoom(r)) Replay(r);
+        }
         var due = _queue.ToList();
         _queue.Clear();
         foreach (var a in due) a();
@@ -375,6 +437,7 @@ public static class PhotonNetwork
         _offlineMode = _busy = insideLobby = automaticallySyncScene = false;
         autoJoinLobby = true;
         _lastRoomName = null;
+        _replay = null;
         _queue.Clear();
         AuthValues = null;
         player = new PhotonPlayer(true, -1, "");

@@ -21,10 +21,26 @@ public static class PhotonServer
         /// <summary>Active and inactive players: an inactive one keeps its slot for PlayerTtl ms.</summary>
         public readonly List<PhotonPlayer> Players = new List<PhotonPlayer>();
         public readonly Dictionary<int, double> InactiveSince = new Dictionary<int, double>();
-        public readonly List<Action> Buffered = new List<Action>();
+        /// <summary>The room's event cache, in order: the objects instantiated and the buffered RPCs, replayed to a client that rejoins.</summary>
+        public readonly List<CachedEvent> Cache = new List<CachedEvent>();
 
         public IEnumerable<PhotonPlayer> Active { get { return Players.Where(p => !p.IsInactive); } }
         public bool Full { get { return MaxPlayers > 0 && Players.Count >= MaxPlayers; } }
+    }
+
+    /// <summary>An Instantiate (Prefab set) or a buffered RPC (Method set) that the server keeps for the room.</summary>
+    public class CachedEvent
+    {
+        public string Prefab;
+        public UnityEngine.Vector3 Position;
+        public UnityEngine.Quaternion Rotation;
+        public int[] ViewIds;
+        public int OwnerId;
+        public object[] Data;
+        public int ViewId;
+        public string Method;
+        public object[] Parameters;
+        public PhotonPlayer Sender;
     }
 
     internal static readonly List<ServerRoom> Rooms = new List<ServerRoom>();

@@ -33,9 +33,15 @@ public class PhotonView : UnityEngine.MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// A scene view is numbered in the order its scene wakes it, from 1, so that a scene loaded again
+    /// gives its views the same ids (the editor numbers them once, in the scene file).
+    /// </summary>
     void Awake()
     {
-        if (_viewID == 0) _viewID = _nextSceneId++;
+        if (_viewID != 0) return;
+        if (!UnityEngine.Object.FindObjectsOfType<PhotonView>().Any(v => v != this && v.isSceneView && v.viewID != 0)) _nextSceneId = 1;
+        _viewID = _nextSceneId++;
     }
 
     public static PhotonView Find(int viewID)
