@@ -38,6 +38,8 @@ namespace AccountServer
         readonly Dictionary<string, Func<NameValueCollection, HttpListenerRequest, string>> _pages;
         public readonly News News = new News();
         public readonly Dictionary<string, Account> Accounts = new Dictionary<string, Account>(StringComparer.OrdinalIgnoreCase);
+        /// <summary>The benchmark's readings by login (NULL when nobody logged in on the device): one frame rate a quality level, "50;50;50;50;50".</summary>
+        public readonly Dictionary<string, string> FpsReadings = new Dictionary<string, string>();
         public int Port { get; private set; }
 
         public Server()
@@ -55,6 +57,8 @@ namespace AccountServer
                 ["/purchaseItem.php"] = (q, r) => PurchaseItem(q),
                 ["/setCoins.php"] = (q, r) => Find(q) is Account a && int.TryParse(q["coinsCount"], out var coins) ? (a.Gold += coins).ToString() : "",
                 ["/purchaseTicket.php"] = (q, r) => Find(q) is Account a ? Set(() => a.Ticket = q["ticketInfo"]) : "failed",
+                ["/setWins.php"] = (q, r) => Find(q) is Account a ? Set(() => { a.Games++; if (q["win"] == "1") a.Wins++; }) : "failed",
+                ["/set_fps.php"] = (q, r) => !string.IsNullOrEmpty(q["fps"]) ? Set(() => FpsReadings[q["login"] ?? "NULL"] = q["fps"]) : "failed",
                 ["/hasSawUpdate.php"] = (q, r) => Find(q) is Account a && !a.SawNews ? Set(() => a.SawNews = true, "Update") : "NoUpdate",
                 ["/thed2s/news/english.php"] = (q, r) => News.English,
                 ["/thed2s/news/russian.php"] = (q, r) => News.Russian,
