@@ -436,7 +436,7 @@ namespace GameStart
             var view = With<PhotonView>(root);
             With<SphereCollider>(Layer(root, ProjectilesLayer), s => { s.radius = 0.5f; s.isTrigger = true; });
             With<FireBall>(root, f => { f.PhotonViewObject = view; f.IsTower = tower; f.SpeedOfMoving = tower ? 20 : 15; });
-            With<PhotonFX>(root, f => f.BoomFX = Effect("BoomFX", "boom", 1f));
+            With<PhotonFX>(root, f => f.BoomFX = tower ? Effect("TowerBoomFX", "tower_boom", 1f) : Effect("BoomFX", "boom", 1f));
             With<MeshRenderer>(Node("Flame", root.transform));
             return root;
         }

@@ -1,0 +1,299 @@
+using System.Linq;
+using AccountServer;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class MatchTests
+    {
+        /// <summary>A new account in a game with bots, on the side of that slot (odd: Sentinel), with that hero picked.</summary>
+        static Player InBotGame(string hero, int slot = 1)
+        {
+            Random.InitState(7);
+            string login;
+            var p = MenuTests.InMenu(out login);
+            p.Do("click OpenGameSettingsWindow", "toggle BotsGame on", "wait 0.1", "click OpenGameSettingsWindow", "click FindGame", "wait 0.5");
+            if (hero != null) p.Do("click SetTeam" + slot, "click PlayGame", "click Hero" + hero, "click PickHeroButton", "wait 0.5");
+            return p;
+        }
+
+        static PlayerCharacteristics Hero { get { return Picker.MainCharacteristics; } }
+
+        static PlayerCharacteristics[] Units(bool sentinel, bool creeps)
+        {
+            return Object.FindObjectsOfType<PlayerCharacteristics>().Where(c => c.IsSentinel == sentinel && c.IsCreep && c.IsBot != creeps).ToArray();
+        }
+
+        static PlayerCharacteristics Nearest(PlayerCharacteristics[] units)
+        {
+            return units.Where(u => !u.GetComponent<Controller>().IsDie)
+                .OrderBy(u => (u.transform.position - Hero.transform.position).sqrMagnitude).First();
+        }
+
+        static string At(Component c) { return c.transform.position.x.ToString("0.0") + " " + c.transform.position.z.ToString("0.0"); }
+
+        static string Chat(string line) { return "type GameChat/InputLine " + line; }
+
+        [Fact]
+        public void PickingASideAndAHeroShowsItsStatsSkillsAndMusic()
+        {
+            var p = InBotGame(null);
+            var pick = p.Do("show PickHero");
+            Assert.Contains("SetTeam2Label: \"Dire\"", pick);
+            Assert.Contains("PlayGame: <button, disabled>", pick);
+            Assert.Contains("Music: playing pick_hero_music", p.Do("show Music"));
+
+            p.Do("click SetTeam2", "click PlayGame", "click HeroLina");
+            Assert.Contains("PickedHero: \"Lina\"", p.Do("show PickedHero"));
+            var screen = p.Do("click PickHeroButton", "wait 0.5", "show");
+            Assert.Contains("playerDefault: at 0.0, 105.0", screen);
+            Assert.Contains("HealthTextMain: \"560 / 560\"", screen);
+            Assert.Contains("IntelligenceValue: \"28\"", screen);
+            Assert.Contains("Avatar: image lina_avatar", screen);
+            Assert.Contains("StartSkill0: <button, disabled> image DragonSlave", screen);
+            Assert.Contains("LevelUpActivatorText: \"Skill points: 1\"", screen);
+            Assert.Contains("Music: playing lane_music", screen);
+            Assert.Contains("lina_spawn", screen);
+            Assert.DoesNotContain("PickTeam", screen);
+            Assert.True(Picker.MainPlayer.transform.Find("Models/lina").gameObject.activeSelf);
+            Assert.False(Hero.IsSentinel);
+        }
+
+        [Fact]
+        public void TheHeroMovesByTapAndStickAndTheCameraByDragAndAvatar()
+        {
+            var p = InBotGame("Void");
+            Assert.Contains("playerDefault: at 0.0, -80.0", p.Do("tap 0 -80", "wait 4", "show playerDefault"));
+            Assert.Contains("playerDefault: at -7.7, -80.0", p.Do("stick 0 1", "wait 1", "stick 0 0", "show playerDefault"));
+
+            var camera = Camera.main.transform;
+            var before = camera.position;
+            p.Do("drag 0 -100 0 -80");
+            Assert.True(camera.position.z < before.z - 10);
+            p.Do("press Avatar", "release Avatar", "wait 0.1");
+            Assert.Equal(Hero.transform.position.z, camera.position.z, 1);
+
+            p.Do("press Avatar", "wait 1", "release Avatar", "tap -7.7 -60", "wait 3");
+            Assert.InRange(camera.position.z, Hero.transform.position.z - 3, Hero.transform.position.z);
+        }
+
+        [Fact]
+        public void AnEnemyIsHitInMeleeByTapAndShotByTheAttackButton()
+        {
+            var p = InBotGame("Pudge");
+            p.Do("tap 0 -15", "wait 19.5");
+            var enemy = Nearest(Units(false, true));
+            var health = enemy.Model.HealthCurrent;
+            var screen = p.Do("tap " + At(enemy), "wait 3", "show");
+            Assert.True(Hero.GetComponent<Controller>().IsAttack);
+            Assert.True(enemy.Model.HealthCurrent < health);
+            Assert.Contains("meat_hit", screen);
+
+            // The last hit on a ranged creep behind the fight: gold and the killer's experience.
+            enemy = Nearest(Units(false, true).Where(c => !c.IsMelee).ToArray());
+            enemy.Model.HealthCurrent = 1;
+            var gold = Hero.Model.Gold;
+            p.Do("tap " + At(enemy), "wait 6");
+            Assert.True(enemy.GetComponent<Controller>().IsDie);
+            Assert.InRange(Hero.Model.Gold - gold, 35, 45);
+            Assert.True(Hero.Model.Exp >= 57 * 1.5);
+
+            p = InBotGame("Lina");
+            p.Do("tap 0 -15", "wait 19.5");
+            screen = p.Do("click AttackNear", "wait 3", "show");
+            Assert.Contains("lina_shot", screen);
+            Assert.Contains("boom", screen);
+            Assert.Contains(Units(false, true), c => c.Model.HealthCurrent < c.Model.HealthMax);
+        }
+
+        [Fact]
+        public void ExperienceLevelsTheHeroUpAndGoldComesOverTime()
+        {
+            var p = InBotGame("Lina");
+            var gold = Hero.Model.StaticGold;
+            p.Do("wait 2");
+            Assert.Equal(3, Hero.Model.StaticGold - gold);
+
+            var screen = p.Do("click ActivateChat", Chat("/setexp 350"), "click GameChat/SendMessageToChat", "wait 0.1", "show");
+            Assert.Contains("Level: \"3\"", screen);
+            Assert.Contains("IntelligenceValue: \"34\"", screen);
+            Assert.Contains("LevelUpActivatorText: \"Skill points: 3\"", screen);
+            Assert.Contains("Filled: fill 0.06", screen);
+            p.Do("click ActivateSkillLayers", "click LevelUpSkill0", "wait 0.1");
+            screen = p.Do("show SkillPicker");
+            Assert.Contains("Skill points: 2", screen);
+            Assert.Contains("StartSkill0: <button> image DragonSlave", screen);
+            Assert.Equal(0, Hero.Model.Skill01Level);
+        }
+
+        [Fact]
+        public void AHeroThatDiesCountsDownAndRespawnsAtTheHealingFountain()
+        {
+            var p = InBotGame("Ursa");
+            p.Do("click ActivateChat", Chat("/setdamage 300"), "click GameChat/SendMessageToChat", "wait 0.1");
+            var health = Hero.Model.HealthCurrent;
+            p.Do("wait 2");
+            Assert.True(Hero.Model.HealthCurrent > health + 0.05 * Hero.Model.HealthMax, "the fountain heals 2.5 % of the health a second");
+
+            p.Do("tap 0 -60", "wait 12", Chat("/setdamage 5000"), "click GameChat/SendMessageToChat", "wait 0.5");
+            var screen = p.Do("show");
+            Assert.Contains("RespawnTime: \"Respawn in 8\"", screen);
+            Assert.Contains("DeathsValue: \"1\"", screen);
+            Assert.Contains("ursa_death", screen);
+            Assert.True(Hero.GetComponent<Controller>().IsDie);
+            Assert.Contains("nothing named playerDefault", p.Do("wait 3", "show playerDefault"));
+            Assert.Contains("Respawn in 3", p.Do("wait 2", "show RespawnTime"));
+            Assert.Contains("playerDefault: at 0.0, -105.0", p.Do("wait 4", "show playerDefault"));
+            Assert.Equal(Hero.Model.HealthMax, Hero.Model.HealthCurrent);
+        }
+
+        [Fact]
+        public void CreepWavesWalkTheirLanesEveryThirtySecondsAndTowersShoot()
+        {
+            // The hero is sent to attack the enemy's middle tower.
+            var p = InBotGame("Zeus");
+            p.Do("tap 0 45", "wait 13");
+            var wave = Units(true, true);
+            Assert.Equal(12, wave.Length);
+            Assert.Equal(new[] { -30f, 0f, 30f }, wave.Select(c => c.transform.position.x).Distinct().OrderBy(x => x));
+            Assert.All(wave, c => Assert.InRange(c.transform.position.z, -60, -20));
+
+            var screen = p.Do("wait 8", "show");
+            Assert.Contains(wave, c => c.Model.HealthCurrent < c.Model.HealthMax);
+            Assert.Contains("tower_boom", screen);
+            Assert.True(Hero.GetComponent<Controller>().IsDie);
+            Assert.InRange(Hero.transform.position.z, 45 - 400 / 18f, 45);
+            p.Do("wait 20");
+            Assert.Equal(12, Units(true, true).Count(c => c.transform.position.z < -60));
+        }
+
+        [Fact]
+        public void BotsFightDieAndComeBackAndAPlayerTakesABotsPlace()
+        {
+            var p = InBotGame(null);
+            p.Do("wait 8");
+            var dire = GameObject.Find("ZeroPointCreeps/BotDire").transform;
+            Assert.Equal(2, dire.childCount);
+            Assert.Single(Units(true, false));
+            p.Do("click SetTeam2", "click PlayGame", "click HeroZeus", "click PickHeroButton", "wait 0.5");
+            Assert.Equal(1, dire.childCount);
+
+            p.Do("wait 14");
+            var bot = Units(true, false).Single();
+            Assert.True(bot.GetComponent<Controller>().IsAttack || bot.Model.HealthCurrent < bot.Model.HealthMax);
+            var view = bot.GetComponentInParent<PhotonView>();
+            view.RPC("SyncDamage", PhotonTargets.All, view.viewID, 100000.0, view.viewID);
+            p.Do("wait 4");
+            Assert.False(bot.gameObject.activeSelf);
+            p.Do("wait 8");
+            Assert.True(bot.gameObject.activeSelf);
+            Assert.InRange(bot.transform.position.z, -100, -90);
+            Assert.Equal(bot.Model.HealthMax, bot.Model.HealthCurrent);
+        }
+
+        [Fact]
+        public void TheFogHidesEnemiesOutOfSightOnTheMapAndTheMinimap()
+        {
+            var p = InBotGame("Lina");
+            var screen = p.Do("wait 10", "show");
+            Assert.Equal(12, screen.Split('\n').Count(l => l.StartsWith("Creep: at")));
+            Assert.Contains("ally_creep_arrow", screen);
+            Assert.DoesNotContain("enemy_creep_arrow", screen);
+            Assert.DoesNotContain(Units(false, true), c => c.transform.Find("FogShower").GetComponent<Renderer>().enabled);
+
+            screen = p.Do("wait 11", "show");
+            Assert.Contains("enemy_creep_arrow", screen);
+            Assert.Contains(Units(false, true), c => c.transform.Find("FogShower").GetComponent<Renderer>().enabled);
+            Assert.True(screen.Split('\n').Count(l => l.StartsWith("Creep: at")) > 12);
+        }
+
+        [Fact]
+        public void TheChatCarriesMessagesAndCommands()
+        {
+            var p = InBotGame(null);
+            p.Do("type PickChat/InputLine hello", "click PickChat/SendMessageToChat");
+            p.Do("click SetTeam1", "click PlayGame", "click HeroZeus", "click PickHeroButton", "wait 0.5");
+            Assert.Contains("<color=lime>player</color>: hello", p.Do("show ChatTextShort"));
+            var chat = p.Do("click ActivateChat", Chat("gg"), "click GameChat/SendMessageToChat", "show GameChat");
+            Assert.Contains("hello\n<color=lime>player</color>: gg", chat);
+            Assert.Contains("InputLine: []", chat);
+
+            p.Do(Chat("/setdamage 100"), "click GameChat/SendMessageToChat", "wait 0.1");
+            Assert.InRange(Hero.Model.HealthCurrent, Hero.Model.HealthMax - 100 * Hero.GetArmorMultiplier(), Hero.Model.HealthMax - 100 * Hero.GetArmorMultiplier() + 5);
+            p.Do(Chat("/setexp 100"), "click GameChat/SendMessageToChat", "wait 0.1");
+            Assert.Equal(150, Hero.Model.Exp);
+            Assert.DoesNotContain("setexp", p.Do("show ChatTextFull"));
+        }
+
+        [Fact]
+        public void ALostConnectionRejoinsTheRoomAndKeepsTheHero()
+        {
+            string login;
+            var p = MenuTests.InMenu(out login);
+            p.Do("click FindGame", "wait 6.2", "peer join bob", "wait 0.5");
+            p.Do("click SetTeam2", "click PlayGame", "click HeroZeus", "click PickHeroButton", "wait 0.5", "tap 0 80", "wait 4");
+            var room = PhotonNetwork.room.Name;
+            var exp = Hero.Model.Exp;
+
+            Assert.Contains("ConsoleText: \"Connecting...\"", p.Do("click ActivateChat", Chat("/disconnect"), "click GameChat/SendMessageToChat", "show ConsoleText"));
+            var screen = p.Do("wait 1", "show");
+            Assert.Equal(room, PhotonNetwork.room.Name);
+            Assert.Contains("playerDefault: at 0.0, 80.0", screen);
+            Assert.Contains("Avatar: image zeus_avatar", screen);
+            Assert.DoesNotContain("ConsoleText", screen);
+            Assert.False(Hero.IsSentinel);
+            Assert.Equal(exp, Hero.Model.Exp);
+            Assert.Contains("playerDefault: at 0.0, 70.0", p.Do("tap 0 70", "wait 3", "show playerDefault"));
+
+            // Back from the menu after a new start: the room's objects come again and the hero is taken up.
+            p = MenuTests.Restarted(p);
+            Assert.Contains("playerDefault: at 0.0, 70.0", p.Do("wait 0.2", "click ReturnToRoom", "wait 0.5", "show playerDefault"));
+            Assert.Equal("mainMap", p.Scene);
+        }
+
+        [Fact]
+        public void ADestroyedBaseEndsTheMatchAndTheResultIsCounted()
+        {
+            string login;
+            var p = MenuTests.InMenu(out login);
+            p.Do("click OpenGameSettingsWindow", "toggle BotsGame on", "wait 0.1", "click OpenGameSettingsWindow", "click FindGame", "wait 0.5");
+            p.Do("click SetTeam1", "click PlayGame", "click HeroUrsa", "click PickHeroButton", "wait 0.5");
+            var baseDire = GameObject.Find("BaseDire").GetComponent<PhotonView>();
+            baseDire.RPC("SyncDamage", PhotonTargets.AllBuffered, baseDire.viewID, 5000.0, baseDire.viewID);
+            Assert.Contains("WinSideText: image sentinel_victory", p.Do("wait 0.5", "show WinSideText"));
+            Account account = Servers.Account.Accounts[login];
+            Assert.Equal(1, account.Games);
+            Assert.Equal(1, account.Wins);
+
+            p.Do("click StartMenu", "wait 0.5");
+            Assert.Equal("menuScene", p.Scene);
+            Assert.Contains("Games: \"1\"", p.Do("wait 0.2", "show Games"));
+        }
+
+        [Fact]
+        public void SoundsAndMusicFollowTheSoundSetting()
+        {
+            string login;
+            var p = MenuTests.InMenu(out login);
+            p.Do("click OpenSettings", "toggle SoundToggle off", "click OpenSettings", "click OpenGameSettingsWindow", "toggle BotsGame on", "wait 0.1",
+                "click OpenGameSettingsWindow", "click FindGame", "wait 0.5", "show");
+            var screen = p.Do("click SetTeam1", "click PlayGame", "click HeroPudge", "click PickHeroButton", "tap 0 -80", "wait 2", "show");
+            Assert.DoesNotContain("Music: playing", screen);
+            Assert.DoesNotContain("sounds:", screen);
+
+            p.Do("click StartMenu", "wait 0.5", "click OpenSettings", "toggle SoundToggle on", "click OpenSettings", "click FindGame", "wait 0.5");
+            screen = p.Do("click SetTeam1", "click PlayGame", "click HeroPudge", "click PickHeroButton", "tap 0 -80", "wait 2", "show");
+            Assert.Contains("Music: playing lane_music", screen);
+            Assert.Contains("lane_music, pudge_spawn, footstep", screen);
+        }
+
+        [Fact]
+        public void TheBenchmarkPostsItsFrameRates()
+        {
+            var p = new Player("benchmark");
+            Assert.Contains("testingName: \"ВЫПОЛНЕНО\"", p.Do("wait 26", "show"));
+            Assert.Equal("50;50;50;50;50", Servers.Account.FpsReadings["NULL"]);
+        }
+    }
+}
