@@ -144,7 +144,7 @@ namespace Tests
             Assert.True(Hero.GetComponent<Controller>().IsDie);
             Assert.Contains("nothing named playerDefault", p.Do("wait 3", "show playerDefault"));
             Assert.Contains("Respawn in 3", p.Do("wait 2", "show RespawnTime"));
-            Assert.Contains("playerDefault: at 0.0, -105.0", p.Do("wait 4", "show playerDefault"));
+            Assert.Contains("playerDefault: at 0.0, -105.0", p.Do("wait 5", "show playerDefault"));
             Assert.Equal(Hero.Model.HealthMax, Hero.Model.HealthCurrent);
         }
 
@@ -294,6 +294,121 @@ namespace Tests
             var p = new Player("benchmark");
             Assert.Contains("testingName: \"ВЫПОЛНЕНО\"", p.Do("wait 26", "show"));
             Assert.Equal("50;50;50;50;50", Servers.Account.FpsReadings["NULL"]);
+        }
+
+        // ---- the rules the jobs rest on ----------------------------------------------------------
+
+        [Fact]
+        public void DamageIsCutByArmourAndOnlyTheKillingHitReportsADeath()
+        {
+            InBotGame("Ursa");
+            Assert.Equal(6, Hero.GetGeneralArmor(), 5);
+            Assert.Equal(1 - 0.3 / 1.3, Hero.GetArmorMultiplier(), 5);
+            var npc = Hero.GeneralNPC;
+            var health = Hero.Model.HealthCurrent;
+            Assert.False(npc.SetDamage(100, false, null));
+            Assert.Equal(health - 100 * (1 - 0.3 / 1.3), Hero.Model.HealthCurrent, 5);
+
+            Hero.Model.StartArmor = -10;
+            Assert.Equal(1 + 0.35 / 1.35, Hero.GetArmorMultiplier(), 5);
+            Assert.True(npc.SetDamage(10000, false, null));
+            Assert.Equal(0, Hero.Model.HealthCurrent);
+            Assert.True(Hero.GetComponent<Controller>().IsDie);
+            Assert.False(npc.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void TheRespawnWaitGrowsWithTheLevel()
+        {
+            var p = InBotGame("Lina");
+            p.Do("wait 12.5", "click ActivateChat", Chat("/setdamage 5000"), "click GameChat/SendMessageToChat", "wait 0.1");
+            Assert.Contains("Respawn in 8", p.Do("show RespawnTime"));
+            foreach (var wait in new[] { "6:25", "12:44", "18:63", "25:96" })
+            {
+                Hero.Model.Level = int.Parse(wait.Split(':')[0]);
+                Assert.Contains("Respawn in " + wait.Split(':')[1] + "\"", p.Do("wait 1", "show RespawnTime"));
+            }
+            Assert.False(Hero.gameObject.activeSelf);
+            Hero.Model.Level = 1;
+            Assert.Contains("playerDefault: at 0.0, -105.0", p.Do("wait 5", "show playerDefault"));
+        }
+
+        [Fact]
+        public void EachLevelNeedsItsOwnAmountOfExperience()
+        {
+            InBotGame("Zeus");
+            Hero.Model.Exp += 200;
+            Assert.Equal(2, Hero.Model.Level);
+            Assert.Equal(0, Hero.Model.Exp);
+            Hero.Model.Exp += 330;
+            Assert.Equal(3, Hero.Model.Level);
+            Assert.Equal(30, Hero.Model.Exp);
+            // 400, 500 and 600 to level 6, then 615 and 630: several levels at once.
+            Hero.Model.Exp += 3000;
+            Assert.Equal(8, Hero.Model.Level);
+            Assert.Equal(285, Hero.Model.Exp);
+            Assert.Equal(1 + 7, SkillPicker.SkillPickerScript.LevelsToUp);
+
+            Hero.Model.Level = 25;
+            Hero.Model.Exp += 5000;
+            Assert.Equal(25, Hero.Model.Level);
+            Assert.Equal(5285, Hero.Model.Exp);
+        }
+
+        [Fact]
+        public void DebuffsSlowAndStunUntilTheyAreRemoved()
+        {
+            var p = InBotGame("Ursa");
+            var view = Picker.MainController.PhotonViewObject;
+            var controller = Picker.MainController;
+            view.RPC("SetDebuff", PhotonTargets.All, "slow", 20.0, 7);
+            p.Do("wait 0.1");
+            Assert.Equal(248, Hero.Model.SpeedOfMove, 5);
+            view.RPC("RemoveDebuff", PhotonTargets.All, "slow", 7);
+            Assert.Equal(310, Hero.Model.SpeedOfMove, 5);
+
+            view.RPC("SetDebuff", PhotonTargets.All, "stun", 1.5, 7);
+            p.Do("wait 0.1", "tap 0 -80", "wait 1");
+            Assert.True(controller.IsStunned && controller.IsStun);
+            Assert.True(controller.StunFX.activeSelf);
+            Assert.Equal(-105, Hero.transform.position.z, 1);
+            p.Do("wait 0.5", "tap 0 -80", "wait 1");
+            Assert.False(controller.IsStunned);
+            Assert.True(Hero.transform.position.z > -100);
+
+            // 10.05: a 10 % slow for each skill cooling down, which also cool 5 s longer, for 5 s.
+            SkillPicker.SkillPickerScript.CoolDownForSkill(0, 8);
+            var attackSpeed = Hero.Model.BaseAttackSpeed;
+            view.RPC("SetDebuff", PhotonTargets.All, "slowAttackCoolDown", 10.05, 7);
+            p.Do("wait 0.1");
+            Assert.Equal(279, Hero.Model.SpeedOfMove, 3);
+            Assert.Equal(attackSpeed * 0.9f, Hero.Model.BaseAttackSpeed, 4);
+            Assert.Equal(13, SkillPicker.SkillPickerScript.GetCoolDowns()[0]);
+            p.Do("wait 5");
+            Assert.Equal(310, Hero.Model.SpeedOfMove, 0);
+            Assert.Empty(controller.ListOfDebuffs);
+        }
+
+        [Fact]
+        public void OnlyADestroyedBaseEndsTheMatch()
+        {
+            string login;
+            var p = MenuTests.InMenu(out login);
+            p.Do("click OpenGameSettingsWindow", "toggle BotsGame on", "wait 0.1", "click OpenGameSettingsWindow", "click FindGame", "wait 0.5");
+            p.Do("click SetTeam1", "click PlayGame", "click HeroPudge", "click PickHeroButton", "wait 0.5");
+            var tower = GameObject.Find("TowerDireMid").GetComponent<Tower>();
+            tower.PhotonViewObject.RPC("SyncDamage", PhotonTargets.All, tower.PhotonViewObject.viewID, 1000.0, 1);
+            Assert.Equal(300, tower.Health, 5);
+            tower.PhotonViewObject.RPC("SyncDamage", PhotonTargets.All, tower.PhotonViewObject.viewID, 1000.0, 1);
+            Assert.True(tower.IsDestroy);
+            Assert.False(tower.Model.activeSelf);
+            Assert.False(Object.FindObjectOfType<Winning>().IsWin);
+
+            var own = GameObject.Find("BaseSent").GetComponent<Tower>();
+            own.PhotonViewObject.RPC("SyncDamage", PhotonTargets.All, own.PhotonViewObject.viewID, 2500.0, 1);
+            Assert.Contains("WinSideText: image dire_victory", p.Do("wait 0.5", "show WinSideText"));
+            Assert.Equal(1, Servers.Account.Accounts[login].Games);
+            Assert.Equal(0, Servers.Account.Accounts[login].Wins);
         }
     }
 }
