@@ -52,7 +52,8 @@ public class PhotonCaster : MonoBehaviour
         if (go && Picker.PickerScript)
         {
             _chatScript = Picker.PickerScript.ChatScript;
-            _chatScript.Photon = PhotonViewObject;
+            if (!_chatScript.Photon || (PhotonViewObject.isMine && !Characteristics.IsCreep))
+                _chatScript.Photon = PhotonViewObject;
         }
     }
 
