@@ -146,7 +146,7 @@ namespace GameStart
     }
 
     /// <summary>
-    /// What the screen shows: texts, buttons, fields, toggles, lists, images and music of every visible object,
+    /// What the screen shows: texts, buttons, fields, toggles, lists, images, sliders and music of every visible object,
     /// where each visible unit stands, and (for the whole scene) the ads shown and the sounds played since the last show.
     /// </summary>
     public static class ScreenText
@@ -213,6 +213,7 @@ namespace GameStart
             var image = go.GetComponent<Image>();
             var dropdown = go.GetComponent<Dropdown>();
             var audio = go.GetComponent<AudioSource>();
+            var slider = go.GetComponent<Slider>();
             if (input != null) parts.Append("[" + input.text + "]");
             else if (toggle != null) parts.Append(toggle.isOn ? "(on)" : "(off)");
             else if (dropdown != null) parts.Append("{" + (dropdown.value < dropdown.options.Count ? dropdown.options[dropdown.value].text : "") + "}");
@@ -221,6 +222,7 @@ namespace GameStart
             if (image != null && image.enabled && image.sprite != null)
                 parts.Append(" image " + (image.sprite.name.Length > 0 ? image.sprite.name : image.sprite.texture.width + "x" + image.sprite.texture.height));
             if (image != null && image.enabled && image.fillAmount < 1f) parts.Append(" fill " + image.fillAmount.ToString("0.00", CultureInfo.InvariantCulture));
+            if (slider != null) parts.Append(" " + slider.value.ToString("0", CultureInfo.InvariantCulture) + "/" + slider.maxValue.ToString("0", CultureInfo.InvariantCulture));
             if (audio != null && audio.enabled && audio.isPlaying) parts.Append(" playing " + (audio.clip != null ? audio.clip.name : "sound"));
             if (IsUnit(go)) parts.Append(" at " + go.transform.position.x.ToString("0.0", CultureInfo.InvariantCulture) + ", " + go.transform.position.z.ToString("0.0", CultureInfo.InvariantCulture));
             return parts.Length == 0 ? null : go.name + ": " + parts.ToString().Trim();

@@ -220,6 +220,7 @@ namespace GameStart
                 c.SelectAlly = Node("SelectAlly", u.Body.transform, false);
                 c.SelectEnemy = Node("SelectEnemy", u.Body.transform, false);
                 c.StunFX = Node("StunFX", u.Body.transform, false);
+                With<StunFX>(c.StunFX);
                 c.SFXSet = new List<GameObject> { Node("HealingSalveFX", u.Body.transform, false), Node("ClarityFX", u.Body.transform, false) };
                 c.GoldDropPrefab = Asset("GoldDrop", go =>
                 {

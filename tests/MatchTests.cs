@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using AccountServer;
 using UnityEngine;
 using Xunit;
@@ -89,6 +90,7 @@ namespace Tests
             Assert.True(Hero.GetComponent<Controller>().IsAttack);
             Assert.True(enemy.Model.HealthCurrent < health);
             Assert.Contains("meat_hit", screen);
+            Assert.Contains(Regex.Matches(screen, @"HBEnemyCreep\(Clone\): (\d+)/550").Cast<Match>(), m => int.Parse(m.Groups[1].Value) < 550);
 
             // The last hit on a ranged creep behind the fight: gold and the killer's experience.
             enemy = Nearest(Units(false, true).Where(c => !c.IsMelee).ToArray());
@@ -398,7 +400,7 @@ namespace Tests
             p.Do("click SetTeam1", "click PlayGame", "click HeroPudge", "click PickHeroButton", "wait 0.5");
             var tower = GameObject.Find("TowerDireMid").GetComponent<Tower>();
             tower.PhotonViewObject.RPC("SyncDamage", PhotonTargets.All, tower.PhotonViewObject.viewID, 1000.0, 1);
-            Assert.Equal(300, tower.Health, 5);
+            Assert.Contains("HealthBar: 300/1300", p.Do("show TowerDireMid"));
             tower.PhotonViewObject.RPC("SyncDamage", PhotonTargets.All, tower.PhotonViewObject.viewID, 1000.0, 1);
             Assert.True(tower.IsDestroy);
             Assert.False(tower.Model.activeSelf);
