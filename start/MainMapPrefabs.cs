@@ -9,7 +9,6 @@ using UnityEngine.AI;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using UnityEngine.U2D;
 
 namespace GameStart
 {
