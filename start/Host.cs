@@ -44,7 +44,7 @@ namespace GameStart
                 {
                     case "click":
                         var button = Find<Button>(name);
-                        if (button == null || !button.interactable) return "no active button " + name + "\n";
+                        if (button == null || !button.enabled || !button.interactable) return "no active button " + name + "\n";
                         button.onClick.Invoke();
                         break;
                     case "type":
@@ -216,7 +216,7 @@ namespace GameStart
             if (input != null) parts.Append("[" + input.text + "]");
             else if (toggle != null) parts.Append(toggle.isOn ? "(on)" : "(off)");
             else if (dropdown != null) parts.Append("{" + (dropdown.value < dropdown.options.Count ? dropdown.options[dropdown.value].text : "") + "}");
-            else if (button != null) parts.Append(button.interactable ? "<button>" : "<button, disabled>");
+            else if (button != null) parts.Append(button.enabled && button.interactable ? "<button>" : "<button, disabled>");
             if (text != null && text.enabled && text.text.Length > 0 && input == null) parts.Append((parts.Length > 0 ? " " : "") + "\"" + text.text + "\"");
             if (image != null && image.enabled && image.sprite != null)
                 parts.Append(" image " + (image.sprite.name.Length > 0 ? image.sprite.name : image.sprite.texture.width + "x" + image.sprite.texture.height));

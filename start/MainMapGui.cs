@@ -44,6 +44,7 @@ namespace GameStart
             var main = result.MainGUI = Node("MainGUI", gui.transform, false);
             var picker = Picker(gui.transform, main);
             Hud(main.transform);
+            ShopAndInventory(main.transform);
             result.Skills = SkillPanel(main.transform, picker);
             var attack = Button("AttackNear", main.transform, null, "attack_near");
             attack.onClick.AddListener(With<AttackButton>(attack.gameObject).AttackNear);
