@@ -9,7 +9,7 @@ namespace Tests
     public class MatchTests
     {
         /// <summary>A new account in a game with bots, on the side of that slot (odd: Sentinel), with that hero picked.</summary>
-        static Player InBotGame(string hero, int slot = 1)
+        internal static Player InBotGame(string hero, int slot = 1)
         {
             Random.InitState(7);
             string login;

@@ -4,15 +4,7 @@ namespace Tests
 {
     public class ShopTests
     {
-        /// <summary>A bot game on the Sentinel side, the hero picked and standing in its fountain.</summary>
-        static Player InBotGame(string hero)
-        {
-            string login;
-            var p = MenuTests.InMenu(out login);
-            p.Do("click OpenGameSettingsWindow", "toggle BotsGame on", "wait 0.1", "click OpenGameSettingsWindow", "click FindGame", "wait 1",
-                "click SetTeam1", "click PlayGame", "click Hero" + hero, "click PickHeroButton", "wait 0.5");
-            return p;
-        }
+        static Player InBotGame(string hero) { return MatchTests.InBotGame(hero); }
 
         static CharacteristicsModel Hero { get { return Picker.MainCharacteristics.Model; } }
 
