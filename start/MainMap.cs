@@ -134,7 +134,8 @@ namespace GameStart
                 t.Selection = selection;
                 t.Model = model;
                 t.HealthBar = bar;
-                bar.maxValue = bar.value = (float)t.Health;
+                bar.maxValue = (float)t.Health;
+                bar.value = (float)t.Health;
             });
         }
     }
