@@ -171,6 +171,7 @@ public class ArcLightning : MonoBehaviour
                     // moment the cast begins.
                     _playerCharacteristics.Model.ManaCurrent -= StartManaCost;
                     _isArcStarted = true;
+                    ArcPoints.Add(_enemyController.gameObject);
                     _playerController.Skill = 1;
                     if (SkillPickerScript)
                         SkillPickerScript.CoolDownForSkill(0, 1.6f);

@@ -202,6 +202,7 @@ namespace GameStart
         /// <summary>The links between one hero's skills: Enrage raises Fury Swipes; Static Field hangs on Zeus's other skills.</summary>
         static void SkillLinks(List<MonoBehaviour> skills)
         {
+            SkillMasks(skills);
             var enrage = skills.OfType<Enrage>().FirstOrDefault();
             if (enrage != null) enrage.FurySwipesScript = skills.OfType<Furyswipes>().First();
             var field = skills.OfType<StaticField>().FirstOrDefault();

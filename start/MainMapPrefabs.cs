@@ -219,7 +219,7 @@ namespace GameStart
                 c.FireBallPoint.localPosition = new Vector3(0, 2, 0);
                 c.SelectAlly = Node("SelectAlly", u.Body.transform, false);
                 c.SelectEnemy = Node("SelectEnemy", u.Body.transform, false);
-                c.StunFX = Node("StunFX", u.Body.transform, false);
+                c.StunFX = With<StunFX>(Node("StunFX", u.Body.transform, false)).gameObject;
                 c.SFXSet = new List<GameObject> { Node("HealingSalveFX", u.Body.transform, false), Node("ClarityFX", u.Body.transform, false) };
                 c.GoldDropPrefab = Asset("GoldDrop", go =>
                 {
@@ -253,6 +253,7 @@ namespace GameStart
                 new AnimatorState(new AnimationClip("Stun", 1f)).When("IsStun", true),
                 new AnimatorState(new AnimationClip("Skill01", 1.2f)).When("Skill", 1),
                 new AnimatorState(new AnimationClip("Skill02", 1.2f)).When("Skill", 2),
+                new AnimatorState(new AnimationClip("Ultimate", 1.2f)).When("Skill", -1),
             };
             for (int i = 1; i <= Math.Max(2, attacks); i++)
                 states.Add(new AnimatorState(new AnimationClip("Attack" + i, 1f, new AnimationEvent("Attack", 0.4f)))
@@ -322,6 +323,7 @@ namespace GameStart
                     d.Collider = Capsule(flame, ProjectilesLayer, 0.1f, 2f, true);
                 });
             }
+            SkillParts(hero, model, u);
             return model;
         }
 

@@ -375,7 +375,7 @@ namespace UnityEngine
             {
                 var cc = (Component)c.ShallowCopy();
                 cc.gameObject = go;
-                if (cc is MonoBehaviour mb) { mb.awoken = mb.started = mb.onEnableCalled = false; }
+                if (cc is MonoBehaviour mb) { mb.awoken = mb.started = mb.onEnableCalled = false; if (c.GetType().Assembly != typeof(Engine).Assembly) Unserialized(mb); }
                 go.components.Add(cc);
                 map[c] = cc;
             }
@@ -386,6 +386,19 @@ namespace UnityEngine
                 cg.transform.SetParent(t, false);
             }
             return go;
+        }
+
+        /// <summary>
+        /// As the engine copies only what it serializes: a game script's copy takes its public and
+        /// SerializeField fields from the original, and its other fields start as a new script's.
+        /// </summary>
+        static void Unserialized(MonoBehaviour copy)
+        {
+            var fresh = Activator.CreateInstance(copy.GetType(), true);
+            for (var type = copy.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+                foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType))
+                        f.SetValue(copy, f.GetValue(fresh));
         }
 
         static void Remap(Component c, Dictionary<Object, Object> map)

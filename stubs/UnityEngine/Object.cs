@@ -116,7 +116,8 @@ namespace UnityEngine
                 {
                     if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsNotSerialized || f.GetValue(c) != null) continue;
                     var element = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.IsGenericType ? f.FieldType.GetGenericArguments()[0] : null;
-                    if (element == null || typeof(Delegate).IsAssignableFrom(element)) continue;
+                    // A list of plain objects (object[]) is not serialized: it stays null.
+                    if (element == null || element == typeof(object) || typeof(Delegate).IsAssignableFrom(element)) continue;
                     if (f.FieldType.IsArray) f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
                     else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(f.FieldType));
                 }
