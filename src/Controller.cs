@@ -902,8 +902,8 @@ public class Controller : MonoBehaviour
                 Characteristics.Model.BaseAttackSpeed = Characteristics.Model.BaseAttackSpeed * 100 / (100 - Convert.ToSingle(debuff.Value.Key));
                 break;
             case "slowAttackCoolDown":
-                Characteristics.Model.SpeedOfMove = Characteristics.Model.SpeedOfMove * 100d / (100 - Convert.ToSingle(debuff.Value.Key));
-                Characteristics.Model.BaseAttackSpeed = Characteristics.Model.BaseAttackSpeed * 100 / (100 - Convert.ToSingle(debuff.Value.Key));
+                Characteristics.Model.SpeedOfMove = Characteristics.Model.SpeedOfMove * 100d / (100 - Convert.ToSingle(Math.Truncate(debuff.Value.Key)));
+                Characteristics.Model.BaseAttackSpeed = Characteristics.Model.BaseAttackSpeed * 100 / (100 - Convert.ToSingle(Math.Truncate(debuff.Value.Key)));
                 break;
             case "stun":
                 IsStun = false;
@@ -976,8 +976,8 @@ public class Controller : MonoBehaviour
                         toIntValue += restToIntValue / 100;
                         _lastTimeSlowedAttack = Time.time;
                         // The stored value becomes the slow actually applied plus the same
-                        // fraction, for example 30.05. RemoveDebuff undoes the slow using this
-                        // stored value.
+                        // fraction, for example 30.05. RemoveDebuff undoes the slow using the
+                        // whole part of this stored value.
                         ListOfDebuffs[debuffPosition] = new KeyValuePair<KeyValuePair<int, string>, KeyValuePair<double, bool>>(tempKey, new KeyValuePair<double, bool>((double)toIntValue, true));
                     }
                     else if (Time.time > _lastTimeSlowedAttack + restToIntValue)

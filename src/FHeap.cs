@@ -52,7 +52,7 @@ public class FHeap : MonoBehaviour
     // Each body counts once while it stays in the trigger; leaving and re-entering counts it
     // again.
     if (isEnemy != null && isEnemy.IsSentinel != _playerCharacteristics.IsSentinel)
-      if (!isEnemy.IsCreep && collider.gameObject.GetComponent<Controller>().IsDie)
+      if ((!isEnemy.IsCreep || isEnemy.IsBot) && collider.gameObject.GetComponent<Controller>().IsDie)
         if (!_objectsToHit.Contains(collider.gameObject))
         {
           _objectsToHit.Add(collider.gameObject);

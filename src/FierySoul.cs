@@ -93,7 +93,7 @@ public class FierySoul : MonoBehaviour
                 _score = 0;
                 // Expiry removes only the bonus this script added, not speed granted by other
                 // sources.
-                _playerCharacteristics.Model.SpeedOfMove -= Convert.ToInt32(_lastSpeedOfMoveNew);
+                _playerCharacteristics.Model.SpeedOfMove -= _lastSpeedOfMoveNew;
                 _playerCharacteristics.UppedSpeedOfAttack -= Convert.ToInt32(_lastSpeedOfAttackNew);
             }
         }

@@ -94,7 +94,7 @@ public class LightStrikeArray : MonoBehaviour
         }
 
         // Requires 100 + 10*level mana, the same amount deducted on cast.
-        return _playerCharacteristics.Model.Skill02Level != -1 && !(_playerCharacteristics.Model.ManaCurrent - StartManaCost + 10 * _playerCharacteristics.Model.Skill02Level < 0);
+        return _playerCharacteristics.Model.Skill02Level != -1 && !(_playerCharacteristics.Model.ManaCurrent - (StartManaCost + 10 * _playerCharacteristics.Model.Skill02Level) < 0);
     }
 
     private void FixedUpdate()
