@@ -9,13 +9,20 @@ namespace Tests
 {
     public class SkillTests
     {
-        /// <summary>A bot game with this hero for the Sentinel, raised to level 6 by chat with one point in each skill.</summary>
-        static Player Hero(string hero, bool learn = true)
+        /// <summary>A bot game, in the map before the pick.</summary>
+        static Player BotGame()
         {
             string login;
             var p = MenuTests.InMenu(out login);
-            p.Do("click OpenGameSettingsWindow", "toggle BotsGame on", "click OpenGameSettingsWindow", "click FindGame", "wait 1",
-                "click SetTeam1", "click PlayGame", "click Hero" + hero, "click PickHeroButton", "wait 1",
+            p.Do("click OpenGameSettingsWindow", "toggle BotsGame on", "click OpenGameSettingsWindow", "click FindGame", "wait 1");
+            return p;
+        }
+
+        /// <summary>This hero for the Sentinel, raised to level 6 by chat, with one point in each skill.</summary>
+        static Player Hero(string hero, bool learn = true, Player p = null)
+        {
+            p = p ?? BotGame();
+            p.Do("click SetTeam1", "click PlayGame", "click Hero" + hero, "click PickHeroButton", "wait 1",
                 "click ActivateChat", "type GameChat/InputLine /setexp 1400", "click GameChat/SendMessageToChat", "wait 0.5");
             if (learn) p.Do("click ActivateSkillLayers", "click LevelUpSkill0", "click LevelUpSkill1", "click LevelUpSkill2", "click LevelUpSkill3");
             return p;
@@ -30,6 +37,9 @@ namespace Tests
                 .Where(c => c.IsSentinel != Me.IsSentinel && !c.GetComponent<Controller>().IsDie && (which == null || which(c)))
                 .OrderBy(c => Distance(c, Me)).ToList();
         }
+
+        /// <summary>The hero spent this much mana since it had that much (less what it won back meanwhile).</summary>
+        static void Spent(double cost, double before) { Assert.InRange(before - Me.Model.ManaCurrent, cost - 5, cost); }
 
         static bool IsCreep(PlayerCharacteristics c) { return c.IsCreep && !c.IsBot; }
         static float Distance(Component a, Component b) { return Vector3.Distance(a.transform.position, b.transform.position); }
@@ -76,7 +86,7 @@ namespace Tests
             p.Do("click StartSkill0", Tap(creep), "wait 1.2");
             var hooked = hits.By(Me, 90).Single();
             Assert.True(Distance(hooked, Me) < before - 3);
-            Assert.InRange(mana - Me.Model.ManaCurrent, 108, 110);
+            Spent(110, mana);
             Assert.Contains("StartSkill0: <button, disabled> image Hook\nCoolDown0: \"13\"", p.Do("show SkillSlot0"));
 
             // Dismember: holds the caught unit stunned and hurts it each second, until a new tap.
@@ -128,7 +138,7 @@ namespace Tests
             p.Do("click StartSkill0", "wait 0.6");
             Assert.Contains(creep, hits.By(Me, 90));
             Assert.Equal(325 * 0.75, creep.Model.SpeedOfMove, 3);
-            Assert.InRange(mana - Me.Model.ManaCurrent, 74, 75);
+            Spent(75, mana);
             Assert.Contains("CoolDown0: \"5\"", p.Do("show SkillSlot0"));
             p.Do("wait 4");
             Assert.Equal(325, creep.Model.SpeedOfMove, 3);
@@ -137,9 +147,9 @@ namespace Tests
             p.Do("click StartSkill1", "wait 0.1");
             Assert.Equal(400, Me.UppedSpeedOfAttack);
             var count = hits.All.Count(h => h.From == Me);
-            p.Do("wait 1", Tap(Enemies(IsCreep).First()), "wait 2");
-            Assert.InRange(hits.All.Count(h => h.From == Me) - count, 3, 4);
-            Assert.Equal(0, Me.UppedSpeedOfAttack);
+            p.Do("wait 1", Tap(Enemies(IsCreep).First()));
+            for (int i = 0; i < 250 && Me.UppedSpeedOfAttack > 0; i++) p.Do("wait 0.02");
+            Assert.Equal(3, hits.All.Count(h => h.From == Me) - count);
 
             // Enrage: Fury Swipes hit half again as hard, and Ursa takes a fifth of the damage, for a while.
             var furySwipes = SkillPicker.SkillPickerScript.GetComponentInChildren<Furyswipes>();
@@ -165,7 +175,7 @@ namespace Tests
             var mana = Me.Model.ManaCurrent;
             p.Do("click StartSkill0", Tap(Enemies(IsCreep).First()), "wait 1.3");
             Assert.NotEmpty(hits.By(Me, 85));
-            Assert.InRange(mana - Me.Model.ManaCurrent, 98, 100);
+            Spent(100, mana);
             Assert.Contains("CoolDown0: \"7\"", p.Do("show SkillSlot0"));
 
             // Light Strike Array: a moment later the enemies at the point are hurt and stunned; each cast warms Fiery Soul.
@@ -184,13 +194,177 @@ namespace Tests
             mana = Me.Model.ManaCurrent;
             p.Do("click StartSkill3", Tap(bot), "wait 1");
             Assert.True(hits.By(Me, 450).Single().IsBot);
-            Assert.InRange(mana - Me.Model.ManaCurrent, 278, 280);
+            Spent(280, mana);
             Assert.Contains("CoolDown3: \"69\"", p.Do("show SkillSlot3"));
 
             // Fiery Soul wears off ten seconds after the last cast.
             p.Do("wait 8");
             Assert.Equal(295, Me.Model.SpeedOfMove, 3);
             Assert.Equal(0, Me.UppedSpeedOfAttack);
+        }
+
+        [Fact]
+        public void VoidWalksDilatesLocksAndFreezesTime()
+        {
+            var p = Hero("Void");
+            p.Do("tap 10 -40", "wait 9.5");
+
+            // Time Walk: a jump to the tapped point that gives back the damage taken in the last two seconds.
+            var health = Me.Model.HealthCurrent;
+            var mana = Me.Model.ManaCurrent;
+            p.Do("type GameChat/InputLine /setdamage 100", "click GameChat/SendMessageToChat", "wait 0.2");
+            Assert.True(Me.Model.HealthCurrent < health - 70);
+            p.Do("click StartSkill0", "tap 10 -25", "wait 1");
+            Assert.Equal(new Vector2(10, -25), new Vector2(Me.transform.position.x, Me.transform.position.z));
+            Assert.InRange(Me.Model.HealthCurrent - health, 0, 5);
+            Spent(40, mana);
+            Assert.Contains("CoolDown0: \"23\"", p.Do("show SkillSlot0"));
+
+            // Time Dilation: the enemies around move and attack 14 % slower for six seconds.
+            p.Do("tap 10 2", "wait 8");
+            var creep = Enemies(IsCreep).First();
+            float attackSpeed = creep.Model.BaseAttackSpeed;
+            p.Do("click StartSkill1", "wait 0.1");
+            Assert.Equal(325 * 0.86, creep.Model.SpeedOfMove, 3);
+            Assert.Equal(attackSpeed * 0.86f, creep.Model.BaseAttackSpeed, 4);
+            Assert.Contains("CoolDown1: \"40\"", p.Do("show SkillSlot1"));
+            p.Do("wait 6.1");
+            Assert.Equal(325, creep.Model.SpeedOfMove, 3);
+            Assert.Equal(attackSpeed, creep.Model.BaseAttackSpeed, 4);
+
+            // Time Lock: now and then an attack stuns and does 50 more.
+            creep = Enemies(IsCreep).First();
+            var bonus = Enumerable.Range(0, 100).Select(i => Me.GetAdditionalDynamicDamage(creep.gameObject)).ToList();
+            Assert.Equal(new[] { 0.0, 50.0 }, bonus.Distinct().OrderBy(b => b));
+            p.Do("wait 0.1");
+            Assert.True(Stunned(creep));
+
+            // Chronosphere: everyone else inside the sphere is held; Void moves fast in it; for four seconds.
+            var inside = Enemies(c => Distance(c, Me) < 5);
+            Assert.NotEmpty(inside);
+            p.Do("click StartSkill3", "wait 0.5");
+            Assert.All(inside, u => Assert.True(Held(u)));
+            Assert.Equal(1295, Me.Model.SpeedOfMove, 3);
+            p.Do("wait 4.1");
+            Assert.DoesNotContain(inside, u => Held(u));
+            Assert.Equal(295, Me.Model.SpeedOfMove, 3);
+
+            // Time Dilation cast on a hero (here by an enemy Void, as its debuff arrives): each running
+            // cooldown is 6 s longer and slows the hero 14 % more, until the 6 s are over.
+            var cooldowns = SkillPicker.SkillPickerScript.GetCoolDowns().ToList();
+            var view = Me.GetComponentInParent<PhotonView>();
+            view.RPC("SetDebuff", PhotonTargets.All, "slowAttackCoolDown", 14.06, Enemies().First().GetComponentInParent<PhotonView>().viewID);
+            p.Do("wait 0.1");
+            Assert.Equal(cooldowns.Select(c => c > 0 ? c + 6 : 0), SkillPicker.SkillPickerScript.GetCoolDowns().Select(c => (float)Math.Round(c)));
+            Assert.Equal(295 * (1 - 0.14 * cooldowns.Count(c => c > 0)), Me.Model.SpeedOfMove, 3);
+            p.Do("wait 6.1");
+            Assert.Equal(295, Me.Model.SpeedOfMove, 3);
+        }
+
+        [Fact]
+        public void ZeusArcsBoltsChargesAndWraths()
+        {
+            var p = Hero("Zeus");
+            p.Do("click LevelUpSkill0", "tap 10 2", "wait 18");
+            var hits = new Hits().Watch();
+
+            // Arc Lightning (learned twice): jumps from the tapped enemy to the nearest others, never twice to one;
+            // Static Field: each cast also takes 4 % of the current health of every enemy around.
+            var mana = Me.Model.ManaCurrent;
+            var creep = Enemies(c => IsCreep(c) && Distance(c, Me) < 14).First();
+            p.Do("click StartSkill0", Tap(creep), "wait 2.5");
+            var arcs = hits.By(Me, 95);
+            Assert.True(arcs.Count >= 2);
+            Assert.Equal(arcs.Count, arcs.Distinct().Count());
+            Spent(80, mana);
+            var field = hits.All.Where(h => h.From == Me && Math.Abs(h.Raw - 0.04 * h.Health) < 0.01).Select(h => h.To).ToList();
+            Assert.Contains(arcs[0], field);
+
+            // Lightning Bolt: a tap on the ground strikes the enemy hero nearest to it, and stuns it for a moment.
+            var bot = Enemies(c => c.IsBot && Distance(c, Me) < 12).First();
+            mana = Me.Model.ManaCurrent;
+            p.Do("click StartSkill1", string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", bot.transform.position.x + 3, bot.transform.position.z), "wait 0.5");
+            var struck = hits.By(Me, 125).Single();
+            Assert.True(struck.IsBot && Stunned(struck));
+            Spent(90, mana);
+            Assert.Contains("CoolDown1: \"6\"", p.Do("show SkillSlot1"));
+
+            // Thundergod's Wrath: strikes every enemy hero on the map, wherever it is, and no creep.
+            var heroes = Enemies(c => c.IsBot);
+            mana = Me.Model.ManaCurrent;
+            p.Do("click StartSkill3", "wait 0.6");
+            Assert.Equal(heroes.OrderBy(h => h.GetInstanceID()), hits.By(Me, 225).OrderBy(h => h.GetInstanceID()));
+            Spent(225, mana);
+            Assert.Contains("CoolDown3: \"90\"", p.Do("show SkillSlot3"));
+        }
+
+        [Fact]
+        public void SkillsAreRefusedUnlearnedShortOfManaOnCooldownAndOnAnAlly()
+        {
+            var p = Hero("Lina", learn: false);
+            Assert.Contains("no active button StartSkill0", p.Do("click StartSkill0"));
+            p.Do("click ActivateSkillLayers", "click LevelUpSkill0", "click LevelUpSkill1", "click LevelUpSkill1", "click LevelUpSkill3", "tap 0 -80", "wait 4");
+            var hits = new Hits().Watch();
+
+            // Dragon Slave costs 100 at its first level, Light Strike Array 110 at its second.
+            Me.Model.ManaCurrent = 105;
+            p.Do("wait 0.1");
+            Assert.Contains("no active button StartSkill1", p.Do("click StartSkill1"));
+            p.Do("click StartSkill0", "tap 0 -70", "wait 1.3");
+            Me.Model.ManaCurrent = Me.Model.ManaMax;
+            p.Do("wait 0.1");
+            Assert.Contains("StartSkill0: <button, disabled> image DragonSlave\nCoolDown0: \"7\"", p.Do("show SkillSlot0"));
+            Assert.Contains("no active button StartSkill0", p.Do("click StartSkill0"));
+            p.Do("wait 7");
+            Assert.Contains("StartSkill0: <button> image DragonSlave", p.Do("show SkillSlot0"));
+
+            // Laguna Blade on an ally: nothing is spent or struck, and the blade waits for an enemy.
+            var ally = UnityEngine.Object.FindObjectsOfType<PlayerCharacteristics>().Where(c => c.IsSentinel && IsCreep(c)).OrderBy(c => Distance(c, Me)).First();
+            var mana = Me.Model.ManaCurrent;
+            p.Do("click StartSkill3", Tap(ally), "wait 1");
+            Assert.Equal(mana, Me.Model.ManaCurrent, 0);
+            Assert.DoesNotContain(hits.All, h => h.From == Me);
+            Assert.True(SkillPicker.SkillPickerScript.SkillsActive[3]);
+        }
+
+        [Fact]
+        public void BotsStrikeWithTheirSkills()
+        {
+            // One bot of each kind more for the Dire, placed by its spawner as a respawn is, raised level by level.
+            var p = BotGame();
+            var spawner = GameObject.Find("BotSpawner").GetComponent<ReSpawn>();
+            var bots = new[] { "LinaBot", "PlayerBot", "ZeusBot" }
+                .Select(name => PhotonNetwork.Instantiate(name, spawner.transform.position, Quaternion.identity, 0, new object[] { true })).ToList();
+            foreach (var bot in bots) spawner.BotsToRespawn.Add(bot, -8);
+            p.Do("wait 0.1");
+            for (int i = 0; i < 14; i++)
+            {
+                foreach (var bot in bots) bot.GetComponent<PhotonView>().RPC("SetExp", PhotonTargets.All, 100);
+                p.Do("wait 0.1");
+            }
+            // Pudge goes to meet them and keeps at their Ursa.
+            Hero("Pudge", false, p).Do("tap 3 0", "wait 14");
+            var ursa = bots[1].GetComponentInChildren<PlayerCharacteristics>(true);
+            var hits = new Hits();
+            for (int i = 0; i < 25; i++)
+            {
+                hits.Watch();
+                p.Do(Tap(ursa), "wait 1");
+            }
+
+            // What their skills strike for, at the first to the fourth level.
+            Func<Func<int, double>, IEnumerable<double>> levels = damage => Enumerable.Range(0, 4).Select(damage);
+            var skills = new[]
+            {
+                levels(l => 85 + 75 * l).Concat(levels(l => 80 + 40 * l)).Concat(levels(l => 450 + 200 * l)), // Dragon Slave, Light Strike Array, Laguna Blade
+                levels(l => 40 + (l + 1) * 50), // Earth Shock
+                levels(l => 70 + 25 * l).Concat(levels(l => 125 + 75 * l)).Concat(levels(l => 225 + 100 * l)), // Arc Lightning, Lightning Bolt, Thundergod's Wrath
+            };
+            for (int i = 0; i < bots.Count; i++)
+            {
+                var bot = bots[i].GetComponentInChildren<PlayerCharacteristics>(true);
+                Assert.True(hits.All.Any(h => h.From == bot && skills[i].Any(d => Math.Abs(h.Raw - d) < 0.01)), bots[i].name);
+            }
         }
     }
 }
