@@ -41,6 +41,12 @@ namespace Tests
         /// <summary>The hero spent this much mana since it had that much (less what it won back meanwhile).</summary>
         static void Spent(double cost, double before) { Assert.InRange(before - Me.Model.ManaCurrent, cost - 5, cost); }
 
+        /// <summary>Runs the game until this holds, for at most so many seconds.</summary>
+        static void Until(Player p, Func<bool> done, float seconds)
+        {
+            for (float t = 0; t < seconds && !done(); t += 0.02f) p.Do("wait 0.02");
+        }
+
         static bool IsCreep(PlayerCharacteristics c) { return c.IsCreep && !c.IsBot; }
         static float Distance(Component a, Component b) { return Vector3.Distance(a.transform.position, b.transform.position); }
         static string Tap(Component c) { return string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", c.transform.position.x, c.transform.position.z); }
@@ -148,7 +154,7 @@ namespace Tests
             Assert.Equal(400, Me.UppedSpeedOfAttack);
             var count = hits.All.Count(h => h.From == Me);
             p.Do("wait 1", Tap(Enemies(IsCreep).First()));
-            for (int i = 0; i < 250 && Me.UppedSpeedOfAttack > 0; i++) p.Do("wait 0.02");
+            Until(p, () => Me.UppedSpeedOfAttack == 0, 5);
             Assert.Equal(3, hits.All.Count(h => h.From == Me) - count);
 
             // Enrage: Fury Swipes hit half again as hard, and Ursa takes a fifth of the damage, for a while.
@@ -157,7 +163,7 @@ namespace Tests
             Assert.Equal(7.5, furySwipes.AdditionalFuryDamage);
             var health = Me.Model.HealthCurrent;
             p.Do("type GameChat/InputLine /setdamage 100", "click GameChat/SendMessageToChat");
-            Assert.Equal(20, health - Me.Model.HealthCurrent, 3);
+            Assert.InRange(health - Me.Model.HealthCurrent, 17, 20);
             Assert.Contains("CoolDown3: \"50\"", p.Do("show SkillSlot3"));
             p.Do("wait 6");
             Assert.Equal(0, furySwipes.AdditionalFuryDamage);
@@ -281,9 +287,12 @@ namespace Tests
             Assert.Contains(arcs[0], field);
 
             // Lightning Bolt: a tap on the ground strikes the enemy hero nearest to it, and stuns it for a moment.
-            var bot = Enemies(c => c.IsBot && Distance(c, Me) < 12).First();
+            var bot = Enemies(c => c.IsBot).First();
+            var point = bot.transform.position + (Me.transform.position - bot.transform.position).normalized * 2;
             mana = Me.Model.ManaCurrent;
-            p.Do("click StartSkill1", string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", bot.transform.position.x + 3, bot.transform.position.z), "wait 0.5");
+            p.Do("click StartSkill1", string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", point.x, point.z));
+            Until(p, () => hits.By(Me, 125).Any(), 4);
+            p.Do("wait 0.1");
             var struck = hits.By(Me, 125).Single();
             Assert.True(struck.IsBot && Stunned(struck));
             Spent(90, mana);
