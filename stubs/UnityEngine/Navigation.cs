@@ -5,7 +5,8 @@ namespace UnityEngine.AI
     /// <summary>
     /// Walks straight toward its destination at speed, once a frame after FixedUpdate, keeping its own
     /// height (the ground is flat at the agent); velocity is zero when it stands. Switching it off
-    /// drops the path.
+    /// drops the path; switched on again, it stands back on the mesh, at the height where it last walked
+    /// (a unit lifted or dropped while its agent was off, by a jump or a pull, lands).
     /// </summary>
     public class NavMeshAgent : Behaviour
     {
@@ -13,7 +14,8 @@ namespace UnityEngine.AI
         public bool updatePosition = true;
         public bool updateRotation = true;
         Vector3 _destination, _velocity;
-        bool _hasPath;
+        bool _hasPath, _wasOff;
+        float? _meshHeight;
 
         static NavMeshAgent() { Simulation.Hook(); }
 
@@ -44,7 +46,11 @@ namespace UnityEngine.AI
         void Step(float dt)
         {
             if (destroyed) return;
-            if (!enabled) { _hasPath = false; _velocity = Vector3.zero; return; }
+            if (!enabled) { _hasPath = false; _velocity = Vector3.zero; _wasOff = true; return; }
+            var p = transform.position;
+            if (_wasOff && _meshHeight.HasValue && p.y != _meshHeight.Value) transform.position = new Vector3(p.x, _meshHeight.Value, p.z);
+            _wasOff = false;
+            _meshHeight = transform.position.y;
             if (!_hasPath || !updatePosition) { _velocity = Vector3.zero; return; }
             var toGo = Flat(_destination - transform.position);
             var distance = toGo.magnitude;
