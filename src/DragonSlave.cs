@@ -198,10 +198,9 @@ public class DragonSlave : MonoBehaviour
 
 		if (_isDragonStarted)
 		{
-			// At 45% of the animation the effect is shown and passed this script. The check stays
-			// true on every later tick until the skill stops, so the assignment and its coroutine
-			// run again each time.
-			if (Time.time >= _startAnimationTime + TimeForEndingAnimation * 0.45 && _dragonEffect != null)
+			// At 45% of the animation the effect is shown and passed this script, once: it stays on
+			// until its flight ends.
+			if (Time.time >= _startAnimationTime + TimeForEndingAnimation * 0.45 && _dragonEffect != null && !_dragonEffect.activeSelf)
 			{
 				_dragonEffect.SetActive(true);
 				_photonViewObject.RPC("ChangeWearing", PhotonTargets.AllBuffered, "SpecialForSkill", true);

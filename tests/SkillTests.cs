@@ -177,10 +177,13 @@ namespace Tests
             p.Do("tap 10 2", "wait 18");
             var hits = new Hits().Watch();
 
-            // Dragon Slave: a wave of fire toward the tap that hurts every enemy on its way.
+            // Dragon Slave: a wave of fire toward the tap that hurts every enemy on its way, and no other.
             var mana = Me.Model.ManaCurrent;
-            p.Do("click StartSkill0", Tap(Enemies(IsCreep).First()), "wait 1.3");
+            var target = Enemies(IsCreep).First();
+            var way = new Ray(Me.transform.position, target.transform.position - Me.transform.position);
+            p.Do("click StartSkill0", Tap(target), "wait 1.3");
             Assert.NotEmpty(hits.By(Me, 85));
+            Assert.All(hits.By(Me, 85), u => Assert.InRange(Vector3.Cross(way.direction, u.transform.position - way.origin).magnitude, 0, 4));
             Spent(100, mana);
             Assert.Contains("CoolDown0: \"7\"", p.Do("show SkillSlot0"));
 
