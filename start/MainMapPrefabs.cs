@@ -253,6 +253,7 @@ namespace GameStart
                 new AnimatorState(new AnimationClip("Stun", 1f)).When("IsStun", true),
                 new AnimatorState(new AnimationClip("Skill01", 1.2f)).When("Skill", 1),
                 new AnimatorState(new AnimationClip("Skill02", 1.2f)).When("Skill", 2),
+                new AnimatorState(new AnimationClip("Ultimate", 1.2f)).When("Skill", -1),
             };
             for (int i = 1; i <= Math.Max(2, attacks); i++)
                 states.Add(new AnimatorState(new AnimationClip("Attack" + i, 1f, new AnimationEvent("Attack", 0.4f)))
@@ -329,6 +330,7 @@ namespace GameStart
                     d.Collider = Capsule(flame, ProjectilesLayer, 0.1f, 2f, true);
                 });
             }
+            SkillParts(hero, model, u);
             return model;
         }
 

@@ -165,7 +165,7 @@ namespace Tests
             Assert.Contains(wave, c => c.Model.HealthCurrent < c.Model.HealthMax);
             Assert.Contains("tower_boom", screen);
             Assert.True(Hero.GetComponent<Controller>().IsDie);
-            Assert.InRange(Hero.transform.position.z, 45 - 400 / 18f, 45);
+            Assert.InRange(Hero.transform.position.z, 45 - 400 / 18f - 2.5f, 45); // within range of the tower's edge (radius 2.5)
             p.Do("wait 20");
             Assert.Equal(12, Units(true, true).Count(c => c.transform.position.z < -60));
         }
