@@ -257,10 +257,8 @@ namespace Tests
         [Fact]
         public void ADestroyedBaseEndsTheMatchAndTheResultIsCounted()
         {
-            string login;
-            var p = MenuTests.InMenu(out login);
-            p.Do("click OpenGameSettingsWindow", "toggle BotsGame on", "wait 0.1", "click OpenGameSettingsWindow", "click FindGame", "wait 0.5");
-            p.Do("click SetTeam1", "click PlayGame", "click HeroUrsa", "click PickHeroButton", "wait 0.5");
+            var p = InBotGame("Ursa");
+            var login = PlayerPrefs.GetString("LOGIN");
             var baseDire = GameObject.Find("BaseDire").GetComponent<PhotonView>();
             baseDire.RPC("SyncDamage", PhotonTargets.AllBuffered, baseDire.viewID, 5000.0, baseDire.viewID);
             Assert.Contains("WinSideText: image sentinel_victory", p.Do("wait 0.5", "show WinSideText"));
@@ -394,10 +392,8 @@ namespace Tests
         [Fact]
         public void OnlyADestroyedBaseEndsTheMatch()
         {
-            string login;
-            var p = MenuTests.InMenu(out login);
-            p.Do("click OpenGameSettingsWindow", "toggle BotsGame on", "wait 0.1", "click OpenGameSettingsWindow", "click FindGame", "wait 0.5");
-            p.Do("click SetTeam1", "click PlayGame", "click HeroPudge", "click PickHeroButton", "wait 0.5");
+            var p = InBotGame("Pudge");
+            var login = PlayerPrefs.GetString("LOGIN");
             var tower = GameObject.Find("TowerDireMid").GetComponent<Tower>();
             tower.PhotonViewObject.RPC("SyncDamage", PhotonTargets.All, tower.PhotonViewObject.viewID, 1000.0, 1);
             Assert.Contains("HealthBar: 300/1300", p.Do("show TowerDireMid"));
