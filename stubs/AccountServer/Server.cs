@@ -92,7 +92,9 @@ namespace AccountServer
                 HttpListenerContext context;
                 try { context = _listener.GetContext(); }
                 catch (Exception) { return; }
-                Answer(context);
+                // A client that hung up before its answer (a test's game ended) leaves a closed socket: drop it.
+                try { Answer(context); }
+                catch (Exception e) when (e is ObjectDisposedException || e is HttpListenerException || e is System.IO.IOException) { }
             }
         }
 
