@@ -29,7 +29,10 @@ public class ConnectionCore : MonoBehaviour
         if (SuccessLogin)
         {
             SuccessLogin = false;
-            SceneManager.LoadScene("mainMap");
+            PhotonNetwork.offlineMode = true;
+            PlayerPrefs.SetInt("Offline", 1);
+            PhotonNetwork.JoinRandomRoom();
+            PhotonNetwork.LoadLevel("mainMap");
         }
     }
 

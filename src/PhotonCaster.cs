@@ -129,8 +129,6 @@ public class PhotonCaster : MonoBehaviour
     [PunRPC]
     void SetCreepActive(int photonId, PhotonMessageInfo info)
     {
-        if (PhotonViewObject.isMine) return;
-
         PhotonViewObject.transform.GetChild(0).gameObject.SetActive(true);
     }
 

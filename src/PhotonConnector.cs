@@ -188,8 +188,10 @@ public class PhotonConnector : MonoBehaviour
 
                     Picker.pickedHero = PhotonHelper.GetCustomPropertyOrDefault<string>(PhotonNetwork.player, "Hero", string.Empty, -1);
                     SkillPicker.SkillPickerScript.Pick(Picker.pickedHero);
+                    GameObject.Find("Music").GetComponent<IngameMusic>().PlaySound("LiningMusic");
 
                     _rejoin = false;
+                    WaitingForReConnecting = false;
                 }
             }
             else

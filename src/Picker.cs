@@ -39,6 +39,12 @@ public class Picker : MonoBehaviour {
     {
         MainCamera = Camera.main;
         Application.targetFrameRate = 60;
+        // A player who comes back to a running battle keeps its side.
+        if (PhotonConnector.Connector.WaitingForReConnecting)
+        {
+            PhotonConnector.Connector.OnJoinedRoom();
+            return;
+        }
         TeamIndex = -1;
         PhotonHelper.UpdateCustomProperty(PhotonNetwork.player, "TeamID", TeamIndex, -1);
         

@@ -133,6 +133,8 @@ namespace Tests
             Assert.Contains("no active button", p.Do("click Select"));
             p.Do("click LoadSetter", "click Select", "wait 0.1");
             Assert.Equal("mainMap", p.Scene);
+            p.Do("click SetTeam1", "click PlayGame", "click HeroPudge", "click PickHeroButton", "wait 1");
+            Assert.Contains("playerDefault: at 0.0, -105.0", p.Do("show playerDefault"));
 
             var q = new Player();
             q.Do("click Quit");

@@ -96,15 +96,18 @@ namespace Tests
         public void ARunningBattleCanBeRejoinedWhileTheServerKeepsTheSlot()
         {
             var p = InMenu();
-            p.Do("click FindGame", "wait 6.2", "peer join bob", "wait 0.1");
+            p.Do("click FindGame", "wait 6.2", "peer join bob", "wait 0.1",
+                "click SetTeam1", "click PlayGame", "click HeroPudge", "click PickHeroButton", "wait 12", "click StartMenu", "wait 0.1");
             var key = "Room_" + PlayerPrefs.GetString("LOGIN");
-            PlayerPrefs.SetString(key, PhotonNetwork.room.Name); // what the match's PhotonConnector keeps
 
-            p = MenuTests.Restarted(p);
             Assert.Contains("ReturnToRoom: <button>", p.Do("wait 0.2", "show BattleIsOn"));
-            p.Do("click ReturnToRoom", "wait 0.2");
+            var screen = p.Do("click ReturnToRoom", "wait 0.5", "show");
             Assert.Equal(PlayerPrefs.GetString(key), PhotonNetwork.room.Name);
             Assert.Equal("mainMap", p.Scene);
+            Assert.Contains("HB(Clone): 762/762", screen);
+            Assert.True(Picker.MainCharacteristics.IsSentinel);
+            Assert.Contains("Creep: at", screen);
+            Assert.Contains("Music: playing lane_music", screen);
 
             // A private room keeps no slot (its PlayerTtl is 0): the rejoin fails and the saved name goes.
             p = InMenu("PrivateGame");
