@@ -112,13 +112,18 @@ namespace Tests
             // A private room keeps no slot (its PlayerTtl is 0): the rejoin fails and the saved name goes.
             p = InMenu("PrivateGame");
             p.Do("click FindGame", "wait 0.1", "click OpenCreateRoom", "type CreateRoomNameInputField club", "click CreateAndJoinPrivateRoom", "wait 0.2",
-                "peer join bob", "peer join carol");
+                "peer join bob", "peer join carol", "click SetTeam1", "click PlayGame", "click HeroPudge", "click PickHeroButton", "wait 0.5");
             key = "Room_" + PlayerPrefs.GetString("LOGIN");
             PlayerPrefs.SetString(key, PhotonNetwork.room.Name);
             p = MenuTests.Restarted(p);
             p.Do("wait 0.2", "click ReturnToRoom", "wait 0.2");
             Assert.False(PhotonNetwork.inRoom);
             Assert.Equal("NULL", PlayerPrefs.GetString(key));
+
+            // Joined again as a new player: the hero of the player who left went with it.
+            var again = p.Do("click FindGame", "wait 0.2", "toggle club on", "wait 0.1", "click JoinRoomByName", "wait 0.5", "show");
+            Assert.Equal("PRIV_ROOM_club", PhotonNetwork.room.Name);
+            Assert.DoesNotContain("playerDefault", again);
         }
     }
 }

@@ -102,8 +102,18 @@ public static class PhotonServer
             room.Players.Add(slot);
             room.InactiveSince[slot.ID] = Clock;
         }
+        else Forget(room, player.ID);
         SwitchMaster(room);
         if (!room.Active.Any()) room.Removed = true;
+    }
+
+    /// <summary>A player gone for good: the room forgets its instantiations and buffered RPCs, and the others destroy its objects.</summary>
+    static void Forget(ServerRoom room, int id)
+    {
+        room.Cache.RemoveAll(e => e.Prefab != null ? e.OwnerId == id : e.Sender.ID == id);
+        if (PhotonNetwork.InRoom(room) && id != PhotonNetwork.player.ID)
+            foreach (var view in UnityEngine.Object.FindObjectsOfType<PhotonView>().Where(v => v.ownerId == id).ToList())
+                UnityEngine.Object.Destroy(view.gameObject);
     }
 
     static void SwitchMaster(ServerRoom room)
