@@ -147,7 +147,7 @@ namespace GameStart
 
     /// <summary>
     /// What the screen shows: texts, buttons, fields, toggles, lists, images, sliders and music of every visible object,
-    /// where each visible unit stands, and (for the whole scene) the ads shown and the sounds played since the last show.
+    /// where each visible unit stands, and (for the whole scene) where the main camera is, the ads shown and the sounds played since the last show.
     /// </summary>
     public static class ScreenText
     {
@@ -172,6 +172,7 @@ namespace GameStart
             foreach (var root in roots) Print(root.transform, 0, sb);
             if (name == null)
             {
+                if (Camera.main != null) sb.Append(Camera.main.name + ":" + At(Camera.main.transform.position) + "\n");
                 foreach (var ad in GoogleMobileAds.ShownAds.List) sb.Append("ad shown: " + ad + "\n");
                 GoogleMobileAds.ShownAds.List.Clear();
             }
@@ -203,6 +204,8 @@ namespace GameStart
             return renderers.Length == 0 || renderers.Any(r => r.enabled);
         }
 
+        static string At(Vector3 p) { return " at " + p.x.ToString("0.0", CultureInfo.InvariantCulture) + ", " + p.z.ToString("0.0", CultureInfo.InvariantCulture); }
+
         static string Describe(GameObject go)
         {
             var parts = new StringBuilder();
@@ -224,7 +227,7 @@ namespace GameStart
             if (image != null && image.enabled && image.fillAmount < 1f) parts.Append(" fill " + image.fillAmount.ToString("0.00", CultureInfo.InvariantCulture));
             if (slider != null) parts.Append(" " + slider.value.ToString("0", CultureInfo.InvariantCulture) + "/" + slider.maxValue.ToString("0", CultureInfo.InvariantCulture));
             if (audio != null && audio.enabled && audio.isPlaying) parts.Append(" playing " + (audio.clip != null ? audio.clip.name : "sound"));
-            if (IsUnit(go)) parts.Append(" at " + go.transform.position.x.ToString("0.0", CultureInfo.InvariantCulture) + ", " + go.transform.position.z.ToString("0.0", CultureInfo.InvariantCulture));
+            if (IsUnit(go)) parts.Append(At(go.transform.position));
             return parts.Length == 0 ? null : go.name + ": " + parts.ToString().Trim();
         }
     }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using AccountServer;
@@ -72,6 +73,7 @@ namespace Tests
             var before = camera.position;
             p.Do("drag 0 -100 0 -80");
             Assert.True(camera.position.z < before.z - 10);
+            Assert.Contains(string.Format(CultureInfo.InvariantCulture, "Main Camera: at {0:0.0}, {1:0.0}", camera.position.x, camera.position.z), p.Do("show"));
             p.Do("press Avatar", "release Avatar", "wait 0.1");
             Assert.Equal(Hero.transform.position.z, camera.position.z, 1);
 
