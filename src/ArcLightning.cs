@@ -151,10 +151,15 @@ public class ArcLightning : MonoBehaviour
                         _enemyController = _enemyCharacteristics ? _enemyCharacteristics.GetComponent<Controller>() : null;
                         _nextEnemyController = _enemyController;
                     }
-                    // Allies and objects without characteristics are ignored; the skill stays
-                    // armed waiting for another click.
+                    // Allies and objects without characteristics are dropped as targets; the skill
+                    // stays armed waiting for another click.
                     if (_enemyCharacteristics == null || (_enemyCharacteristics.IsSentinel == _playerCharacteristics.IsSentinel))
+                    {
+                        _catchedEnemy = null;
+                        _enemyCharacteristics = null;
+                        _enemyController = null;
                         return;
+                    }
                     // Range is compared squared: 14 units means distance squared 196.
                     const int arcRange = 14;
                     double dist2 = Calc.GetSqrDistLinear(_playerController.transform.position, _enemyCharacteristics.transform.position);

@@ -81,8 +81,13 @@ public class Dismember : MonoBehaviour
           _lastMoveHash = _mainCameraMove.ClickedStamp;
           if (_enemyCharacteristics == null)
             _enemyCharacteristics = _catchedEnemy.gameObject.GetComponentInParent<PlayerCharacteristics>();
-          // Allies and non-character hits leave the skill armed; it waits for another tap.
-          if (_enemyCharacteristics == null || _enemyCharacteristics.IsSentinel == _playerCharacteristics.IsSentinel) return;
+          // Allies and non-character hits are dropped as targets and leave the skill armed; it waits for another tap.
+          if (_enemyCharacteristics == null || _enemyCharacteristics.IsSentinel == _playerCharacteristics.IsSentinel)
+          {
+            _catchedEnemy = null;
+            _enemyCharacteristics = null;
+            return;
+          }
           // With the default UltRange of 450 this gives 7.5 units, compared as a squared distance
           // of 56.25.
           var maxTransferDist = UltRange / 60.0;

@@ -167,9 +167,11 @@ public class LagunaBlade : MonoBehaviour
                 _enemyCharacteristics = _catchedEnemy.gameObject.GetComponentInParent<PlayerCharacteristics>();
             }
 
-            // Allies and unresolved targets are ignored; the ult stays armed.
+            // Allies and unresolved targets are dropped as targets; the ult stays armed.
             if (_enemyCharacteristics == null || _enemyCharacteristics.IsSentinel == _playerCharacteristics.IsSentinel)
             {
+                _catchedEnemy = null;
+                _enemyCharacteristics = null;
                 return;
             }
 

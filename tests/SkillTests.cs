@@ -48,6 +48,8 @@ namespace Tests
         }
 
         static bool IsCreep(PlayerCharacteristics c) { return c.IsCreep && !c.IsBot; }
+        /// <summary>The creep of the hero's own side nearest to it.</summary>
+        static PlayerCharacteristics Ally() { return UnityEngine.Object.FindObjectsOfType<PlayerCharacteristics>().Where(c => c.IsSentinel == Me.IsSentinel && IsCreep(c)).OrderBy(c => Distance(c, Me)).First(); }
         static float Distance(Component a, Component b) { return Vector3.Distance(a.transform.position, b.transform.position); }
         static string Tap(Component c) { return string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", c.transform.position.x, c.transform.position.z); }
         /// <summary>Held still (by a skill, its own or another's).</summary>
@@ -95,8 +97,8 @@ namespace Tests
             Spent(110, mana);
             Assert.Contains("StartSkill0: <button, disabled> image Hook\nCoolDown0: \"13\"", p.Do("show SkillSlot0"));
 
-            // Dismember: holds the caught unit stunned and hurts it each second, until a new tap.
-            p.Do("click StartSkill3", Tap(hooked), "wait 1.1");
+            // Dismember: a tap on an ally is refused; the next, on the caught unit, holds it stunned and hurts it each second, until a new tap.
+            p.Do("click StartSkill3", Tap(Ally()), "wait 0.02", Tap(hooked), "wait 1.1");
             Assert.True(Held(hooked) && Held(Me));
             Assert.Equal(new[] { hooked, hooked }, hits.By(Me, 60));
             p.Do("tap 10 2", "wait 0.1");
@@ -277,11 +279,11 @@ namespace Tests
             p.Do("click LevelUpSkill0", "tap 10 2", "wait 18");
             var hits = new Hits().Watch();
 
-            // Arc Lightning (learned twice): jumps from the tapped enemy to the nearest others, never twice to one;
+            // Arc Lightning (learned twice): a tap on an ally is refused; from the enemy tapped next it jumps to the nearest others, never twice to one;
             // Static Field: each cast also takes 4 % of the current health of every enemy around.
             var mana = Me.Model.ManaCurrent;
             var creep = Enemies(c => IsCreep(c) && Distance(c, Me) < 14).First();
-            p.Do("click StartSkill0", Tap(creep), "wait 2.5");
+            p.Do("click StartSkill0", Tap(Ally()), "wait 0.02", Tap(creep), "wait 2.5");
             var arcs = hits.By(Me, 95);
             Assert.True(arcs.Count >= 2);
             Assert.Equal(arcs.Count, arcs.Distinct().Count());
@@ -330,13 +332,16 @@ namespace Tests
             p.Do("wait 7");
             Assert.Contains("StartSkill0: <button> image DragonSlave", p.Do("show SkillSlot0"));
 
-            // Laguna Blade on an ally: nothing is spent or struck, and the blade waits for an enemy.
-            var ally = UnityEngine.Object.FindObjectsOfType<PlayerCharacteristics>().Where(c => c.IsSentinel && IsCreep(c)).OrderBy(c => Distance(c, Me)).First();
+            // Laguna Blade on an ally: nothing is spent or struck, and the blade waits for an enemy: the next tap on one strikes it.
             var mana = Me.Model.ManaCurrent;
-            p.Do("click StartSkill3", Tap(ally), "wait 1");
+            p.Do("click StartSkill3", Tap(Ally()), "wait 1");
             Assert.Equal(mana, Me.Model.ManaCurrent, 0);
             Assert.DoesNotContain(hits.All, h => h.From == Me);
             Assert.True(SkillPicker.SkillPickerScript.SkillsActive[3]);
+            hits.Watch();
+            p.Do(Tap(Enemies().First()));
+            Until(p, () => hits.By(Me, 450).Any(), 15);
+            Assert.NotEmpty(hits.By(Me, 450));
         }
 
         [Fact]
