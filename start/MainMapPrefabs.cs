@@ -312,12 +312,6 @@ namespace GameStart
                 m.MaterialsForSkillActive = new List<Renderer>();
             });
             var elements = model.GetComponent<MainElements>();
-            if (hero == "pudge")
-            {
-                // Flesh Heap listens on the first special element; Rot's aura is the second.
-                With<TriggerCallback>(elements.SpecialElementForSkill);
-                With<RotCatcher>(elements.SpecialElementForSkill2, r => { r.PhotonViewObject = u.View; r.MainPlayer = u.Body; });
-            }
             if (hero == "lina")
             {
                 // Dragon Slave's flame, which the skill sends forward from the hero.

@@ -104,13 +104,15 @@ namespace Tests
             p.Do("tap 10 2", "wait 0.1");
             Assert.False(Held(hooked) || Held(Me));
 
-            // Rot: hurts and slows the enemies around and the caster; off again, the slow goes.
+            // Rot: hurts and slows the enemies around and the caster, and throws nothing; off again, the slow goes.
             var health = Me.Model.HealthCurrent;
+            var errors = Engine.Errors.Count;
             p.Do("click StartSkill1", "wait 0.1");
             Assert.Equal(325 * 0.83, hooked.Model.SpeedOfMove, 3);
             p.Do("wait 0.4");
             Assert.Contains(hooked, hits.By(Me, 6));
             Assert.True(Me.Model.HealthCurrent < health);
+            Assert.Empty(Engine.Errors.Skip(errors));
             p.Do("click StartSkill1", "wait 0.1");
             Assert.Equal(325, hooked.Model.SpeedOfMove, 3);
 
