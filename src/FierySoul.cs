@@ -140,9 +140,11 @@ public class FierySoul : MonoBehaviour
             if (_score == 0)
             {
                 // Record the base values only on the first stack, so that later stacks do not
-                // count earlier bonuses as part of the base.
+                // count earlier bonuses as part of the base; no bonus is applied yet.
                 _lastSpeedOfAttack = _playerCharacteristics.UppedSpeedOfAttack;
                 _lastSpeedOfMove = _playerCharacteristics.Model.SpeedOfMove;
+                _lastSpeedOfAttackNew = 0;
+                _lastSpeedOfMoveNew = 0;
             }
 
             _score++;
@@ -158,14 +160,15 @@ public class FierySoul : MonoBehaviour
 
         // Example at level 1 with 2 stacks: attack speed +(2*40 + 1*15*2) = +110, and move speed
         // +base*(2*5 + 1*2)/100 = +12% of base.
-        _playerCharacteristics.UppedSpeedOfAttack += _score * 40 +
-                                                     _playerCharacteristics.Model.Skill03Level * 15 * _score;
-        _playerCharacteristics.Model.SpeedOfMove += _lastSpeedOfMove * (_score * 5 + _playerCharacteristics.Model.Skill03Level * _score) / 100;
+        float speedOfAttackNew = _score * 40 + _playerCharacteristics.Model.Skill03Level * 15 * _score;
+        double speedOfMoveNew = _lastSpeedOfMove * (_score * 5 + _playerCharacteristics.Model.Skill03Level * _score) / 100;
 
-        // The adds accumulate on top of the previous bonus, so the difference from the base is the
-        // whole applied bonus.
-        _lastSpeedOfAttackNew = _playerCharacteristics.UppedSpeedOfAttack - _lastSpeedOfAttack;
-        _lastSpeedOfMoveNew = _playerCharacteristics.Model.SpeedOfMove - _lastSpeedOfMove;
+        // The bonus for the current stacks replaces the one applied before: only the difference is
+        // added, so the stacks do not compound and other changes to the speeds are kept.
+        _playerCharacteristics.UppedSpeedOfAttack += speedOfAttackNew - _lastSpeedOfAttackNew;
+        _playerCharacteristics.Model.SpeedOfMove += speedOfMoveNew - _lastSpeedOfMoveNew;
+        _lastSpeedOfAttackNew = speedOfAttackNew;
+        _lastSpeedOfMoveNew = speedOfMoveNew;
     }
 
     private void StopSkill()

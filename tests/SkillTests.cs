@@ -210,8 +210,13 @@ namespace Tests
             Spent(280, mana);
             Assert.Contains("CoolDown3: \"69\"", p.Do("show SkillSlot3"));
 
+            // A second cast within ten seconds: Fiery Soul's bonus for two stacks, not added onto the one for one.
+            p.Do("wait 3.5", "click StartSkill1", Tap(Enemies(IsCreep).First()), "wait 0.1");
+            Assert.Equal(295 * 1.10, Me.Model.SpeedOfMove, 3);
+            Assert.Equal(80, Me.UppedSpeedOfAttack);
+
             // Fiery Soul wears off ten seconds after the last cast.
-            p.Do("wait 8");
+            p.Do("wait 10");
             Assert.Equal(295, Me.Model.SpeedOfMove, 3);
             Assert.Equal(0, Me.UppedSpeedOfAttack);
         }
