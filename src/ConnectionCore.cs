@@ -6,17 +6,17 @@ using UnityEngine.SceneManagement;
 /// </summary>
 public class ConnectionCore : MonoBehaviour
 {
-    public string LoginURL = "http://sydario.example/login.php",
-        RegisterURL = "http://sydario.example/register.php",
-        CheckIMEI = "http://sydario.example/check_imei.php",
-        SetUpdate = "http://sydario.example/updatePass.php",
-        UpdateVer = "http://sydario.example/updateVer.php",
-        UpdateCounter = "http://sydario.example/setTodaysCounter.php",
-        PurchaseItem = "http://sydario.example/purchaseItem.php",
-        GetPlayerInfo = "http://sydario.example/getPlayerInfo.php",
-        SetNickname = "http://sydario.example/setNickname.php",
-        SetWins = "http://sydario.example/setWins.php",
-        SetCoins = "http://sydario.example/setCoins.php";
+    public string LoginURL = "https://sydario.example/login.php",
+        RegisterURL = "https://sydario.example/register.php",
+        CheckIMEI = "https://sydario.example/check_imei.php",
+        SetUpdate = "https://sydario.example/updatePass.php",
+        UpdateVer = "https://sydario.example/updateVer.php",
+        UpdateCounter = "https://sydario.example/setTodaysCounter.php",
+        PurchaseItem = "https://sydario.example/purchaseItem.php",
+        GetPlayerInfo = "https://sydario.example/getPlayerInfo.php",
+        SetNickname = "https://sydario.example/setNickname.php",
+        SetWins = "https://sydario.example/setWins.php",
+        SetCoins = "https://sydario.example/setCoins.php";
 
 
     public bool SuccessLogin;

@@ -83,7 +83,7 @@ public class Login : MonoBehaviour
         }
 
         string login_URL = Connection.LoginURL + "?hash=" + Core.CreateMD5Hash(LoginField + ":" + PasswordField) +
-                           "&login=" + LoginField;
+                           "&login=" + System.Uri.EscapeDataString(LoginField);
         WWW loginReader = new WWW(login_URL);
         yield return loginReader;
 
@@ -100,7 +100,7 @@ public class Login : MonoBehaviour
                 if (Core.VersionCode > accCode)
                 {
                     var newCode = accCode + Core.VersionCode;
-                    var updateVer_URL = Connection.UpdateVer + "?login=" + LoginField + "&ver=Ax" + newCode;
+                    var updateVer_URL = Connection.UpdateVer + "?login=" + System.Uri.EscapeDataString(LoginField) + "&ver=Ax" + newCode;
                     loginReader = new WWW(updateVer_URL);
                     yield return loginReader;
                 }

@@ -112,7 +112,7 @@ public class Mover : MonoBehaviour
     public IEnumerator HandleLogin()
     {
         // GET request whose login comes from prefs, with "NULL" as the default.
-        string login_URL = "http://fps-stats.example/set_fps.php?login=" + PlayerPrefs.GetString("LOGIN", "NULL") + "&fps=" + FPSs;
+        string login_URL = "http://fps-stats.example/set_fps.php?login=" + System.Uri.EscapeDataString(PlayerPrefs.GetString("LOGIN", "NULL")) + "&fps=" + FPSs;
         WWW loginReader = new WWW(login_URL);
         yield return loginReader;
 

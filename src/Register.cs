@@ -79,7 +79,7 @@ public class Register : MonoBehaviour
     {
         loginModel.ConnectionMessageText.text = LocalizationManager.Instance.GetLocalizedValue("connecting_msg");
         string testingIMEI_URL = connection.CheckIMEI +
-                                    "?imei=" + Core.GetIMEI() + "&login=" + loginModel.LoginField;
+                                    "?imei=" + Core.GetIMEI() + "&login=" + System.Uri.EscapeDataString(loginModel.LoginField);
         WWW loginReader = new WWW(testingIMEI_URL);
         yield return loginReader;
 
@@ -97,7 +97,7 @@ public class Register : MonoBehaviour
                     }
                 var login_URL = connection.RegisterURL + "?hash=" + Core.CreateMD5Hash(loginModel.LoginField + ":" + loginModel.PasswordField) +
                                 "&ver=Ax" + Core.VersionCode.ToString() +
-                                    "&login=" + loginModel.LoginField +
+                                    "&login=" + System.Uri.EscapeDataString(loginModel.LoginField) +
                                     "&imei=" + Core.GetIMEI() + "&ip=" + IP;
                 loginReader = new WWW(login_URL);
                 yield return loginReader;
@@ -154,7 +154,7 @@ public class Register : MonoBehaviour
     public System.Collections.IEnumerator HandleRegRecovery()
     {
         loginModel.ConnectionMessageText.text = LocalizationManager.Instance.GetLocalizedValue("connecting_msg");
-        string testingIMEI_URL = connection.SetUpdate+ "?imei=" + Core.GetIMEI() + "&login=" + loginModel.LoginField + "&hash=" + Core.CreateMD5Hash(loginModel.LoginField + ":" + loginModel.PasswordField);
+        string testingIMEI_URL = connection.SetUpdate+ "?imei=" + Core.GetIMEI() + "&login=" + System.Uri.EscapeDataString(loginModel.LoginField) + "&hash=" + Core.CreateMD5Hash(loginModel.LoginField + ":" + loginModel.PasswordField);
         WWW loginReader = new WWW(testingIMEI_URL);
         yield return loginReader;
 

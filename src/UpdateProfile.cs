@@ -48,7 +48,7 @@ public class UpdateProfile : MonoBehaviour
     public IEnumerator GetProfile()
     {
         string getWins_URL = ConnectionCoreScript.GetPlayerInfo +
-                "?login=" + PlayerPrefs.GetString("LOGIN","NULL");
+                "?login=" + Uri.EscapeDataString(PlayerPrefs.GetString("LOGIN","NULL"));
 
         WWW profileReader = new WWW(getWins_URL);
 
@@ -105,7 +105,7 @@ public class UpdateProfile : MonoBehaviour
     public IEnumerator SetCoinsCountSync(int coinsCount)
     {
         string setCoins_URL = ConnectionCoreScript.SetCoins +
-                            "?login=" + PlayerPrefs.GetString("LOGIN", "NULL") + "&coinsCount=" + coinsCount + "&purchaseTime=" + DateTime.Now;
+                            "?login=" + Uri.EscapeDataString(PlayerPrefs.GetString("LOGIN", "NULL")) + "&coinsCount=" + coinsCount + "&purchaseTime=" + DateTime.Now;
 
         WWW coinsReader = new WWW(setCoins_URL);
 
@@ -124,7 +124,7 @@ public class UpdateProfile : MonoBehaviour
     public IEnumerator SetTicketInfo(int ticketId)
     {
         string setTicket_URL = "http://store.example/purchaseTicket.php" +
-                            "?login=" + PlayerPrefs.GetString("LOGIN", "NULL") + "&ticketInfo=" + ticketId + "&purchaseTime=" + DateTime.Now;
+                            "?login=" + Uri.EscapeDataString(PlayerPrefs.GetString("LOGIN", "NULL")) + "&ticketInfo=" + ticketId + "&purchaseTime=" + DateTime.Now;
 
         WWW ticketReader = new WWW(setTicket_URL);
 
@@ -134,7 +134,7 @@ public class UpdateProfile : MonoBehaviour
     public IEnumerator SetNicknameSync(string nickname)
     {
         string setNickname_URL = ConnectionCoreScript.SetNickname +
-                            "?login=" + PlayerPrefs.GetString("LOGIN", "NULL") + "&nickname=" + nickname;
+                            "?login=" + Uri.EscapeDataString(PlayerPrefs.GetString("LOGIN", "NULL")) + "&nickname=" + Uri.EscapeDataString(nickname);
 
         WWW nicknameReader = new WWW(setNickname_URL);
 
@@ -176,7 +176,7 @@ public class UpdateProfile : MonoBehaviour
     private IEnumerator PurchaseAnItem(string itemIndex, string price)
     {
         string purchaseItem_URL = ConnectionCoreScript.PurchaseItem +
-                                "?login=" + PlayerPrefs.GetString("LOGIN", "NULL") + "&itemID=" + itemIndex + "&price=" + price;
+                                "?login=" + Uri.EscapeDataString(PlayerPrefs.GetString("LOGIN", "NULL")) + "&itemID=" + itemIndex + "&price=" + price;
 
         WWW purchaseReader = new WWW(purchaseItem_URL);
 

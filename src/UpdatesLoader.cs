@@ -52,7 +52,7 @@ public class UpdatesLoader : MonoBehaviour {
 
     IEnumerator GetMainUpdateAction()
     {
-        string mainUpdAction_URL = "http://sydario.example/thed2s/news/lastUpdateActionInfo.php?login=" + PlayerPrefs.GetString("LOGIN", "NULL");
+        string mainUpdAction_URL = "http://sydario.example/thed2s/news/lastUpdateActionInfo.php?login=" + System.Uri.EscapeDataString(PlayerPrefs.GetString("LOGIN", "NULL"));
         WWW mainUpdActionDescr = new WWW(mainUpdAction_URL);
         yield return mainUpdActionDescr;
         if(mainUpdActionDescr.error == null)
@@ -74,7 +74,7 @@ public class UpdatesLoader : MonoBehaviour {
 
     IEnumerator GetMainUpdate()
     {
-        string hasSawUpd_URL = "http://sydario.example/hasSawUpdate.php?login=" + PlayerPrefs.GetString("LOGIN", "NULL");
+        string hasSawUpd_URL = "http://sydario.example/hasSawUpdate.php?login=" + System.Uri.EscapeDataString(PlayerPrefs.GetString("LOGIN", "NULL"));
         WWW hasSawUpdDescr = new WWW(hasSawUpd_URL);
         yield return hasSawUpdDescr;
         if(hasSawUpdDescr.error == null)

@@ -23,7 +23,7 @@ public class Winning: MonoBehaviour {
   }
   public IEnumerator SetWins (bool isWin) {
     string setWins_URL = ConnectionCoreScript.SetWins +
-      "?login=" + PlayerPrefs.GetString ("LOGIN", "NULL") +
+      "?login=" + System.Uri.EscapeDataString (PlayerPrefs.GetString ("LOGIN", "NULL")) +
       "&win=" + (isWin ? "1" : "0");
     WWW winsReader = new WWW (setWins_URL);
     yield return winsReader;
