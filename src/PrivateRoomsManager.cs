@@ -42,6 +42,7 @@ public class PrivateRoomsManager: MonoBehaviour {
         JoinRoomButton.interactable = true;
     }
     if (_isCreatingPrivateMatch && PhotonNetwork.inRoom) {
+      _isCreatingPrivateMatch = false;
       PhotonNetwork.player.WipeProps ();
       var pars = new ExitGames.Client.Photon.Hashtable ();
       if (CreateRoomPassInputField.text != string.Empty) {
@@ -99,7 +100,8 @@ public class PrivateRoomsManager: MonoBehaviour {
   public void CreateAndJoinPrivateRoom () {
     if (PhotonNetwork.JoinOrCreateRoom ("PRIV_ROOM_" + CreateRoomNameInputField.text, new RoomOptions () {
         MaxPlayers = _maxRoomPlayers,
-          PlayerTtl = _playerReconnectTime
+          PlayerTtl = _playerReconnectTime,
+          CustomRoomPropertiesForLobby = new [] { "PWD" }
       }, null)) {
       _isCreatingPrivateMatch = true;
       Debug.Log ("The D2S: Creating match..");

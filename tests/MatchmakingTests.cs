@@ -58,6 +58,13 @@ namespace Tests
             Assert.Equal("PRIV_ROOM_friends", PhotonNetwork.room.Name);
             Assert.Equal("pw", PhotonNetwork.room.CustomProperties["PWD"]);
             Assert.Equal("mainMap", p.Scene);
+
+            // Found in the lobby by another player, it asks for its password.
+            p.Do("peer join bob", "click SetTeam1", "click PlayGame", "click HeroPudge", "click PickHeroButton", "wait 0.5",
+                "click StartMenu", "wait 0.5", "click FindGame", "wait 0.2", "toggle friends on", "wait 0.1", "click JoinRoomByName", "wait 0.2");
+            Assert.False(PhotonNetwork.inRoom);
+            p.Do("type JoinRoomInputField pw", "click JoinRoomByPassword", "wait 0.2");
+            Assert.Equal("PRIV_ROOM_friends", PhotonNetwork.room.Name);
         }
 
         [Fact]

@@ -18,6 +18,8 @@ public static class PhotonServer
         public int MasterId;
         public int NextActor = 1;
         public readonly Hashtable Properties = new Hashtable();
+        /// <summary>The properties that the lobby's room list shows.</summary>
+        public string[] LobbyProperties = new string[0];
         /// <summary>Active and inactive players: an inactive one keeps its slot for PlayerTtl ms.</summary>
         public readonly List<PhotonPlayer> Players = new List<PhotonPlayer>();
         public readonly Dictionary<int, double> InactiveSince = new Dictionary<int, double>();
@@ -64,6 +66,7 @@ public static class PhotonServer
             PlayerTtl = options.PlayerTtl,
             IsOpen = options.IsOpen,
             IsVisible = options.IsVisible,
+            LobbyProperties = options.CustomRoomPropertiesForLobby ?? new string[0],
             Offline = offline
         };
         Merge(room.Properties, options.CustomRoomProperties);
@@ -158,7 +161,7 @@ public static class PhotonServer
     public static string PeerRoom(string name, string password)
     {
         if (Find(name) != null) return "room " + name + " exists already";
-        var room = Create(name, new RoomOptions { MaxPlayers = 4, PlayerTtl = 300000 }, false);
+        var room = Create(name, new RoomOptions { MaxPlayers = 4, PlayerTtl = 300000, CustomRoomPropertiesForLobby = new[] { "PWD" } }, false);
         if (!string.IsNullOrEmpty(password)) room.Properties["PWD"] = password;
         Add(room, Peer("host"));
         return "host opened room " + name;

@@ -74,6 +74,7 @@ public class RoomOptions
     public bool IsVisible = true;
     public bool IsOpen = true;
     public ExitGames.Client.Photon.Hashtable CustomRoomProperties;
+    public string[] CustomRoomPropertiesForLobby;
 }
 
 /// <summary>A room as the lobby lists it. Two infos of the same room are equal.</summary>
@@ -87,7 +88,16 @@ public class RoomInfo
     public byte MaxPlayers { get { return Source.MaxPlayers; } set { Source.MaxPlayers = value; } }
     public bool IsOpen { get { return Source.IsOpen; } set { Source.IsOpen = value; } }
     public bool IsVisible { get { return Source.IsVisible; } set { Source.IsVisible = value; } }
-    public ExitGames.Client.Photon.Hashtable CustomProperties { get { return Source.Properties; } }
+    /// <summary>Only the properties that the room lists in the lobby.</summary>
+    public virtual ExitGames.Client.Photon.Hashtable CustomProperties
+    {
+        get
+        {
+            var listed = new ExitGames.Client.Photon.Hashtable();
+            foreach (var key in Source.LobbyProperties) if (Source.Properties.ContainsKey(key)) listed[key] = Source.Properties[key];
+            return listed;
+        }
+    }
     public bool removedFromList { get { return Source.Removed; } }
 
     public override bool Equals(object other) { return other is RoomInfo r && r.Name == Name; }
@@ -100,6 +110,7 @@ public class Room : RoomInfo
 {
     internal Room(PhotonServer.ServerRoom source) : base(source) { }
     public int PlayerTtl { get { return Source.PlayerTtl; } }
+    public override ExitGames.Client.Photon.Hashtable CustomProperties { get { return Source.Properties; } }
 
     public void SetCustomProperties(ExitGames.Client.Photon.Hashtable properties)
     {
