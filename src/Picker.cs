@@ -47,7 +47,7 @@ public class Picker : MonoBehaviour {
         }
         TeamIndex = -1;
         PhotonHelper.UpdateCustomProperty(PhotonNetwork.player, "TeamID", TeamIndex, -1);
-        
+        PhotonHelper.UpdateCustomProperty(PhotonNetwork.player, "Rate", UpdateProfile.Rate, -1);
 	}
     private void OnEnable()
 	{
@@ -79,7 +79,7 @@ public class Picker : MonoBehaviour {
             if (!photonPlayer.CustomProperties.ContainsKey("TeamID") ||
                 (int)photonPlayer.CustomProperties["TeamID"] == -1)
             {
-                string rate = UpdateProfile.Rate.ToString();
+                string rate = photonPlayer.CustomProperties.ContainsKey("Rate") ? ((int)photonPlayer.CustomProperties["Rate"]).ToString() : "0";
                 NotChoosedNicknames[i].text = photonPlayer.NickName + " (" + rate + ")";
             }
             else

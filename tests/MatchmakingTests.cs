@@ -16,7 +16,10 @@ namespace Tests
         [Fact]
         public void QuickGameCreatesARoomAfterFiveSecondsAndStartsAtTwoPlayers()
         {
-            var p = InMenu();
+            string login;
+            var p = MenuTests.InMenu(out login);
+            Servers.Account.Accounts[login].Rate = 7;
+            p = MenuTests.Restarted(p);
             Assert.Contains("FindGame: <button>", p.Do("show FindGame"));
             Assert.Contains("TimerText: \"0:2\"", p.Do("click FindGame", "wait 2.1", "show FindingGame"));
             Assert.False(PhotonNetwork.inRoom);
@@ -26,6 +29,10 @@ namespace Tests
             p.Do("peer join bob", "wait 0.1");
             Assert.Equal("mainMap", p.Scene);
             Assert.False(PhotonNetwork.room.IsOpen);
+            // Each player waiting for a side is listed with its own rating.
+            var pick = p.Do("show");
+            Assert.Contains("\"player (7)\"", pick);
+            Assert.Contains("\"bob (0)\"", pick);
         }
 
         [Fact]
