@@ -93,12 +93,12 @@ public class GlobalTime : MonoBehaviour
                 IsGameStarted = true;
             }
 
-            if (secs > CurrentTimeSecs) 
+            if (secs + mins * 60 + hrs * 3600 > GetTimeInSecs())
+            {
                 CurrentTimeSecs = secs;
-            if (mins > CurrentTimeMins)
                 CurrentTimeMins = mins;
-            if (hrs > CurrentTimeHours)
                 CurrentTimeHours = hrs;
+            }
             _lastSyncTime = Time.time;
         }
     }

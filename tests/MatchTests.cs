@@ -257,6 +257,16 @@ namespace Tests
         }
 
         [Fact]
+        public void TheClockTakesTheTimeSentByTheMasterWhenItIsLater()
+        {
+            InBotGame(null).Do("wait 6");
+            GlobalTime.CurrentTimeMins = 1;
+            GlobalTime.CurrentTimeSecs = 50;
+            GlobalTime.SyncTime(10, 2, 0);
+            Assert.Equal(130, GlobalTime.GetTimeInSecs());
+        }
+
+        [Fact]
         public void ADestroyedBaseEndsTheMatchAndTheResultIsCounted()
         {
             var p = InBotGame("Ursa");
