@@ -47,6 +47,14 @@ public class Ads : MonoBehaviour
         }
     }
 
+    private void OnDestroy()
+    {
+        if (bannerView != null)
+        {
+            bannerView.Destroy();
+        }
+    }
+
     private void RequestBanner()
     {
         // Create a 320x50 banner at the bottom of the screen.

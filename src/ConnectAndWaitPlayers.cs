@@ -178,6 +178,7 @@ public class ConnectAndWaitPlayers : MonoBehaviour
         }
 
         LoadingScreen.SetActive(false);
+        _isUsualConnecting = false;
     }
 
     public virtual void OnJoinedLobby()
@@ -272,9 +273,9 @@ public class ConnectAndWaitPlayers : MonoBehaviour
             }
 
         bool foundAnyRoom = false;
-        // Tries every open public room each frame after 1 s. Rooms named with "PRIV_ROOM_" are
-        // private and skipped.
-        if (PhotonNetwork.insideLobby && _timerSecs >= 1 && !_creatingRoom)
+        // After 1 s joins the first open public room, and waits for the answer before it tries
+        // again. Rooms named with "PRIV_ROOM_" are private and skipped.
+        if (PhotonNetwork.insideLobby && _timerSecs >= 1 && !_creatingRoom && !_isUsualConnecting)
         {
             RoomInfo[] rooms = PhotonNetwork.GetRoomList();
             foreach (RoomInfo room in rooms)
@@ -290,13 +291,14 @@ public class ConnectAndWaitPlayers : MonoBehaviour
                     LoadingScreen.SetActive(true);
                     PhotonNetwork.JoinRoom(room.Name);
                     foundAnyRoom = true;
+                    break;
                 }
             }
         }
 
         // This runs at most once per search, because _creatingRoom blocks it until StopFindingGame
         // resets it.
-        if (PhotonNetwork.insideLobby && _timerSecs >= 5 && !_creatingRoom && !foundAnyRoom) //If 5 sec room is not find - lets create it
+        if (PhotonNetwork.insideLobby && _timerSecs >= 5 && !_creatingRoom && !foundAnyRoom && !_isUsualConnecting) //If 5 sec room is not find - lets create it
         {
             var roomOptions = new RoomOptions
             {

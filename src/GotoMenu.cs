@@ -26,7 +26,7 @@ public class GotoMenu : MonoBehaviour
 
         Picker.MainCamera.gameObject.SetActive(false);
 
-        if (MenuCamera)
+        if (LoadScreen)
         {
             LoadScreen.SetActive(true);
         }

@@ -219,7 +219,7 @@ public class PhotonConnector : MonoBehaviour
 
         if (_rejoin && Time.time >= _lastTimeSecs + 1.0f)
         {
-            if (_secForRejoin.Equals(0))
+            if (_secForRejoin <= 0)
             {
                 if (!_isConnectedToMaster && PhotonNetwork.connectionState == ConnectionState.Disconnected && !PhotonNetwork.connected)
                 {

@@ -183,6 +183,7 @@ public class SettingsOpen: MonoBehaviour {
     }
   }
   public void OpenGameSettingsWindow () {
+    _isStoreOpened = false;
     _isSettingsOpened = false;
     _isPurchaseCoinsOpened = false;
     _isPrivateRoomOpened = false;
@@ -212,6 +213,7 @@ public class SettingsOpen: MonoBehaviour {
     }
   }
   public void PrivateLobbyOpen () {
+    _isStoreOpened = false;
     _isSettingsOpened = false;
     _isPurchaseCoinsOpened = false;
     _isGameModeSettingsOpened = false;

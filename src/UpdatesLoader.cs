@@ -27,6 +27,7 @@ public class UpdatesLoader : MonoBehaviour {
         string mainPageUpd_URL = "http://sydario.example/thed2s/news/mainPageUpd.png";
         WWW mainUpdReader = new WWW(mainPageUpd_URL);
         yield return mainUpdReader;
+        mainUpdReader.Dispose();
         Texture2D tex = new Texture2D(4, 4, TextureFormat.DXT1, false);
 		using (WWW www = new  WWW(mainPageUpd_URL))
 		{

@@ -43,6 +43,7 @@ namespace GoogleMobileAds.Api
         readonly AdPosition _position;
         public BannerView(string adUnitId, AdSize adSize, AdPosition position) { _adUnitId = adUnitId; _position = position; }
         public void LoadAd(AdRequest request) { ShownAds.List.Add("banner " + _adUnitId + " at the " + _position.ToString().ToLower()); }
+        public void Destroy() { }
     }
 
     public class InterstitialAd
