@@ -237,9 +237,14 @@ public class ReSpawn : MonoBehaviour
 			FillPool(2, isBot, isCreepRange);
 		}
 
-		// Destroyed entries are not skipped, so if a refill happened, the destroyed objects at the
-		// head of the queue still come out first and the caller can get null.
-		return isBot ? _botsPool.Dequeue() : isCreepRange ? _creepsRangePool.Dequeue() : _creepsPool.Dequeue();
+		// Destroyed entries at the head of the queue are dropped; after the refill above a live
+		// object is always left to come out.
+		var pool = isBot ? _botsPool : isCreepRange ? _creepsRangePool : _creepsPool;
+		while (pool.Peek() == null)
+		{
+			pool.Dequeue();
+		}
+		return pool.Dequeue();
 	}
 
 
@@ -434,7 +439,10 @@ public class ReSpawn : MonoBehaviour
 				Picker.MainCharacteristics.Model.ManaCurrent = Picker.MainCharacteristics.Model.ManaMax;
 				Picker.MainCharacteristics.Model.HealthCurrent = Picker.MainCharacteristics.Model.HealthMax;
 
-				RespawnTimeText.gameObject.SetActive(false);
+				if (RespawnTimeText != null)
+				{
+					RespawnTimeText.gameObject.SetActive(false);
+				}
 
 				_lastSettedSec = 0;
 			}
