@@ -282,11 +282,15 @@ public class Controller : MonoBehaviour
     private void SyncVars()
     {
         bool isConnected = PhotonNetwork.connected;
+        // While the client is offline the Last* copies are kept, so each change is sent once it
+        // is connected again.
+        if (!isConnected)
+        {
+            return;
+        }
         if (LastIsFxStun != IsFxStun)
         {
             LastIsFxStun = IsFxStun;
-            // When the client is offline, the Last* copy is still updated. The change is therefore
-            // dropped and not retried after reconnecting.
             if (isConnected)
             {
                 PhotonViewObject.RPC("SyncData", PhotonTargets.AllBuffered, "FxStun", IsFxStun, (double)0);
@@ -541,6 +545,7 @@ public class Controller : MonoBehaviour
                 // obstacle and agent are never both active.
                 if (_isMoving && Agent.enabled)
                 {
+                    Agent.enabled = false;
                     Obstacle.SetActive(true);
                     _isMoving = false;
                 }
@@ -906,9 +911,13 @@ public class Controller : MonoBehaviour
                 Characteristics.Model.BaseAttackSpeed = Characteristics.Model.BaseAttackSpeed * 100 / (100 - Convert.ToSingle(Math.Truncate(debuff.Value.Key)));
                 break;
             case "stun":
-                IsStun = false;
-                IsStunned = false;
-                IsFxStun = false;
+                // Another stun still listed keeps the unit stunned until it ends too.
+                if (ListOfDebuffs.Count(x => x.Key.Value == "stun") == 1)
+                {
+                    IsStun = false;
+                    IsStunned = false;
+                    IsFxStun = false;
+                }
                 break;
         }
         ListOfDebuffs.Remove(debuff);
@@ -993,9 +1002,11 @@ public class Controller : MonoBehaviour
                         IsStunned = true;
                         IsFxStun = true;
                         _lastTimeStun = Time.time;
-                        ListOfDebuffs[debuffPosition] = new KeyValuePair<KeyValuePair<int, string>, KeyValuePair<double, bool>>(tempKey, new KeyValuePair<double, bool>((double)DebuffSplitter(debuff, DebuffParts.DblValueOfDebuff), true));
+                        // Each stun keeps its own end time in place of its length, so a later stun
+                        // does not move the end of an earlier one.
+                        ListOfDebuffs[debuffPosition] = new KeyValuePair<KeyValuePair<int, string>, KeyValuePair<double, bool>>(tempKey, new KeyValuePair<double, bool>(_lastTimeStun + (double)DebuffSplitter(debuff, DebuffParts.DblValueOfDebuff), true));
                     }
-                    else if (Time.time > _lastTimeStun + (double)DebuffSplitter(debuff, DebuffParts.DblValueOfDebuff))
+                    else if (Time.time > (double)DebuffSplitter(debuff, DebuffParts.DblValueOfDebuff))
                     {
                         RemoveDebuff(debuffPosition);
                     }
