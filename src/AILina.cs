@@ -215,16 +215,15 @@ public class AILina : MonoBehaviour
     }
 
     /// <summary>
-    /// Fixed skill build, applied once per level change. _lastLevel starts at 0, so reaching level
-    /// 1 learns skill 1. Levels 15 and above 16 add nothing. Each level in a case adds one step
-    /// even if several levels are gained between ticks, because only the final level is switched
-    /// on.
+    /// Fixed skill build, applied once per level gained. _lastLevel starts at 0, so reaching level
+    /// 1 learns skill 1. Levels 15 and above 16 add nothing. When several levels are gained between
+    /// ticks, each of them adds its own step.
     /// </summary>
     private void CheckLevel()
     {
-        if (_characteristics.Model.Level != _lastLevel)
+        while (_characteristics.Model.Level > _lastLevel)
         {
-            _lastLevel = _characteristics.Model.Level;
+            _lastLevel++;
         
             switch (_lastLevel)
             {
@@ -545,7 +544,7 @@ public class AILina : MonoBehaviour
                         var directionToTarget = (target.transform.position - transform.position).normalized;
 
                         var isObstacleHit = Physics.Raycast(transform.position + Vector3.up * 2f, directionToTarget,
-                            AttackRange, ObstacleMask);
+                            Calc.GetSqrDist(transform.position, target.transform.position), ObstacleMask);
 
                         if (!isObstacleHit)
                         {

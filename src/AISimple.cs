@@ -180,7 +180,7 @@ public class AISimple : MonoBehaviour
 			if (list2.Any<Transform>())
 			{
 				// Candidates come sorted by distance. Physics-scanned ones also need a clear ray,
-				// cast from 2 units up, toward them.
+				// cast from 2 units up, as far as them.
 				List<Transform> list3 = Calc.FindClosestTargetAndOrder(base.transform.position, list2);
 				using (List<Transform>.Enumerator enumerator = list3.GetEnumerator())
 				{
@@ -190,7 +190,7 @@ public class AISimple : MonoBehaviour
 						if (!this._fieldOfView.KeepTargets)
 						{
 							Vector3 direction = (transform2.transform.position - base.transform.position).normalized;
-							if (!Physics.Raycast(base.transform.position + Vector3.up * 2f, direction, this.AttackRange, this.ObstacleMask))
+							if (!Physics.Raycast(base.transform.position + Vector3.up * 2f, direction, Calc.GetSqrDist(base.transform.position, transform2.transform.position), this.ObstacleMask))
 							{
 								gameObject = transform2.gameObject;
 								break;

@@ -195,15 +195,15 @@ public class AIUrsa : MonoBehaviour
     }
 
     /// <summary>
-    /// Applies one skill point each time Level changes, following a fixed order. Level 15 and
-    /// levels above 16 give nothing. If the level jumps by more than one between frames, the
-    /// skipped levels' points are lost, because only the new value is matched.
+    /// Applies one skill point for each level gained, following a fixed order. Level 15 and
+    /// levels above 16 give nothing. If the level jumps by more than one between frames, each
+    /// level passed still gives its point.
     /// </summary>
     private void CheckLevel()
     {
-        if (_characteristics.Model.Level != _lastLevel)
+        while (_characteristics.Model.Level > _lastLevel)
         {
-            _lastLevel = _characteristics.Model.Level;
+            _lastLevel++;
             switch (_lastLevel)
             {
                 case 1:
@@ -520,7 +520,7 @@ public class AIUrsa : MonoBehaviour
                             Vector3 dirToEnemy = (enemy.transform.position - transform.position).normalized;
                             // The ray starts 2 units above the feet so low geometry does not block
                             // line of sight.
-                            if (!Physics.Raycast(transform.position + Vector3.up * 2, dirToEnemy, AttackRange, ObstacleMask))
+                            if (!Physics.Raycast(transform.position + Vector3.up * 2, dirToEnemy, Calc.GetSqrDist(transform.position, enemy.transform.position), ObstacleMask))
                             {
                                 rayHitEnemy = enemy.gameObject;
                                 break;

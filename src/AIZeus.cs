@@ -167,11 +167,11 @@ public class AIZeus : MonoBehaviour
 
 	private void CheckLevel()
 	{
-		// Spends one skill point per new level; a jump of several levels at once only applies the
-		// case for the final level, and level 15 or above 16 grants nothing.
-		if (_characteristics.Model.Level != _lastLevel)
+		// Spends one skill point per new level; a jump of several levels at once applies the case
+		// of each level passed, and level 15 or above 16 grants nothing.
+		while (_characteristics.Model.Level > _lastLevel)
 		{
-			_lastLevel = _characteristics.Model.Level;
+			_lastLevel++;
 			switch (_lastLevel)
 			{
 				case 1:
@@ -326,8 +326,10 @@ public class AIZeus : MonoBehaviour
 					// Back-off starts only if the attacker is close and the previous back-off
 					// began more than 3 seconds ago, which stops it retriggering every tick.
 					if (enemyDistance < 60 && Time.time > _timeToBack + 3)
+					{
 						_moveBackMode = true;
-					_timeToBack = Time.time;
+						_timeToBack = Time.time;
+					}
 					_lastHitHealth = _characteristics.Model.HealthCurrent;
 				}
 			}
@@ -407,7 +409,7 @@ public class AIZeus : MonoBehaviour
 					if (!_fieldOfView.KeepTargets)
 					{
 						Vector3 direction = (player.transform.position - transform.position).normalized;
-						if (!Physics.Raycast(transform.position + Vector3.up * 2, direction, AttackRange, ObstacleMask))
+						if (!Physics.Raycast(transform.position + Vector3.up * 2, direction, Calc.GetSqrDist(transform.position, player.transform.position), ObstacleMask))
 						{
 							enemyFinded = player.gameObject;
 							break;
