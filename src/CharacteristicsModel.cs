@@ -228,16 +228,15 @@ public class CharacteristicsModel : Photon.MonoBehaviour, INotifyPropertyChanged
 	{
 		get
 		{
-			// The getter returns the stored base strength plus StrengthBonuses, but the setter
-			// stores its value as the base; writing back what was read adds the bonus into the
-			// base a second time. With base 20 and bonus 5, Strength reads 25, and Strength =
-			// Strength stores 25 and then reads 30.
+			// The getter returns the stored base strength plus StrengthBonuses, and the setter
+			// stores its value less the bonus as the base, so writing back what was read keeps
+			// the base. With base 20 and bonus 5, Strength reads 25, and Strength += 2 stores 22.
 			return PhotonHelper.GetCustomPropertyOrDefault(PhotonViewObject.owner, "Strength", 0.0, PhotonViewObject.viewID) + StrengthBonuses;
 		}
 		set
 		{
 			PhotonHelper.UpdateCustomProperty(PhotonViewObject.owner, "Strength",
-				value, PhotonViewObject.viewID);
+				value - StrengthBonuses, PhotonViewObject.viewID);
 
 			_isCharacteristicsChanged = true;
 			OnPropertyChanged("Strength");
