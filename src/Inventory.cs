@@ -19,7 +19,8 @@ public class Inventory : MonoBehaviour
                     return i;
                 }
             }
-            else
+            // An empty slot is taken only when no later slot holds a stack of this item.
+            else if (!InventoryItems.Exists(x => x.ItemsCount > 0 && x.ItemNumber == itemIndex && x.IsStackable))
             {
                 InventoryItems[i].ImageObject.sprite = selectedSprite;
                 InventoryItems[i].ItemsCount = 1;
