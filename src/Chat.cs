@@ -37,9 +37,9 @@ public class Chat : MonoBehaviour {
             {
                 case "/setdamage":
                     {
-                        if(splittedCommand.Length > 1)
+                        double damage;
+                        if(splittedCommand.Length > 1 && double.TryParse(splittedCommand[1], out damage))
                         {
-                            var damage = System.Convert.ToDouble(splittedCommand[1]);
                             Photon.RPC("SyncDamage", PhotonTargets.All, Photon.viewID, damage, Photon.viewID);
                         }
                         return true;
@@ -53,9 +53,9 @@ public class Chat : MonoBehaviour {
                     }
                 case "/setexp":
                     {
-                        if (splittedCommand.Length > 1)
+                        int exp;
+                        if (splittedCommand.Length > 1 && int.TryParse(splittedCommand[1], out exp))
                         {
-                            var exp = System.Convert.ToInt32(splittedCommand[1]);
                             Photon.RPC("SetExp", PhotonTargets.All, exp);
                         }
                         return true;
@@ -73,6 +73,7 @@ public class Chat : MonoBehaviour {
         {
             if (CheckMessage(GameChat.InputLine.text))
             {
+                GameChat.InputLine.text = string.Empty;
                 return;
             }
             Photon.RPC("SendChatMessage", PhotonTargets.AllBuffered, PhotonNetwork.playerName, GameChat.InputLine.text);
@@ -82,6 +83,7 @@ public class Chat : MonoBehaviour {
         {
             if (CheckMessage(InputLine.text))
             {
+                InputLine.text = string.Empty;
                 return;
             }
             Photon.RPC("SendChatMessage", PhotonTargets.AllBuffered, PhotonNetwork.playerName, InputLine.text);

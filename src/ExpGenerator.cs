@@ -55,10 +55,11 @@ public class ExpGenerator : MonoBehaviour
 			if (tmpController.IsDie)
 				continue;
 
-			// One hero can have several colliders, so each object is added only once.
-			if (!_givenExp.Contains(targetCollider.gameObject))
+			// One hero can have several colliders, so each hero is added only once, by the object
+			// that holds its characteristics (the one a killer is known by).
+			if (!_givenExp.Contains(tmpPlayerCharacteristics.gameObject))
 			{
-				_givenExp.Add(targetCollider.gameObject);
+				_givenExp.Add(tmpPlayerCharacteristics.gameObject);
 			}
 		}
 

@@ -76,13 +76,13 @@ public class FireBall : MonoBehaviour
     {
         if (!IsStarted)
         {
-            // A ball that was never started blows up 3 seconds after Start.
+            // A ball that was never started blows up 3 seconds after Start. Only its owner sends
+            // the blast, once for everyone.
             if (Time.time >= _timeForLiving + 3)
             {
-                PhotonViewObject.RPC("SetBoom", PhotonTargets.AllBuffered, transform.position);
-
                 if (PhotonViewObject.isMine)
                 {
+                    PhotonViewObject.RPC("SetBoom", PhotonTargets.AllBuffered, transform.position);
                     PhotonNetwork.Destroy(PhotonViewObject);
 
                 }

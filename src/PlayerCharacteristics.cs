@@ -325,6 +325,11 @@ public class PlayerCharacteristics : MonoBehaviour
 						{
 							_agilityText.text = Convert.ToInt32(Model.Agility).ToString();
 						}
+						// Armor grows with agility.
+						if (!IsCreep && _armorText != null)
+						{
+							_armorText.text = Convert.ToInt32(GetGeneralArmor()).ToString();
+						}
 						Model.AttackStrengthMin = Model.AttackStrengthMin;
 						Model.AttackStrengthMax = Model.AttackStrengthMax;
 					}

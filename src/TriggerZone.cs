@@ -22,9 +22,10 @@ public class TriggerZone : MonoBehaviour {
             for (int i = 0; i < _enemyCharacteristics.Count; i++) {
                 var enemy = _enemyCharacteristics[i];
                 if (enemy.Model.HealthCurrent <= 0) {
-                    // Removing inside the forward loop shifts the next entry into index i, and it
-                    // is skipped until the next step.
+                    // Removing inside the forward loop shifts the next entry into index i, so i
+                    // steps back to check it in this pass.
                     _enemyCharacteristics.Remove(enemy);
+                    i--;
                     continue;
                 }
 
