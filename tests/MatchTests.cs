@@ -77,7 +77,9 @@ namespace Tests
             p.Do("press Avatar", "release Avatar", "wait 0.1");
             Assert.Equal(Hero.transform.position.z, camera.position.z, 1);
 
-            p.Do("press Avatar", "wait 1", "release Avatar", "tap -7.7 -60", "wait 3");
+            p.Do("press Avatar", "wait 1", "release Avatar", "tap -7.7 -60", "wait 1");
+            Assert.False(Picker.MainController.Obstacle.activeSelf, "a walking hero is no obstacle on its own path");
+            p.Do("wait 2");
             Assert.InRange(camera.position.z, Hero.transform.position.z - 3, Hero.transform.position.z);
         }
 
@@ -168,6 +170,9 @@ namespace Tests
             Assert.Contains("tower_boom", screen);
             Assert.True(Hero.GetComponent<Controller>().IsDie);
             Assert.InRange(Hero.transform.position.z, 45 - 400 / 18f - 2.5f, 45); // within range of the tower's edge (radius 2.5)
+            // Pooled creeps that are gone (their owner left) are passed over by the next wave.
+            foreach (var pooled in Object.FindObjectsOfType<PhotonView>().Where(v => v.transform.Find("Creep") && !v.transform.Find("Creep").gameObject.activeSelf))
+                Object.Destroy(pooled.gameObject);
             p.Do("wait 20");
             Assert.Equal(12, Units(true, true).Count(c => c.transform.position.z < -60));
         }
@@ -186,6 +191,12 @@ namespace Tests
             p.Do("wait 14");
             var bot = Units(true, false).Single();
             Assert.True(bot.GetComponent<Controller>().IsAttack || bot.Model.HealthCurrent < bot.Model.HealthMax);
+            // Several levels at once: each gives the bot its skill point (its four skills start at -1).
+            var level = bot.Model.Level;
+            bot.Model.Exp += 1000;
+            p.Do("wait 0.1");
+            Assert.True(bot.Model.Level >= level + 2);
+            Assert.Equal(bot.Model.Level - 4, bot.Model.Skill01Level + bot.Model.Skill02Level + bot.Model.Skill03Level + bot.Model.UltimateLevel);
             var view = bot.GetComponentInParent<PhotonView>();
             view.RPC("SyncDamage", PhotonTargets.All, view.viewID, 100000.0, view.viewID);
             p.Do("wait 4");
@@ -339,8 +350,11 @@ namespace Tests
         public void EachLevelNeedsItsOwnAmountOfExperience()
         {
             InBotGame("Zeus");
+            Hero.Model.StrengthBonuses += 4; // as Flesh Heap adds it
+            var strength = Hero.Model.Strength;
             Hero.Model.Exp += 200;
             Assert.Equal(2, Hero.Model.Level);
+            Assert.Equal(strength + Hero.Model.StrengthLvlUpper, Hero.Model.Strength, 5);
             Assert.Equal(0, Hero.Model.Exp);
             Hero.Model.Exp += 330;
             Assert.Equal(3, Hero.Model.Level);
@@ -377,6 +391,15 @@ namespace Tests
             p.Do("wait 0.5", "tap 0 -80", "wait 1");
             Assert.False(controller.IsStunned);
             Assert.True(Hero.transform.position.z > -100);
+
+            // Two stuns overlap: the unit stays stunned until the later one ends.
+            view.RPC("SetDebuff", PhotonTargets.All, "stun", 1.0, 7);
+            p.Do("wait 0.5");
+            view.RPC("SetDebuff", PhotonTargets.All, "stun", 1.5, 8);
+            p.Do("wait 1.2");
+            Assert.True(controller.IsStunned);
+            p.Do("wait 0.5");
+            Assert.False(controller.IsStunned);
 
             // 10.05: a 10 % slow for each skill cooling down, which also cool 5 s longer, for 5 s.
             SkillPicker.SkillPickerScript.CoolDownForSkill(0, 8);

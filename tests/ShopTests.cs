@@ -38,6 +38,16 @@ namespace Tests
             Assert.Contains("UseItem0: <button> image item_salve\n  CountText: \"1\"", inventory);
             Assert.Contains("UseItem1: <button, disabled>\n", inventory);
 
+            // A Salve bought while an earlier slot is free joins the Salves already held.
+            p.Do("click SellItem0");
+            Buy(p, 3);
+            Buy(p, 0);
+            p.Do("click SellItem0");
+            Buy(p, 0);
+            inventory = p.Do("show Inventory");
+            Assert.Contains("UseItem0: <button, disabled>\n", inventory);
+            Assert.Contains("UseItem1: <button> image item_salve\n  CountText: \"2\"", inventory);
+
             p.Do("click ShopCloser");
             Assert.Contains("nothing named Shop", p.Do("show Shop"));
         }
