@@ -32,6 +32,8 @@ using UnityEngine;
         private void OnEnable()
         {
             transform.position = GlowPoint.transform.position;
+            // StopArc switched the line off; a new arc draws it again.
+            GetComponent<LineRenderer>().enabled = true;
         }
 
         /// <summary>
@@ -73,6 +75,8 @@ using UnityEngine;
                 PhotonFXObject.SyncOneTimeDataErase();
             }
          
+            // A hit unit destroyed meanwhile (its player left) drops out of the line.
+            _arcPoints.RemoveAll(point => point == null);
             _lineRenderer.positionCount = _arcPoints.Count;
             for (int i = 0; i < _arcPoints.Count; i++)
             {

@@ -89,12 +89,11 @@ public class LagunaBlade : MonoBehaviour
             return false;
         }
 
-        // Ultimate costs by level: 280, then 420 and 680 mana. This check uses smaller offsets
-        // (+30, +70) than the deduction in FixedUpdate.
+        // Ultimate costs by level: 280, then 420 and 680 mana, as deducted in FixedUpdate.
         return _playerCharacteristics.Model.UltimateLevel != -1 &&
                !(_playerCharacteristics.Model.UltimateLevel == 0 && _playerCharacteristics.Model.ManaCurrent - StartManaCost < 0 ||
-                 _playerCharacteristics.Model.UltimateLevel == 1 && _playerCharacteristics.Model.ManaCurrent - StartManaCost + 30 < 0 ||
-                 _playerCharacteristics.Model.UltimateLevel == 2 && _playerCharacteristics.Model.ManaCurrent - StartManaCost + 70 < 0);
+                 _playerCharacteristics.Model.UltimateLevel == 1 && _playerCharacteristics.Model.ManaCurrent - (StartManaCost + 140) < 0 ||
+                 _playerCharacteristics.Model.UltimateLevel == 2 && _playerCharacteristics.Model.ManaCurrent - (StartManaCost + 400) < 0);
     }
 
     private void FixedUpdate()

@@ -158,6 +158,10 @@ public class LightStrikeArray : MonoBehaviour
                 // If the raycast misses, zero is returned and the cast stays waiting for a target.
                 _lightStrikePositionTarget = HitRay();
                 _lastMoveHash = _mainCameraMove.ClickedStamp;
+                if (_lightStrikePositionTarget == Vector3.zero)
+                {
+                    return;
+                }
             }
 
             LightStrikeRange = 625;

@@ -118,6 +118,9 @@ public class LightningBolt : MonoBehaviour
                     _boltPositionTarget = HitRay();
                     _catchedEnemy = _mainCameraMove.GetRayToTarget(_mainCameraMove.LastTouchPosition);
                     _lastMoveHash = _mainCameraMove.ClickedStamp;
+                    // A tap that hits nothing leaves the bolt waiting for another.
+                    if (_boltPositionTarget == Vector3.zero && _catchedEnemy == null)
+                        return;
                 }
               
                 if (_catchedEnemy != null || _enemyCharacteristics != null)
@@ -209,7 +212,9 @@ public class LightningBolt : MonoBehaviour
                 }
                 else
                 {
-                    _playerController.transform.LookAt(new Vector3(_boltPositionTarget.x, _playerController.transform.position.y, _boltPositionTarget.z));
+                    // A ground cast that found an enemy has zeroed the point, so it faces that enemy.
+                    var lookPoint = _enemyController != null ? _enemyController.transform.position : _boltPositionTarget;
+                    _playerController.transform.LookAt(new Vector3(lookPoint.x, _playerController.transform.position.y, lookPoint.z));
                 }
                 _playerController.Skill = 2;
                 _startAnimationTime = Time.time;

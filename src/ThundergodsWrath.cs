@@ -78,12 +78,15 @@ public class ThundergodsWrath : MonoBehaviour
                 return;
         }
 
-		// Clearing the references makes SetDefs run again if the component is re-enabled.
+		// A cast under way is stopped first; clearing the references makes SetDefs run again if
+		// the component is re-enabled.
 		if (_playerController.IsDie)
 		{
+			StopSkill();
 			this.enabled = false;
 			PlayerPhotonView = null;
 			_playerController = null;
+			return;
 		}
 
 

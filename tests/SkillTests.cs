@@ -191,9 +191,10 @@ namespace Tests
             Spent(100, mana);
             Assert.Contains("CoolDown0: \"7\"", p.Do("show SkillSlot0"));
 
-            // Light Strike Array: a moment later the enemies at the point are hurt and stunned; each cast warms Fiery Soul.
+            // Light Strike Array: a tap off the ground is no target; a moment after the next, the enemies at the point are hurt and
+            // stunned; each cast warms Fiery Soul.
             var creep = Enemies(IsCreep).First();
-            p.Do("click StartSkill1", Tap(creep), "wait 0.9");
+            p.Do("click StartSkill1", "tap 0 250", "wait 0.1", Tap(creep), "wait 0.9");
             var struck = hits.By(Me, 80);
             Assert.Contains(creep, struck);
             Assert.All(struck, u => Assert.True(Stunned(u)));
@@ -297,6 +298,11 @@ namespace Tests
             Spent(80, mana);
             var field = hits.All.Where(h => h.From == Me && Math.Abs(h.Raw - 0.04 * h.Health) < 0.01).Select(h => h.To).ToList();
             Assert.Contains(arcs[0], field);
+            // A second arc is drawn as the first was.
+            var line = Picker.MainController.GetComponent<GeneralPlayerSettings>().PickedHero.GetComponent<MainElements>().SpecialElementForSkill.GetComponent<LineRenderer>();
+            Until(p, () => !line.gameObject.activeSelf, 2);
+            p.Do("click StartSkill0", Tap(Enemies(c => IsCreep(c) && Distance(c, Me) < 14).First()), "wait 0.5");
+            Assert.True(line.enabled && line.positionCount >= 2);
 
             // Lightning Bolt: a tap on the ground strikes the enemy hero nearest to it, and stuns it for a moment.
             var bot = Enemies(c => c.IsBot).First();
@@ -304,6 +310,7 @@ namespace Tests
             mana = Me.Model.ManaCurrent;
             p.Do("click StartSkill1", string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", point.x, point.z));
             Until(p, () => hits.By(Me, 125).Any(), 4);
+            Assert.InRange(Vector3.Angle(Me.transform.forward, bot.transform.position - Me.transform.position), 0, 10);
             p.Do("wait 0.1");
             var struck = hits.By(Me, 125).Single();
             Assert.True(struck.IsBot && Stunned(struck));
@@ -317,6 +324,13 @@ namespace Tests
             Assert.Equal(heroes.OrderBy(h => h.GetInstanceID()), hits.By(Me, 225).OrderBy(h => h.GetInstanceID()));
             Spent(225, mana);
             Assert.Contains("CoolDown3: \"90\"", p.Do("show SkillSlot3"));
+
+            // Zeus dies before the cast ends: the cast is stopped, and nothing throws.
+            var errors = Engine.Errors.Count;
+            p.Do("type GameChat/InputLine /setdamage 5000", "click GameChat/SendMessageToChat", "wait 0.1");
+            Assert.True(Picker.MainController.IsDie);
+            Assert.False(SkillPicker.SkillPickerScript.SkillsActive[3]);
+            Assert.Empty(Engine.Errors.Skip(errors));
         }
 
         [Fact]
@@ -338,6 +352,15 @@ namespace Tests
             Assert.Contains("no active button StartSkill0", p.Do("click StartSkill0"));
             p.Do("wait 7");
             Assert.Contains("StartSkill0: <button> image DragonSlave", p.Do("show SkillSlot0"));
+
+            // Laguna Blade costs 420 at its second level.
+            Me.Model.UltimateLevel = 1;
+            Me.Model.ManaCurrent = 400;
+            p.Do("wait 0.1");
+            Assert.Contains("no active button StartSkill3", p.Do("click StartSkill3"));
+            Me.Model.UltimateLevel = 0;
+            Me.Model.ManaCurrent = Me.Model.ManaMax;
+            p.Do("wait 0.1");
 
             // Laguna Blade on an ally: nothing is spent or struck, and the blade waits for an enemy: the next tap on one strikes it.
             var mana = Me.Model.ManaCurrent;
