@@ -45,10 +45,11 @@ public class BladeCreator : MonoBehaviour
     private void FixedUpdate()
     {
         // A two-element payload is the blade's target data; element 0 is the PhotonView id of the
-        // target.
+        // target. It is erased once read, so the blade starts once per strike.
         if (PhotonFXObject.OnSyncData != null && PhotonFXObject.OnSyncData.Length == 2)
         {
             Init((int) PhotonFXObject.OnSyncData[0]);
+            PhotonFXObject.SyncOneTimeDataErase();
         }
 
         if (_particleTrigger.IsTurnedOn && !EndlessGlow.activeSelf)

@@ -29,7 +29,15 @@ public class BoltEffect : MonoBehaviour
             if (_movingVector == Vector3.zero)
             {
                 var pView = PhotonView.Find(viewOfEnemyId);
-                _enemyController = pView.GetComponentInChildren<Controller>();
+                _enemyController = pView ? pView.GetComponentInChildren<Controller>() : null;
+                if (_enemyController == null)
+                {
+                    // The enemy is gone (destroyed, or dead and hidden): the data is dropped and
+                    // the effect hides, as at its end.
+                    PhotonFXObject.SyncOneTimeDataErase();
+                    gameObject.SetActive(false);
+                    return;
+                }
                 _movingVector = _enemyController.transform.position + Vector3.up * 3f;
             }
 

@@ -17,7 +17,7 @@ public class StaticFieldAttack : MonoBehaviour
     private int _lastUsedStamp;
     void FixedUpdate()
     {
-        var useStamp = Assets.Scripts.General.Helpers.PhotonHelper.GetCustomPropertyOrDefault(PhotonNetwork.player, "SpecialAttackUseStamp", -1, ThisView.viewID);
+        var useStamp = Assets.Scripts.General.Helpers.PhotonHelper.GetCustomPropertyOrDefault(ThisView.owner, "SpecialAttackUseStamp", -1, ThisView.viewID);
 
         // The stamp only grows, so comparing it with the last value seen fires once per cast. The
         // start of 0 matches the first stored value, 1.
