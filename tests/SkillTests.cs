@@ -304,11 +304,15 @@ namespace Tests
             p.Do("click StartSkill0", Tap(Enemies(c => IsCreep(c) && Distance(c, Me) < 14).First()), "wait 0.5");
             Assert.True(line.enabled && line.positionCount >= 2);
 
-            // Lightning Bolt: a tap on the ground strikes the enemy hero nearest to it, and stuns it for a moment.
+            // Lightning Bolt: a tap off the ground is no target; the next, on the ground, strikes the enemy hero nearest to it, facing
+            // it, and stuns it for a moment.
             var bot = Enemies(c => c.IsBot).First();
             var point = bot.transform.position + (Me.transform.position - bot.transform.position).normalized * 2;
             mana = Me.Model.ManaCurrent;
-            p.Do("click StartSkill1", string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", point.x, point.z));
+            var at = Me.transform.position;
+            p.Do("click StartSkill1", "tap 0 250", "wait 0.5");
+            Assert.Equal(at, Me.transform.position);
+            p.Do(string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", point.x, point.z));
             Until(p, () => hits.By(Me, 125).Any(), 4);
             Assert.InRange(Vector3.Angle(Me.transform.forward, bot.transform.position - Me.transform.position), 0, 10);
             p.Do("wait 0.1");
