@@ -61,11 +61,12 @@ public class Hook : MonoBehaviour
     if (!_photonViewObject.isMine) return;
     if (_playerController.IsDie || SkillPickerScript.PhotonConnectorScript.WaitingForReConnecting)
     {
-      if (_newHookObject != null)
+      if (_isHookStarted)
         StopSkill();
       _playerController = null;
       _photonViewObject = null;
       enabled = false;
+      return;
     }
 
     if (_hookObject == null)

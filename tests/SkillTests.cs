@@ -125,6 +125,30 @@ namespace Tests
             view.RPC("SyncDamage", PhotonTargets.All, view.viewID, 5000.0, Me.GetComponentInParent<PhotonView>().viewID);
             p.Do("wait 0.1");
             Assert.Equal(strength + 1, Me.Model.StrengthBonuses);
+
+        }
+
+        [Fact]
+        public void PudgeKilledAsTheHookLeavesHisHand()
+        {
+            // Killed 0.26 s into the throw, just before the hook leaves his hand: nothing throws, and the hook
+            // stays in hand until he throws it again after his respawn.
+            var p = Hero("Pudge");
+            Func<bool> thrown = () => Me.GetComponent<GeneralPlayerSettings>().PickedHero.GetComponent<MainElements>().ActiveSkillWeapon02.activeSelf;
+            var ahead = string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", Me.transform.position.x, Me.transform.position.z + 5);
+            var mana = Me.Model.ManaCurrent;
+            p.Do("type GameChat/InputLine /setdamage 5000", "click StartSkill0", ahead);
+            Until(p, () => Me.Model.ManaCurrent < mana - 100, 1);
+            var cast = Time.time;
+            Until(p, () => Time.time >= cast + 0.25f, 1);
+            var errors = Engine.Errors.Count;
+            p.Do("click GameChat/SendMessageToChat", "wait 0.1");
+            Assert.True(Me.GetComponent<Controller>().IsDie);
+            Assert.Empty(Engine.Errors.Skip(errors));
+            p.Do("wait 40");
+            Assert.False(Me.GetComponent<Controller>().IsDie || thrown());
+            p.Do("click StartSkill0", ahead, "wait 0.4");
+            Assert.True(thrown());
         }
 
         [Fact]
