@@ -52,6 +52,7 @@ public class TimeLock : MonoBehaviour
         if (SkillPickerScript.PhotonConnectorScript.WaitingForReConnecting)
         {
             StopSkill();
+            return;
         }
 
         // The handler is added only if no other handler is there, so it is never added twice. If
