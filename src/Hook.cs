@@ -86,6 +86,12 @@ public class Hook : MonoBehaviour
         _mainCameraMove.SkipMove = IsHookActive;
       if (!(_mainCameraMove.ClickedStamp).Equals(_lastMoveHash))
       {
+        // A tap that hits nothing is no target: the hook stays armed for the next tap.
+        if (HitRay() == Vector3.zero)
+        {
+          _lastMoveHash = _mainCameraMove.ClickedStamp;
+          return;
+        }
         // Mana cost is 110 plus 10 per level, and cooldown is 14 seconds minus the level.
         _playerCharacteristics.Model.ManaCurrent -= StartManaCost + 10*_playerCharacteristics.Model.Skill01Level;
         CoolDown = 14 - _playerCharacteristics.Model.Skill01Level;
@@ -175,7 +181,7 @@ public class Hook : MonoBehaviour
     {
       return hit.point;
     }
-    // A tap that hits nothing aims at the world origin.
+    // A tap that hits nothing gives the world origin, which FixedUpdate takes for no target.
     return Vector3.zero;
   }
 }

@@ -128,9 +128,11 @@ public class TimeWalk : MonoBehaviour
                 if (_timeWalkPositionTarget == Vector3.zero)
                 {
                     // A ray that hits nothing gives Vector3.zero, which counts as "no target", so
-                    // the next frame tries again.
+                    // the skill stays armed and waits for the next tap.
                     _timeWalkPositionTarget = HitRay();
                     _lastMoveHash = _mainCameraMove.ClickedStamp;
+                    if (_timeWalkPositionTarget == Vector3.zero)
+                        return;
                 }
                 TimeWalkRange = 1175;
                 // 1175 design units / 45 is about 26.1 world units. The check compares squared

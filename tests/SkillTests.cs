@@ -84,11 +84,16 @@ namespace Tests
         public void PudgeHooksRotsGrowsAndDismembers()
         {
             var p = Hero("Pudge");
-            p.Do("tap 10 2", "wait 18");
+            // Hook: a tap beyond the ground's edge is no target, and leaves it armed, with no mana spent.
+            var mana = Me.Model.ManaCurrent;
+            p.Do("click StartSkill0", "tap 0 250", "wait 0.1");
+            Assert.Equal(mana, Me.Model.ManaCurrent);
+            // Off again; the wait is 0.16 s short of 18, so that the rest finds the units where they were.
+            p.Do("click StartSkill0", "tap 10 2", "wait 17.84");
             var hits = new Hits().Watch();
 
             // Hook: flies toward the tap, catches the first unit it touches, damages it and pulls it back.
-            var mana = Me.Model.ManaCurrent;
+            mana = Me.Model.ManaCurrent;
             var creep = Enemies(c => IsCreep(c) && Distance(c, Me) < 15).OrderByDescending(c => c.Model.HealthCurrent).First();
             var before = Distance(creep, Me);
             p.Do("click StartSkill0", Tap(creep), "wait 1.2");
@@ -251,12 +256,16 @@ namespace Tests
             var p = Hero("Void");
             p.Do("tap 10 -40", "wait 9.5");
 
-            // Time Walk: a jump to the tapped point that gives back the damage taken in the last two seconds.
+            // Time Walk: a tap beyond the ground's edge leaves it armed, and the hero where he stands; then a jump to the
+            // tapped point that gives back the damage taken in the last two seconds.
+            var at = Me.transform.position;
+            p.Do("click StartSkill0", "tap 0 250", "wait 0.5");
+            Assert.Equal(at, Me.transform.position);
             var health = Me.Model.HealthCurrent;
             var mana = Me.Model.ManaCurrent;
             p.Do("type GameChat/InputLine /setdamage 100", "click GameChat/SendMessageToChat", "wait 0.2");
             Assert.True(Me.Model.HealthCurrent < health - 70);
-            p.Do("click StartSkill0", "tap 10 -25", "wait 1");
+            p.Do("tap 10 -25", "wait 1");
             Assert.Equal(new Vector2(10, -25), new Vector2(Me.transform.position.x, Me.transform.position.z));
             Assert.InRange(Me.Model.HealthCurrent - health, 0, 5);
             Spent(40, mana);
