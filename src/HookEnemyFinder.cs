@@ -44,6 +44,7 @@ public class HookEnemyFinder : MonoBehaviour
     _startAnimationTime = Time.time;
     _hookGoesBack = false;
     catchedObject = null;
+    _photonViewEnemy = null;
     transform.position = _hookStartPosition = targetPosition;
 
     var hookPositionTarget = targetPosition + Parent.transform.forward;
