@@ -118,7 +118,7 @@ public class Overpower : MonoBehaviour
             _playerCharacteristics.Model.ManaCurrent -= StartManaCost + (_playerCharacteristics.Model.Skill02Level + 1) * 10;
             // The previous attack speed is saved so StopSkill can put back exactly that value.
             _lastUSA = _playerCharacteristics.UppedSpeedOfAttack;
-            _playerCharacteristics.UppedSpeedOfAttack += 400f;
+            _playerCharacteristics.UppedSpeedOfAttack += (float)OverpowerSpeedUp;
             _startedTime = Time.time;
             if (_playerController.PlayerAudio)
                 _playerController.PlayerAudio.PlaySound("SSkill");
@@ -140,7 +140,7 @@ public class Overpower : MonoBehaviour
 
         // StopSkill already restores the saved attack speed, so the second restore here gives the
         // same value.
-        if (_isOverpowerStarted && Time.time >= _startedTime + 15f)
+        if (_isOverpowerStarted && Time.time >= _startedTime + OverpowerTime)
         {
             StopSkill();
             _playerCharacteristics.UppedSpeedOfAttack = _lastUSA;
@@ -161,10 +161,12 @@ public class Overpower : MonoBehaviour
 
     private void StopSkill()
     {
+        // Only a running skill has saved an attack speed to put back.
+        if (_isOverpowerStarted)
+            _playerCharacteristics.UppedSpeedOfAttack = _lastUSA;
         _isOverpowerStarted = false;
         IsOverpowerActive = false;
         _damagesMade = 0;
-        _playerCharacteristics.UppedSpeedOfAttack = _lastUSA;
 
         if (_overPowerEffect)
         {
