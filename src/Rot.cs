@@ -66,15 +66,19 @@ public class Rot : MonoBehaviour
         {
             // Debuffs are removed before this script disables itself, so enemies are not left
             // slowed after death.
-            _rotObject.SetActive(false);
-            PlayerPhotonView.RPC("ChangeWearing", PhotonTargets.AllBuffered, "SpecialForSkill2", false);
-            _rotObject.GetComponent<RotCatcher>().RemoveDebuffFromEnemy(true);
+            if (_rotObject != null)
+            {
+                _rotObject.SetActive(false);
+                PlayerPhotonView.RPC("ChangeWearing", PhotonTargets.AllBuffered, "SpecialForSkill2", false);
+                _rotObject.GetComponent<RotCatcher>().RemoveDebuffFromEnemy(true);
+            }
 
             IsRotActive = false;
             _isRotStarted = false;
             enabled = false;
             PlayerPhotonView = null;
             _playerController = null;
+            return;
         }
 
         // Если объекта магии нет, то получаем его

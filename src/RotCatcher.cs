@@ -37,6 +37,7 @@ public class RotCatcher : MonoBehaviour
         if (_mainPlayerController.IsDie)
         {
             gameObject.SetActive(false);
+            return;
         }
 
         // Damage ticks at most three times per second, whatever the FixedUpdate rate.
