@@ -75,6 +75,7 @@ public class Chronosphere : MonoBehaviour
             _playerController = null;
             PlayerPhotonView = null;
             enabled = false;
+            return;
         }
 
         if (_chronosphereObject == null)

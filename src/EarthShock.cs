@@ -106,6 +106,7 @@ public class EarthShock : MonoBehaviour
             _playerController = null;
             PlayerPhotonView = null;
             enabled = false;
+            return;
         }
 
         // Если объекта скилла для игрока нет, то получаем его из свойств
