@@ -266,6 +266,7 @@ public class TimeWalk : MonoBehaviour
         if (_lastAnimatorSpeed > -1f)
         {
             _playerController.AnimatorSpeed = _lastAnimatorSpeed;
+            _lastAnimatorSpeed = -1f;
         }
 
         _startedTransfer = false;
@@ -291,6 +292,9 @@ public class TimeWalk : MonoBehaviour
         if (!IsTimeWalkActive)
         {
             _mainCameraMove.SkipMove = false;
+            // A target picked before the dash began goes with the skill; a running dash keeps its own.
+            if (!_isTimeWalkStarted)
+                _timeWalkPositionTarget = Vector3.zero;
         }
     }
 
