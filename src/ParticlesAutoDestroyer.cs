@@ -13,6 +13,8 @@ public class ParticlesAutoDestroyer : MonoBehaviour
 
     private bool _isStarted;
 
+    private bool _wasEnabled;
+
 	IEnumerator Start()
 	{
 		_audio = GetComponent<AudioSource>();
@@ -49,10 +51,12 @@ public class ParticlesAutoDestroyer : MonoBehaviour
 
 	void OnEnable()
 	{
-		// Hidden objects reset the flag, so each re-enable restarts the timer.
-		if (!_isStarted)
+		// Hidden objects reset the flag, so each re-enable restarts the timer; the first enable
+		// leaves it to the engine's own Start call.
+		if (!_isStarted && _wasEnabled)
 		{
 			StartCoroutine(Start());
 		}
+		_wasEnabled = true;
 	}
 }
