@@ -128,9 +128,11 @@ public class TimeWalk : MonoBehaviour
                 if (_timeWalkPositionTarget == Vector3.zero)
                 {
                     // A ray that hits nothing gives Vector3.zero, which counts as "no target", so
-                    // the next frame tries again.
+                    // the skill stays armed and waits for the next tap.
                     _timeWalkPositionTarget = HitRay();
                     _lastMoveHash = _mainCameraMove.ClickedStamp;
+                    if (_timeWalkPositionTarget == Vector3.zero)
+                        return;
                 }
                 TimeWalkRange = 1175;
                 // 1175 design units / 45 is about 26.1 world units. The check compares squared
@@ -264,6 +266,7 @@ public class TimeWalk : MonoBehaviour
         if (_lastAnimatorSpeed > -1f)
         {
             _playerController.AnimatorSpeed = _lastAnimatorSpeed;
+            _lastAnimatorSpeed = -1f;
         }
 
         _startedTransfer = false;
@@ -289,6 +292,9 @@ public class TimeWalk : MonoBehaviour
         if (!IsTimeWalkActive)
         {
             _mainCameraMove.SkipMove = false;
+            // A target picked before the dash began goes with the skill; a running dash keeps its own.
+            if (!_isTimeWalkStarted)
+                _timeWalkPositionTarget = Vector3.zero;
         }
     }
 

@@ -84,11 +84,16 @@ namespace Tests
         public void PudgeHooksRotsGrowsAndDismembers()
         {
             var p = Hero("Pudge");
-            p.Do("tap 10 2", "wait 18");
+            // Hook: a tap beyond the ground's edge is no target, and leaves it armed, with no mana spent.
+            var mana = Me.Model.ManaCurrent;
+            p.Do("click StartSkill0", "tap 0 250", "wait 0.1");
+            Assert.Equal(mana, Me.Model.ManaCurrent);
+            // Off again; the wait is 0.16 s short of 18, so that the rest finds the units where they were.
+            p.Do("click StartSkill0", "tap 10 2", "wait 17.84");
             var hits = new Hits().Watch();
 
             // Hook: flies toward the tap, catches the first unit it touches, damages it and pulls it back.
-            var mana = Me.Model.ManaCurrent;
+            mana = Me.Model.ManaCurrent;
             var creep = Enemies(c => IsCreep(c) && Distance(c, Me) < 15).OrderByDescending(c => c.Model.HealthCurrent).First();
             var before = Distance(creep, Me);
             p.Do("click StartSkill0", Tap(creep), "wait 1.2");
@@ -125,6 +130,30 @@ namespace Tests
             view.RPC("SyncDamage", PhotonTargets.All, view.viewID, 5000.0, Me.GetComponentInParent<PhotonView>().viewID);
             p.Do("wait 0.1");
             Assert.Equal(strength + 1, Me.Model.StrengthBonuses);
+
+        }
+
+        [Fact]
+        public void PudgeKilledAsTheHookLeavesHisHand()
+        {
+            // Killed 0.26 s into the throw, just before the hook leaves his hand: nothing throws, and the hook
+            // stays in hand until he throws it again after his respawn.
+            var p = Hero("Pudge");
+            Func<bool> thrown = () => Me.GetComponent<GeneralPlayerSettings>().PickedHero.GetComponent<MainElements>().ActiveSkillWeapon02.activeSelf;
+            var ahead = string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", Me.transform.position.x, Me.transform.position.z + 5);
+            var mana = Me.Model.ManaCurrent;
+            p.Do("type GameChat/InputLine /setdamage 5000", "click StartSkill0", ahead);
+            Until(p, () => Me.Model.ManaCurrent < mana - 100, 1);
+            var cast = Time.time;
+            Until(p, () => Time.time >= cast + 0.25f, 1);
+            var errors = Engine.Errors.Count;
+            p.Do("click GameChat/SendMessageToChat", "wait 0.1");
+            Assert.True(Me.GetComponent<Controller>().IsDie);
+            Assert.Empty(Engine.Errors.Skip(errors));
+            p.Do("wait 40");
+            Assert.False(Me.GetComponent<Controller>().IsDie || thrown());
+            p.Do("click StartSkill0", ahead, "wait 0.4");
+            Assert.True(thrown());
         }
 
         [Fact]
@@ -228,12 +257,16 @@ namespace Tests
             var p = Hero("Void");
             p.Do("tap 10 -40", "wait 9.5");
 
-            // Time Walk: a jump to the tapped point that gives back the damage taken in the last two seconds.
+            // Time Walk: a tap beyond the ground's edge leaves it armed, and the hero where he stands; then a jump to the
+            // tapped point that gives back the damage taken in the last two seconds.
+            var at = Me.transform.position;
+            p.Do("click StartSkill0", "tap 0 250", "wait 0.5");
+            Assert.Equal(at, Me.transform.position);
             var health = Me.Model.HealthCurrent;
             var mana = Me.Model.ManaCurrent;
             p.Do("type GameChat/InputLine /setdamage 100", "click GameChat/SendMessageToChat", "wait 0.2");
             Assert.True(Me.Model.HealthCurrent < health - 70);
-            p.Do("click StartSkill0", "tap 10 -25", "wait 1");
+            p.Do("tap 10 -25", "wait 1");
             Assert.Equal(new Vector2(10, -25), new Vector2(Me.transform.position.x, Me.transform.position.z));
             Assert.InRange(Me.Model.HealthCurrent - health, 0, 5);
             Spent(40, mana);
