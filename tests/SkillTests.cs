@@ -130,7 +130,6 @@ namespace Tests
             view.RPC("SyncDamage", PhotonTargets.All, view.viewID, 5000.0, Me.GetComponentInParent<PhotonView>().viewID);
             p.Do("wait 0.1");
             Assert.Equal(strength + 1, Me.Model.StrengthBonuses);
-
         }
 
         [Fact]
