@@ -12,10 +12,10 @@ public class AISimple : MonoBehaviour
 	private void OnEnable()
 	{
 		this._photonViewObject = base.GetComponentInParent<PhotonView>();
-		string text = this._photonViewObject.gameObject.name.ToUpper();
+		string creepName = this._photonViewObject.gameObject.name.ToUpper();
 		// Lane comes from the PhotonView object's name, ignoring case: TOP gives 1, BOTTOM gives
 		// 2, anything else gives 0. TOP is tested first, so a name with both gives 1.
-		this._lineNumber = (text.Contains("TOP") ? 1 : (text.Contains("BOTTOM") ? 2 : 0));
+		this._lineNumber = (creepName.Contains("TOP") ? 1 : (creepName.Contains("BOTTOM") ? 2 : 0));
 		this._fieldOfView = this.Characteristics.Vision.GetComponent<FieldOfView>();
 		this._controller = base.GetComponent<Controller>();
 		this.SetFinishPosition();
@@ -44,9 +44,9 @@ public class AISimple : MonoBehaviour
 	/// </summary>
 	private void SetFinishPosition()
 	{
-		string str = (this._lineNumber == 1) ? "Top" : ((this._lineNumber == 2) ? "Bottom" : string.Empty);
-		this._positionOfFinishing1 = (this.Characteristics.IsSentinel ? GameObject.Find("FinishPointSent" + str).transform.position : GameObject.Find("FinishPointDire" + str).transform.position);
-		this._positionOfFinishing2 = (this.Characteristics.IsSentinel ? GameObject.Find("FinishPointDire" + str).transform.position : GameObject.Find("FinishPointSent" + str).transform.position);
+		string laneSuffix = (this._lineNumber == 1) ? "Top" : ((this._lineNumber == 2) ? "Bottom" : string.Empty);
+		this._positionOfFinishing1 = (this.Characteristics.IsSentinel ? GameObject.Find("FinishPointSent" + laneSuffix).transform.position : GameObject.Find("FinishPointDire" + laneSuffix).transform.position);
+		this._positionOfFinishing2 = (this.Characteristics.IsSentinel ? GameObject.Find("FinishPointDire" + laneSuffix).transform.position : GameObject.Find("FinishPointSent" + laneSuffix).transform.position);
 	}
 
 	public void SetCharacteristics()
@@ -104,7 +104,7 @@ public class AISimple : MonoBehaviour
 
 	private void CheckForAttack()
 	{
-		bool flag = false;
+		bool needCheckEnemy = false;
 		if (this.AttackingPlayer != null)
 		{
 			float sqrDistLinear = Calc.GetSqrDistLinear(base.transform.position, this.AttackingPlayer.transform.position);
@@ -115,7 +115,7 @@ public class AISimple : MonoBehaviour
 			{
 				if (this._lastEnemyDistance - sqrDistLinear >= 6f)
 				{
-					flag = true;
+					needCheckEnemy = true;
 				}
 			}
 			else
@@ -125,91 +125,91 @@ public class AISimple : MonoBehaviour
 		}
 		// If the target is closing in and the last attacker has changed since it was picked, drop
 		// it so a new pick happens.
-		if (flag && this._controller.LastEnemyHitCharacteristics != this._lastHitCharacteristics)
+		if (needCheckEnemy && this._controller.LastEnemyHitCharacteristics != this._lastHitCharacteristics)
 		{
 			this.AttackingPlayer = null;
-			flag = false;
+			needCheckEnemy = false;
 		}
 		// With no target, rescan every step under KeepTargets, else every 0.2 s. A held target is
 		// only re-checked after 0.5 s, and only while it closes in.
-		if ((Time.time > this._lastCheckForDetecting + (this._fieldOfView.KeepTargets ? 0f : 0.2f) && this.AttackingPlayer == null) || (Time.time > this._lastCheckForDetecting + 0.5 && this.AttackingPlayer != null && flag))
+		if ((Time.time > this._lastCheckForDetecting + (this._fieldOfView.KeepTargets ? 0f : 0.2f) && this.AttackingPlayer == null) || (Time.time > this._lastCheckForDetecting + 0.5 && this.AttackingPlayer != null && needCheckEnemy))
 		{
-			List<Transform> list = new List<Transform>();
-			Collider[] array = new Collider[0];
+			List<Transform> transformsInRadius = new List<Transform>();
+			Collider[] collidersInRadius = new Collider[0];
 			if (this._fieldOfView.KeepTargets)
 			{
-				list = this._fieldOfView.TargetList;
+				transformsInRadius = this._fieldOfView.TargetList;
 			}
 			else
 			{
-				array = Physics.OverlapSphere(base.transform.position, this.AttackRange, this.KillMask);
+				collidersInRadius = Physics.OverlapSphere(base.transform.position, this.AttackRange, this.KillMask);
 			}
-			GameObject gameObject = null;
-			List<Transform> list2 = new List<Transform>();
-			for (int i = 0; i < (this._fieldOfView.KeepTargets ? list.Count : array.Length); i++)
+			GameObject closestEnemy = null;
+			List<Transform> targets = new List<Transform>();
+			for (int i = 0; i < (this._fieldOfView.KeepTargets ? transformsInRadius.Count : collidersInRadius.Length); i++)
 			{
-				Transform transform = this._fieldOfView.KeepTargets ? list[i] : array[i].transform;
-				if (transform)
+				Transform colliderTransform = this._fieldOfView.KeepTargets ? transformsInRadius[i] : collidersInRadius[i].transform;
+				if (colliderTransform)
 				{
-					bool flag2 = false;
+					bool isTarget = false;
 					// Towers are found through a child named TowerShower. The Tower component sits
 					// under that child's parent.
-					if (transform.name == "TowerShower")
+					if (colliderTransform.name == "TowerShower")
 					{
-						Tower componentInChildren = transform.parent.GetComponentInChildren<Tower>();
-						if (componentInChildren.IsSentinel != this.Characteristics.IsSentinel && !componentInChildren.IsDestroy)
+						Tower tower = colliderTransform.parent.GetComponentInChildren<Tower>();
+						if (tower.IsSentinel != this.Characteristics.IsSentinel && !tower.IsDestroy)
 						{
-							flag2 = true;
+							isTarget = true;
 						}
 					}
 					else
 					{
-						PlayerCharacteristics componentInParent = transform.GetComponentInParent<PlayerCharacteristics>();
-						Controller componentInParent2 = transform.GetComponentInParent<Controller>();
-						if (componentInParent != null && componentInParent.IsSentinel != this.Characteristics.IsSentinel && !componentInParent2.IsDie)
+						PlayerCharacteristics currentPlayerCharacteristic = colliderTransform.GetComponentInParent<PlayerCharacteristics>();
+						Controller currentController = colliderTransform.GetComponentInParent<Controller>();
+						if (currentPlayerCharacteristic != null && currentPlayerCharacteristic.IsSentinel != this.Characteristics.IsSentinel && !currentController.IsDie)
 						{
-							flag2 = true;
+							isTarget = true;
 						}
 					}
-					if (flag2)
+					if (isTarget)
 					{
-						list2.Add(transform);
+						targets.Add(colliderTransform);
 					}
 				}
 			}
-			if (list2.Any<Transform>())
+			if (targets.Any<Transform>())
 			{
 				// Candidates come sorted by distance. Physics-scanned ones also need a clear ray,
 				// cast from 2 units up, as far as them.
-				List<Transform> list3 = Calc.FindClosestTargetAndOrder(base.transform.position, list2);
-				using (List<Transform>.Enumerator enumerator = list3.GetEnumerator())
+				List<Transform> enemies = Calc.FindClosestTargetAndOrder(base.transform.position, targets);
+				using (List<Transform>.Enumerator enumerator = enemies.GetEnumerator())
 				{
 					while (enumerator.MoveNext())
 					{
-						Transform transform2 = enumerator.Current;
+						Transform target = enumerator.Current;
 						if (!this._fieldOfView.KeepTargets)
 						{
-							Vector3 direction = (transform2.transform.position - base.transform.position).normalized;
-							if (!Physics.Raycast(base.transform.position + Vector3.up * 2f, direction, Calc.GetSqrDist(base.transform.position, transform2.transform.position), this.ObstacleMask))
+							Vector3 direction = (target.transform.position - base.transform.position).normalized;
+							if (!Physics.Raycast(base.transform.position + Vector3.up * 2f, direction, Calc.GetSqrDist(base.transform.position, target.transform.position), this.ObstacleMask))
 							{
-								gameObject = transform2.gameObject;
+								closestEnemy = target.gameObject;
 								break;
 							}
 						}
 						else
 						{
-							gameObject = transform2.gameObject;
+							closestEnemy = target.gameObject;
 							break;
 						}
 					}
 				}
 			}
-			if (gameObject != null)
+			if (closestEnemy != null)
 			{
-				this.AttackingPlayer = gameObject;
+				this.AttackingPlayer = closestEnemy;
 				this._lastHitCharacteristics = this._controller.LastEnemyHitCharacteristics;
 				this._lastEnemyDistance = Calc.GetSqrDistLinear(base.transform.position, this.AttackingPlayer.transform.position);
-				this.TargetController = gameObject.GetComponentInParent<Controller>();
+				this.TargetController = closestEnemy.GetComponentInParent<Controller>();
 				this._movingCloseToEnemy = true;
 			}
 			else if (this._currentFinishingPosition == 0)
@@ -237,14 +237,14 @@ public class AISimple : MonoBehaviour
 				this.TargetController = null;
 				return;
 			}
-			Vector3 normalized = (this.AttackingPlayer.transform.position - base.transform.position).normalized;
-			float sqrDist = Calc.GetSqrDist(base.transform.position, this.AttackingPlayer.transform.position);
-			if (sqrDist > this.AttackRange + 1f)
+			Vector3 directionToTarget = (this.AttackingPlayer.transform.position - base.transform.position).normalized;
+			float distToEnemy = Calc.GetSqrDist(base.transform.position, this.AttackingPlayer.transform.position);
+			if (distToEnemy > this.AttackRange + 1f)
 			{
 				this.AttackingPlayer = null;
 				return;
 			}
-			if (!Physics.Raycast(base.transform.position + Vector3.up * 2f, normalized, sqrDist, this.ObstacleMask))
+			if (!Physics.Raycast(base.transform.position + Vector3.up * 2f, directionToTarget, distToEnemy, this.ObstacleMask))
 			{
 				if (this._movingCloseToEnemy)
 				{
