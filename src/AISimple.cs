@@ -55,14 +55,14 @@ public class AISimple : MonoBehaviour
 		// health.
 		this.Characteristics.Model.SpeedOfMove = 325.0;
 		this.Characteristics.Model.BaseAttackSpeed = 1.0f;
-		this.Characteristics.Model.AttackRange = (float)(this.Characteristics.IsMelee ? 50 : 400);
-		this.Characteristics.Model.AttackStrengthMin = (double)((float)(this.Characteristics.IsMelee ? 19 : 21));
-		this.Characteristics.Model.AttackStrengthMax = (double)((float)(this.Characteristics.IsMelee ? 23 : 26));
-		this.Characteristics.Model.HealthMax = (double)((float)(this.Characteristics.IsMelee ? 550 : 300));
-		this.Characteristics.Model.HealthCurrent = (double)((float)(this.Characteristics.IsMelee ? 550 : 300));
+		this.Characteristics.Model.AttackRange = (this.Characteristics.IsMelee ? 50 : 400);
+		this.Characteristics.Model.AttackStrengthMin = (this.Characteristics.IsMelee ? 19 : 21);
+		this.Characteristics.Model.AttackStrengthMax = (this.Characteristics.IsMelee ? 23 : 26);
+		this.Characteristics.Model.HealthMax = (this.Characteristics.IsMelee ? 550 : 300);
+		this.Characteristics.Model.HealthCurrent = (this.Characteristics.IsMelee ? 550 : 300);
 		this.Characteristics.Model.AttackMaxAnim = this.Characteristics.IsMelee ? 3 : 2;
 		this.Characteristics.Model.BaseHealthRegen = (this.Characteristics.IsMelee ? 0.5 : 2.0);
-		this.Characteristics.Model.StartArmor = (double)((float)(this.Characteristics.IsMelee ? 2 : 0));
+		this.Characteristics.Model.StartArmor = (this.Characteristics.IsMelee ? 2 : 0);
 	}
 
 	private void FixedUpdate()
