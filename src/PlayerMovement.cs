@@ -67,35 +67,35 @@ public class PlayerMovement : MonoBehaviour
 			if (_mainCameraMove.ClickedPlayer != null)
 			{
 				GameObject clickedPlayer = _mainCameraMove.ClickedPlayer;
-				bool flag = false;
+				bool isTargetAlive = false;
 				// Towers are clicked through a child named TowerShower, whose parent holds the
 				// Tower.
 				if (clickedPlayer.gameObject.name == "TowerShower")
 				{
-					Tower componentInChildren = clickedPlayer.transform.parent.GetComponentInChildren<Tower>();
-					_lastSelectedTower = componentInChildren;
+					Tower tower = clickedPlayer.transform.parent.GetComponentInChildren<Tower>();
+					_lastSelectedTower = tower;
 					// The bool passed to Select is true when the target is on the other side.
-					_lastSelectedTower.Select(componentInChildren.IsSentinel != Characteristics.IsSentinel);
-					if (!componentInChildren.IsDestroy)
+					_lastSelectedTower.Select(tower.IsSentinel != Characteristics.IsSentinel);
+					if (!tower.IsDestroy)
 					{
-						flag = true;
+						isTargetAlive = true;
 					}
 				}
 				else
 				{
-					PlayerCharacteristics componentInParent = clickedPlayer.gameObject.GetComponentInParent<PlayerCharacteristics>();
-					if (componentInParent != null)
+					PlayerCharacteristics targetCharacteristics = clickedPlayer.gameObject.GetComponentInParent<PlayerCharacteristics>();
+					if (targetCharacteristics != null)
 					{
-						Controller component = componentInParent.GetComponent<Controller>();
-						_lastSelectedController = component;
-						_lastSelectedController.Select(componentInParent.IsSentinel != Characteristics.IsSentinel);
-						if (!component.IsDie)
+						Controller targetController = targetCharacteristics.GetComponent<Controller>();
+						_lastSelectedController = targetController;
+						_lastSelectedController.Select(targetCharacteristics.IsSentinel != Characteristics.IsSentinel);
+						if (!targetController.IsDie)
 						{
-							flag = true;
+							isTargetAlive = true;
 						}
 					}
 				}
-				if (flag)
+				if (isTargetAlive)
 				{
 					// The voice line plays at most once every 6 seconds. The same rule applies to
 					// the walk sound.
