@@ -316,7 +316,7 @@ public class GeneralPlayerSettings : MonoBehaviour
 				component.Model.HealthRegenBonuses = 0.0;
 			}
 		}
-		if ((bool)MainParent)
+		if (MainParent)
 		{
 			PickedHero.SetActive(value: true);
 			if (_photonViewObject.isMine)

@@ -23,7 +23,7 @@ public class PlayerMovement : MonoBehaviour
 		if (!_mainCameraMove)
 		{
 			_mainCameraMove = Picker.MainCamera.GetComponent<TouchCameraMove>();
-			if ((bool)_mainCameraMove && PhotonViewObject.isMine)
+			if (_mainCameraMove && PhotonViewObject.isMine)
 			{
 				_lastMoveHash = _mainCameraMove.ClickedStamp;
 			}
@@ -56,11 +56,11 @@ public class PlayerMovement : MonoBehaviour
 			{
 				return;
 			}
-			if ((bool)_lastSelectedController)
+			if (_lastSelectedController)
 			{
 				_lastSelectedController.Unselect();
 			}
-			if ((bool)_lastSelectedTower)
+			if (_lastSelectedTower)
 			{
 				_lastSelectedTower.Unselect();
 			}
@@ -122,11 +122,11 @@ public class PlayerMovement : MonoBehaviour
 
 	private void OnDestroy()
 	{
-		if ((bool)_lastSelectedController)
+		if (_lastSelectedController)
 		{
 			_lastSelectedController.Unselect();
 		}
-		if ((bool)_lastSelectedTower)
+		if (_lastSelectedTower)
 		{
 			_lastSelectedTower.Unselect();
 		}
@@ -147,7 +147,7 @@ public class PlayerMovement : MonoBehaviour
 			{
 				Object.Instantiate(ArrowsParticle, hitInfo.point, Quaternion.identity);
 			}
-			if ((bool)ControllerScript)
+			if (ControllerScript)
 			{
 				if (Time.time >= _playingAudioWalkTime + 6.0)
 				{
@@ -161,11 +161,11 @@ public class PlayerMovement : MonoBehaviour
 
 	public void ClearSelection()
 	{
-		if ((bool)_lastSelectedController)
+		if (_lastSelectedController)
 		{
 			_lastSelectedController.Unselect();
 		}
-		if ((bool)_lastSelectedTower)
+		if (_lastSelectedTower)
 		{
 			_lastSelectedTower.Unselect();
 		}
