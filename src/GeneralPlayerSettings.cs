@@ -39,16 +39,16 @@ public class GeneralPlayerSettings : MonoBehaviour
 		{
 			// MainParent set means a real player picking from Picker; without it the hero is
 			// always Ursa.
-			string text = string.Empty;
+			string heroName = string.Empty;
 			if (MainParent)
 			{
-				text = Picker.pickedHero;
+				heroName = Picker.pickedHero;
 			}
 			else
 			{
-				text = "Ursa";
+				heroName = "Ursa";
 			}
-			switch (text)
+			switch (heroName)
 			{
 			case "Pudge":
 				PickHero(0);
@@ -66,9 +66,9 @@ public class GeneralPlayerSettings : MonoBehaviour
 				PickHero(4);
 				break;
 			}
-			// AllBuffered replays the pick to players who join later. Any text outside the five
+			// AllBuffered replays the pick to players who join later. Any name outside the five
 			// names sends an RPC that picks nothing.
-			_photonViewObject.RPC("PickHero", PhotonTargets.AllBuffered, text);
+			_photonViewObject.RPC("PickHero", PhotonTargets.AllBuffered, heroName);
 		}
 	}
 
@@ -90,8 +90,7 @@ public class GeneralPlayerSettings : MonoBehaviour
 		{
 			return;
 		}
-		string text = hero;
-		switch (text)
+		switch (hero)
 		{
 		case "Pudge":
 			PickHero(0);
