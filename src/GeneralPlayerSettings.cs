@@ -298,21 +298,21 @@ public class GeneralPlayerSettings : MonoBehaviour
 	/// </summary>
 	public void PickHero(int heroCode)
 	{
-		PlayerCharacteristics component = GetComponent<PlayerCharacteristics>();
-		SetHeroCharacteristics(component, heroCode);
+		PlayerCharacteristics characteristics = GetComponent<PlayerCharacteristics>();
+		SetHeroCharacteristics(characteristics, heroCode);
 		// Without MainParent the economy reset runs every time; with it, only at level 0. Only the
 		// owner writes these values.
-		if (!MainParent || component.Model.Level == 0)
+		if (!MainParent || characteristics.Model.Level == 0)
 		{
 			if (_photonViewObject.isMine)
 			{
-				component.Model.Gold = 625;
+				characteristics.Model.Gold = 625;
 				// A level of -1 marks a skill as unlearned. The check below relies on this.
-				component.Model.Skill01Level = -1;
-				component.Model.Skill02Level = -1;
-				component.Model.Skill03Level = -1;
-				component.Model.UltimateLevel = -1;
-				component.Model.HealthRegenBonuses = 0.0;
+				characteristics.Model.Skill01Level = -1;
+				characteristics.Model.Skill02Level = -1;
+				characteristics.Model.Skill03Level = -1;
+				characteristics.Model.UltimateLevel = -1;
+				characteristics.Model.HealthRegenBonuses = 0.0;
 			}
 		}
 		if (MainParent)
@@ -325,14 +325,14 @@ public class GeneralPlayerSettings : MonoBehaviour
 				_controller.PlayerAudio.PlaySound("Create");
 				// A hero above level 0 with all four skills unlearned is treated as fresh and
 				// restarted, so the first level-up is granted again.
-				if (component.Model.Level > 0 && component.Model.Skill01Level == -1 && component.Model.Skill02Level == -1 && component.Model.Skill03Level == -1 && component.Model.UltimateLevel == -1)
+				if (characteristics.Model.Level > 0 && characteristics.Model.Skill01Level == -1 && characteristics.Model.Skill02Level == -1 && characteristics.Model.Skill03Level == -1 && characteristics.Model.UltimateLevel == -1)
 				{
-					component.Model.Level = 0;
+					characteristics.Model.Level = 0;
 				}
 				// Going from 0 to 1 queues one skill point and opens the level-up picker.
-				if (component.Model.Level == 0)
+				if (characteristics.Model.Level == 0)
 				{
-					component.Model.Level = 1;
+					characteristics.Model.Level = 1;
 					SkillPicker.SkillPickerScript.LevelsToUp++;
 					SkillPicker.SkillPickerScript.StartLevelUp();
 				}
