@@ -51,19 +51,19 @@ public class GeneralPlayerSettings : MonoBehaviour
 			switch (heroName)
 			{
 			case "Pudge":
-				PickHero(0);
+				PickHero(Pudge);
 				break;
 			case "Lina":
-				PickHero(1);
+				PickHero(Lina);
 				break;
 			case "Void":
-				PickHero(2);
+				PickHero(Void);
 				break;
 			case "Ursa":
-				PickHero(3);
+				PickHero(Ursa);
 				break;
 			case "Zeus":
-				PickHero(4);
+				PickHero(Zeus);
 				break;
 			}
 			// AllBuffered replays the pick to players who join later. Any name outside the five
@@ -93,19 +93,19 @@ public class GeneralPlayerSettings : MonoBehaviour
 		switch (hero)
 		{
 		case "Pudge":
-			PickHero(0);
+			PickHero(Pudge);
 			break;
 		case "Lina":
-			PickHero(1);
+			PickHero(Lina);
 			break;
 		case "Void":
-			PickHero(2);
+			PickHero(Void);
 			break;
 		case "Ursa":
-			PickHero(3);
+			PickHero(Ursa);
 			break;
 		case "Zeus":
-			PickHero(4);
+			PickHero(Zeus);
 			break;
 		}
 	}
@@ -119,7 +119,7 @@ public class GeneralPlayerSettings : MonoBehaviour
 	{
 		switch (heroCode)
 		{
-		case 0:
+		case Pudge:
 			if (MainParent)
 			{
 				PickedHero = MainParent.Find("pudge").gameObject;
@@ -153,7 +153,7 @@ public class GeneralPlayerSettings : MonoBehaviour
 				characteristics.Model.AttackStrengthMax = 33.0;
 			}
 			break;
-		case 1:
+		case Lina:
 			if (MainParent)
 			{
 				PickedHero = MainParent.Find("lina").gameObject;
@@ -187,7 +187,7 @@ public class GeneralPlayerSettings : MonoBehaviour
 				characteristics.Model.AttackStrengthMax = 30.0;
 			}
 			break;
-		case 2:
+		case Void:
 			if (MainParent)
 			{
 				PickedHero = MainParent.Find("void").gameObject;
@@ -221,7 +221,7 @@ public class GeneralPlayerSettings : MonoBehaviour
 				characteristics.Model.AttackStrengthMax = 39.0;
 			}
 			break;
-		case 3:
+		case Ursa:
 			if (MainParent)
 			{
 				PickedHero = MainParent.Find("ursa").gameObject;
@@ -255,7 +255,7 @@ public class GeneralPlayerSettings : MonoBehaviour
 				characteristics.Model.AttackStrengthMax = 28.0;
 			}
 			break;
-		case 4:
+		case Zeus:
 			if (MainParent)
 			{
 				PickedHero = MainParent.Find("zeus").gameObject;
