@@ -544,7 +544,7 @@ public class AILina : MonoBehaviour
                         var directionToTarget = (target.transform.position - transform.position).normalized;
 
                         var isObstacleHit = Physics.Raycast(transform.position + Vector3.up * 2f, directionToTarget,
-                            Calc.GetSqrDist(transform.position, target.transform.position), ObstacleMask);
+                            Calc.GetDistance(transform.position, target.transform.position), ObstacleMask);
 
                         if (!isObstacleHit)
                         {
@@ -589,9 +589,9 @@ public class AILina : MonoBehaviour
             }
 
             Vector3 directionToTarget = (AttackingPlayer.transform.position - transform.position).normalized;
-            var distToEnemy = Calc.GetSqrDist(transform.position, AttackingPlayer.transform.position);
+            var distToEnemy = Calc.GetDistance(transform.position, AttackingPlayer.transform.position);
             
-            // The Calc.GetSqrDist result is compared with AttackRange + 1. A target past that
+            // The Calc.GetDistance result is compared with AttackRange + 1. A target past that
             // value is dropped.
             if (distToEnemy > AttackRange + 1)
             {

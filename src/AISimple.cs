@@ -190,7 +190,7 @@ public class AISimple : MonoBehaviour
 						if (!this._fieldOfView.KeepTargets)
 						{
 							Vector3 direction = (target.transform.position - base.transform.position).normalized;
-							if (!Physics.Raycast(base.transform.position + Vector3.up * 2f, direction, Calc.GetSqrDist(base.transform.position, target.transform.position), this.ObstacleMask))
+							if (!Physics.Raycast(base.transform.position + Vector3.up * 2f, direction, Calc.GetDistance(base.transform.position, target.transform.position), this.ObstacleMask))
 							{
 								closestEnemy = target.gameObject;
 								break;
@@ -238,7 +238,7 @@ public class AISimple : MonoBehaviour
 				return;
 			}
 			Vector3 directionToTarget = (this.AttackingPlayer.transform.position - base.transform.position).normalized;
-			float distToEnemy = Calc.GetSqrDist(base.transform.position, this.AttackingPlayer.transform.position);
+			float distToEnemy = Calc.GetDistance(base.transform.position, this.AttackingPlayer.transform.position);
 			if (distToEnemy > this.AttackRange + 1f)
 			{
 				this.AttackingPlayer = null;

@@ -520,7 +520,7 @@ public class AIUrsa : MonoBehaviour
                             Vector3 dirToEnemy = (enemy.transform.position - transform.position).normalized;
                             // The ray starts 2 units above the feet so low geometry does not block
                             // line of sight.
-                            if (!Physics.Raycast(transform.position + Vector3.up * 2, dirToEnemy, Calc.GetSqrDist(transform.position, enemy.transform.position), ObstacleMask))
+                            if (!Physics.Raycast(transform.position + Vector3.up * 2, dirToEnemy, Calc.GetDistance(transform.position, enemy.transform.position), ObstacleMask))
                             {
                                 rayHitEnemy = enemy.gameObject;
                                 break;
@@ -565,9 +565,9 @@ public class AIUrsa : MonoBehaviour
             }
 
             Vector3 dirToEnemy = (AttackingPlayer.transform.position - transform.position).normalized;
-            // Uses GetSqrDist rather than GetSqrDistLinear here, and this value is compared
+            // Uses GetDistance rather than GetSqrDistLinear here, and this value is compared
             // against AttackRange. Thresholds in this block follow that measure.
-            var distanceToEnemy = Calc.GetSqrDist(transform.position, AttackingPlayer.transform.position);
+            var distanceToEnemy = Calc.GetDistance(transform.position, AttackingPlayer.transform.position);
             if (distanceToEnemy > AttackRange + 1f)
             {
                 AttackingPlayer = null;

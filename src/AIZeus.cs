@@ -409,7 +409,7 @@ public class AIZeus : MonoBehaviour
 					if (!_fieldOfView.KeepTargets)
 					{
 						Vector3 direction = (player.transform.position - transform.position).normalized;
-						if (!Physics.Raycast(transform.position + Vector3.up * 2, direction, Calc.GetSqrDist(transform.position, player.transform.position), ObstacleMask))
+						if (!Physics.Raycast(transform.position + Vector3.up * 2, direction, Calc.GetDistance(transform.position, player.transform.position), ObstacleMask))
 						{
 							enemyFinded = player.gameObject;
 							break;
@@ -452,7 +452,7 @@ public class AIZeus : MonoBehaviour
 			Vector3 directionX = (AttackingPlayer.transform.position - transform.position).normalized;
 			// Unlike the distances above, this one is compared directly against AttackRange (20),
 			// so the target is dropped once this value exceeds 21.
-			var directionSqrDist = Calc.GetSqrDist(transform.position, AttackingPlayer.transform.position);
+			var directionSqrDist = Calc.GetDistance(transform.position, AttackingPlayer.transform.position);
 			if (directionSqrDist > AttackRange + 1)
 			{
 				AttackingPlayer = null;

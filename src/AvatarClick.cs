@@ -91,7 +91,7 @@ public class AvatarClick : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
         Vector3 lastWorldVirtualRightPoint = GetWorldPosAtViewportPoint(0, 1);
         Vector3 worldVirtualCenterPoint = GetWorldPosAtViewportPoint(0.5f, 1);
 
-        var cameraLengthX = Calc.GetSqrDist(lastWorldVirtualRightPoint, worldVirtualCenterPoint);
+        var cameraLengthX = Calc.GetDistance(lastWorldVirtualRightPoint, worldVirtualCenterPoint);
 
         if (Picker.MainPlayer == null)
             return;
@@ -110,7 +110,7 @@ public class AvatarClick : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
         Vector3 lastWorldVirtualRightPoint = GetWorldPosAtViewportPoint(0, 1);
         Vector3 worldVirtualCenterPoint = GetWorldPosAtViewportPoint(0.5f, 1);
 
-        var cameraLengthX = Calc.GetSqrDist(lastWorldVirtualRightPoint, worldVirtualCenterPoint);
+        var cameraLengthX = Calc.GetDistance(lastWorldVirtualRightPoint, worldVirtualCenterPoint);
 
         var camX = mainPlayerPosition.x + cameraLengthX / 2.5f;
         var camZ = mainPlayerPosition.z;

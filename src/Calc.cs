@@ -5,9 +5,9 @@ using UnityEngine;
 public class Calc : MonoBehaviour
 {
     /// <summary>
-    /// Despite the name, this returns the true distance, with the square root taken.
+    /// Returns the true distance, with the square root taken.
     /// </summary>
-    public static float GetSqrDist(Vector3 a, Vector3 b)
+    public static float GetDistance(Vector3 a, Vector3 b)
     {
         return
             Mathf.Sqrt((a - b).sqrMagnitude);

@@ -146,7 +146,7 @@ public class HookEnemyFinder : MonoBehaviour
     {
       if (!_hookGoesBack)
       {
-        float currentDistance = Calc.GetSqrDist(_hookPositionTarget, transform.position);
+        float currentDistance = Calc.GetDistance(_hookPositionTarget, transform.position);
         // A squared distance only reaches 0 on an exact match, so the timed check below usually
         // ends the flight.
         if (currentDistance <= 0)

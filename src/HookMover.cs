@@ -26,7 +26,7 @@ public class HookMover : MonoBehaviour
       SetUp();
     _chain.SetPosition(0, transform.position);
     _chain.SetPosition(1, HookObject.transform.position);
-    var dist = Calc.GetSqrDist(transform.position, HookObject.transform.position);
+    var dist = Calc.GetDistance(transform.position, HookObject.transform.position);
     ChainMaterial.material.mainTextureScale = new Vector2(dist/2, 1);
   }
 }

@@ -231,8 +231,8 @@ public class TouchCameraMove : MonoBehaviour
         _winPosition = position;
         var top = AvatarClick.GetWorldPosAtViewportPoint(0f, 1f);
         var mid = AvatarClick.GetWorldPosAtViewportPoint(0.5f, 1f);
-        // GetSqrDist returns the real distance, not the squared one.
-        var dist = Calc.GetSqrDist(top, mid);
+        // GetDistance returns the real distance, not the squared one.
+        var dist = Calc.GetDistance(top, mid);
 
         var dx = position.x + dist / 2.5f;
         var dz = position.z;
