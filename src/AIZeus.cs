@@ -449,11 +449,11 @@ public class AIZeus : MonoBehaviour
 				return;
 			}
 
-			Vector3 directionX = (AttackingPlayer.transform.position - transform.position).normalized;
+			Vector3 directionToTarget = (AttackingPlayer.transform.position - transform.position).normalized;
 			// Unlike the distances above, this one is compared directly against AttackRange (20),
 			// so the target is dropped once this value exceeds 21.
-			var directionSqrDist = Calc.GetDistance(transform.position, AttackingPlayer.transform.position);
-			if (directionSqrDist > AttackRange + 1)
+			var distanceToEnemy = Calc.GetDistance(transform.position, AttackingPlayer.transform.position);
+			if (distanceToEnemy > AttackRange + 1)
 			{
 				AttackingPlayer = null;
 				return;
@@ -465,7 +465,7 @@ public class AIZeus : MonoBehaviour
 				return;
 			}
 			var condition = false;
-			if (directionSqrDist < (20) && Time.time > _arcLightningPause + 10 && Random.Range(0, 100) < 50)
+			if (distanceToEnemy < (20) && Time.time > _arcLightningPause + 10 && Random.Range(0, 100) < 50)
 				condition = true;
 
 			if (!condition)
@@ -475,10 +475,10 @@ public class AIZeus : MonoBehaviour
 				condition = ((!playerCharacteristicse.IsCreep || playerCharacteristicse.IsBot) && playerCharacteristicse.Model.HealthCurrent < 70);
 				if (!condition)
 				{
-					condition = directionSqrDist < 10 && ((!playerCharacteristicse.IsCreep || playerCharacteristicse.IsBot) && playerCharacteristicse.Model.HealthCurrent < 140);
+					condition = distanceToEnemy < 10 && ((!playerCharacteristicse.IsCreep || playerCharacteristicse.IsBot) && playerCharacteristicse.Model.HealthCurrent < 140);
 					if (!condition)
 					{
-						condition = ((directionSqrDist < (20) &&
+						condition = ((distanceToEnemy < (20) &&
 									  (!playerCharacteristicse.IsCreep || playerCharacteristicse.IsBot) &&
 									  (playerCharacteristicse.Model.HealthCurrent > _characteristics.Model.HealthCurrent && Time.time > _arcLightningPause + 5) && Random.Range(0, 100) < 40));
 					}
@@ -495,7 +495,7 @@ public class AIZeus : MonoBehaviour
 			if (!condition)
 				condition = (!playerCharacteristicse.IsCreep || playerCharacteristicse.IsBot) && playerCharacteristicse.Model.HealthCurrent < _characteristics.Model.HealthCurrent;
 
-			if ((directionSqrDist < 12) && (Time.time > _boltPause + 6) && condition && _characteristics.Model.Skill02Level > -1 && CanUseSkill[1]())
+			if ((distanceToEnemy < 12) && (Time.time > _boltPause + 6) && condition && _characteristics.Model.Skill02Level > -1 && CanUseSkill[1]())
 			{
 				_lightningBoltScript.SetCatchedEnemy(playerCharacteristicse.gameObject);
 				SkillStarters[1](false);
@@ -535,7 +535,7 @@ public class AIZeus : MonoBehaviour
 
 			_lastHealth = _characteristics.Model.HealthCurrent;
 			// Losing line of sight drops the target so the next scan can choose again.
-			if (!Physics.Raycast(transform.position + Vector3.up * 2, directionX, directionSqrDist, ObstacleMask))
+			if (!Physics.Raycast(transform.position + Vector3.up * 2, directionToTarget, distanceToEnemy, ObstacleMask))
 			{
 				if (_movingCloseToEnemy)
 				{
