@@ -380,13 +380,13 @@ public class Controller : MonoBehaviour
             // unit follows it again.
             if (_lastFollowingTransform != null && _lastFollowingPosition != _lastFollowingTransform.position)
             {
-                Vector3 temp = _lastFollowingPosition;
+                Vector3 lastFollowingPoint = _lastFollowingPosition;
                 CapsuleCollider lastFollowingCapsule = _lastFollowingTransform.GetComponent<CapsuleCollider>();
                 if (lastFollowingCapsule)
                 {
-                    temp = lastFollowingCapsule.ClosestPointOnBounds(transform.position);
+                    lastFollowingPoint = lastFollowingCapsule.ClosestPointOnBounds(transform.position);
                 }
-                float lastSqrDist = Calc.GetSqrDistLinear(transform.position, temp);
+                float lastSqrDist = Calc.GetSqrDistLinear(transform.position, lastFollowingPoint);
                 if (lastSqrDist > _distanceToMinWalk)
                 {
                     Move(_lastFollowingTransform);
@@ -492,8 +492,8 @@ public class Controller : MonoBehaviour
                         // A target whose FogShower renderer is hidden is not chased. The unit
                         // stops instead. This assumes every followed player has a FogShower child
                         // with a Renderer.
-                        Transform temp = followingPlayerCharacteristicsScript.transform.Find("FogShower");
-                        if (!temp.GetComponent<Renderer>().enabled)
+                        Transform fogShower = followingPlayerCharacteristicsScript.transform.Find("FogShower");
+                        if (!fogShower.GetComponent<Renderer>().enabled)
                         {
                             isNoVision = false;
                         }
@@ -638,7 +638,7 @@ public class Controller : MonoBehaviour
         {
             if (PhotonNetwork.connected)
             {
-                GameObject go = (Characteristics.IsCreep && !Characteristics.IsBot) ?
+                GameObject fireBallObject = (Characteristics.IsCreep && !Characteristics.IsBot) ?
                                  PhotonNetwork.Instantiate(Characteristics.IsSentinel ? "CreepFireBallSent" : "CreepFireBallDire",
                                  FireBallPoint ? FireBallPoint.position : transform.position,
                                  Quaternion.AngleAxis(-90, Vector3.right), 0)
@@ -646,37 +646,37 @@ public class Controller : MonoBehaviour
                                  PhotonNetwork.Instantiate("HEROFIREBALL" + GetComponent<GeneralPlayerSettings>().PickedHero.name.ToUpper(),
                                  FireBallPoint ? FireBallPoint.position : transform.position,
                                  Quaternion.AngleAxis(-90, Vector3.right), 0);
-                FireBall fb = go.GetComponentInChildren<FireBall>();
-                GameObject reciever = null;
+                FireBall fireBall = fireBallObject.GetComponentInChildren<FireBall>();
+                GameObject receiver = null;
 
                 // The target can be cleared while the projectile is being created. In that case
                 // the projectile is destroyed at once instead of being left with no target.
                 if (_followingTransform == null)
                 {
-                    PhotonNetwork.Destroy(go);
+                    PhotonNetwork.Destroy(fireBallObject);
                     return;
                 }
 
                 //Gets GameObject depending on that attacker what he is attack tower or not
                 if (_followingTransform.name == "TowerShower")
                 {
-                    reciever = _followingTransform.parent.gameObject;
+                    receiver = _followingTransform.parent.gameObject;
                 }
                 else
                 {
-                    GeneralNPCScript ns = _followingTransform.GetComponentInParent<GeneralNPCScript>();
-                    if (ns != null)
+                    GeneralNPCScript npcScript = _followingTransform.GetComponentInParent<GeneralNPCScript>();
+                    if (npcScript != null)
                     {
-                        reciever = ns.MainPlayer;
+                        receiver = npcScript.MainPlayer;
                     }
                 }
 
-                if (reciever)
+                if (receiver)
                 {
                     // A projectile is only set up when a receiver is found. Otherwise it is left
                     // with no target.
-                    fb.Init(reciever, 0, damage);
-                    fb.HeroPhotonView = PhotonViewObject;
+                    fireBall.Init(receiver, 0, damage);
+                    fireBall.HeroPhotonView = PhotonViewObject;
                 }
 
             }
