@@ -879,9 +879,8 @@ public class Controller : MonoBehaviour
         // clip exists.
         float clipDuration = RuntimeAnimator.animationClips.First((x) => { return x.name == "Attack" + AttackIndex.ToString(); }).length;
         float temp = characterAnimation / clipDuration;
-        float FixedAnimatorSpeed = 1 / temp;
 
-        AnimatorSpeed = FixedAnimatorSpeed;
+        AnimatorSpeed = 1 / temp;
         _attackDotaSpeed = characterAnimation;
     }
 
