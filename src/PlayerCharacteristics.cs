@@ -463,7 +463,7 @@ public class PlayerCharacteristics : MonoBehaviour
 
 	private void SetTeamBar()
 	{
-		GameObject go = null;
+		GameObject barPrefab = null;
 		// A unit gets the allied bar when its side matches the local player's team index (0 is
 		// Sentinel), and the enemy bar otherwise. Bots use hero bars even if they are flagged as
 		// creeps.
@@ -471,39 +471,39 @@ public class PlayerCharacteristics : MonoBehaviour
 		{
 			if (IsCreep && !IsBot)
 			{
-				go = HBCreep;
+				barPrefab = HBCreep;
 			}
 			else
 			{
-				go = HB;
+				barPrefab = HB;
 			}
 		}
 		else
 		{
 			if (IsCreep && !IsBot)
 			{
-				go = HBEnemyCreep;
+				barPrefab = HBEnemyCreep;
 			}
 			else
 			{
-				go = HBEnemy;
+				barPrefab = HBEnemy;
 			}
 		}
 
-		if (go != null)
+		if (barPrefab != null)
 		{
 			if (!IsCreep || IsBot)
 			{
-				Transform textBox = go.transform.Find("NickName"); // имя
+				Transform textBox = barPrefab.transform.Find("NickName"); // имя
 				textBox.GetComponent<Text>().text = IsBot ? LocalizationManager.Instance.GetLocalizedValue("bot") : _photonViewObject.owner.NickName;
 			}
 
 
-			go.SetActive(true);
+			barPrefab.SetActive(true);
 			// The prefab is used as a template and a copy is created. Every reference to the
 			// over-head bar points at the copy, which is destroyed on death, on a team change and
 			// in OnDestroy.
-			GameObject tmpGoForCopy = GameObject.Instantiate(go);
+			GameObject tmpGoForCopy = GameObject.Instantiate(barPrefab);
 
 			_healthBarOverMe = tmpGoForCopy.GetComponent<RectTransform>();
 			_healthBarOverMeSlider = tmpGoForCopy.GetComponent<Slider>();
@@ -665,8 +665,8 @@ public class PlayerCharacteristics : MonoBehaviour
 				// The bar sits 3 world units above the local player's own hero and 5 above every
 				// other unit.
 				int upper = !IsCreep && !IsBot && _photonViewObject.isMine ? 3 : 5;
-				Vector2 Pos = RectTransformUtility.WorldToScreenPoint(Picker.MainCamera, new Vector3(transform.position.x, transform.position.y + upper, transform.position.z));
-				_healthBarOverMe.anchoredPosition = Pos - _canvasRect.sizeDelta / 2f;
+				Vector2 screenPosition = RectTransformUtility.WorldToScreenPoint(Picker.MainCamera, new Vector3(transform.position.x, transform.position.y + upper, transform.position.z));
+				_healthBarOverMe.anchoredPosition = screenPosition - _canvasRect.sizeDelta / 2f;
 			}
 			else
 			{
@@ -748,12 +748,12 @@ public class PlayerCharacteristics : MonoBehaviour
 
 	public double GetArmorMultiplier()
 	{
-		double eh = GetGeneralArmor();
+		double armor = GetGeneralArmor();
 		// Positive armor scales damage down and negative armor scales it up. For example, armor 10
 		// gives 1 - 0.5 / 1.5 ≈ 0.667, and armor -10 gives 1 + 0.5 / 1.5 ≈ 1.333. When
 		// GetAdditionalDynamicArmor is set, its result replaces this multiplier entirely.
-		double ARMOR_MULTIPLIER = 1d - ((0.05 * eh) / (1 + (0.05 * Mathf.Abs(Convert.ToSingle(eh)))));
-		return GetAdditionalDynamicArmor != null ? GetAdditionalDynamicArmor.Invoke() : ARMOR_MULTIPLIER;
+		double armorMultiplier = 1d - ((0.05 * armor) / (1 + (0.05 * Mathf.Abs(Convert.ToSingle(armor)))));
+		return GetAdditionalDynamicArmor != null ? GetAdditionalDynamicArmor.Invoke() : armorMultiplier;
 	}
 
 	public double GetDamage()
