@@ -762,7 +762,7 @@ public class PlayerCharacteristics : MonoBehaviour
 		// The roll is made in float, so the attribute bonus is added after rolling. An
 		// unrecognised MainAttribute adds nothing.
 		damage = UnityEngine.Random.Range(Convert.ToSingle(Model.AttackStrengthMin), Convert.ToSingle(Model.AttackStrengthMax));
-		damage = Convert.ToDouble(damage) + CalculateDamageUpper();
+		damage = damage + CalculateDamageUpper();
 
 
 
