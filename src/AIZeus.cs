@@ -310,8 +310,8 @@ public class AIZeus : MonoBehaviour
 			if (_characteristics.Model.HealthCurrent > _characteristics.Model.HealthMax / 2 || (_characteristics.Model.HealthCurrent <= _characteristics.Model.HealthMax / 2 && _controller.LastEnemyHitCharacteristics.Model.HealthCurrent < _characteristics.Model.HealthCurrent))
 			{
 				_moveBackMode = false;
-				var enemyControllerScript = _controller.LastEnemyHitCharacteristics.GetComponent<PlayerMovement>();
-				var detectRaycast = enemyControllerScript.NPCScript.transform.Find("DetectRaycasts");
+				var enemyPlayerMovement = _controller.LastEnemyHitCharacteristics.GetComponent<PlayerMovement>();
+				var detectRaycast = enemyPlayerMovement.NPCScript.transform.Find("DetectRaycasts");
 				if (AttackingPlayer == detectRaycast.gameObject)
 					return;
 				AttackingPlayer = detectRaycast.gameObject;
@@ -371,7 +371,7 @@ public class AIZeus : MonoBehaviour
 				hitColliders = Physics.OverlapSphere(transform.position, AttackRange, KillMask);
 			}
 			GameObject enemyFinded = null;
-			List<Transform> enemyCharacteristicses = new List<Transform>();
+			List<Transform> enemyTargets = new List<Transform>();
 			for (int i = 0; i < (_fieldOfView.KeepTargets ? playerList.Count : hitColliders.Length); i++)
 			{
 				var target = _fieldOfView.KeepTargets ? playerList[i] : hitColliders[i].transform;
@@ -396,15 +396,15 @@ public class AIZeus : MonoBehaviour
 
 				if (isEnemy)
 				{
-					enemyCharacteristicses.Add(target);
+					enemyTargets.Add(target);
 				}
 			}
-			if (enemyCharacteristicses.Any())
+			if (enemyTargets.Any())
 			{
 				// Targets come back nearest first, so the first one passing the line-of-sight test
 				// wins.
-				var enemyCharacteristicsesTemp = Calc.FindClosestTargetAndOrder(transform.position, enemyCharacteristicses);
-				foreach (var player in enemyCharacteristicsesTemp)
+				var enemies = Calc.FindClosestTargetAndOrder(transform.position, enemyTargets);
+				foreach (var player in enemies)
 				{
 					if (!_fieldOfView.KeepTargets)
 					{
@@ -458,8 +458,8 @@ public class AIZeus : MonoBehaviour
 				AttackingPlayer = null;
 				return;
 			}
-			var playerCharacteristicse = AttackingPlayer.GetComponentInParent<PlayerCharacteristics>();
-			if (playerCharacteristicse == null)
+			var enemyCharacteristics = AttackingPlayer.GetComponentInParent<PlayerCharacteristics>();
+			if (enemyCharacteristics == null)
 			{
 				AttackingPlayer = null;
 				return;
@@ -472,32 +472,32 @@ public class AIZeus : MonoBehaviour
 			{
 				// Heroes and bots count as priority targets; plain creeps are only hit by the
 				// random first clause.
-				condition = ((!playerCharacteristicse.IsCreep || playerCharacteristicse.IsBot) && playerCharacteristicse.Model.HealthCurrent < 70);
+				condition = ((!enemyCharacteristics.IsCreep || enemyCharacteristics.IsBot) && enemyCharacteristics.Model.HealthCurrent < 70);
 				if (!condition)
 				{
-					condition = distanceToEnemy < 10 && ((!playerCharacteristicse.IsCreep || playerCharacteristicse.IsBot) && playerCharacteristicse.Model.HealthCurrent < 140);
+					condition = distanceToEnemy < 10 && ((!enemyCharacteristics.IsCreep || enemyCharacteristics.IsBot) && enemyCharacteristics.Model.HealthCurrent < 140);
 					if (!condition)
 					{
 						condition = ((distanceToEnemy < (20) &&
-									  (!playerCharacteristicse.IsCreep || playerCharacteristicse.IsBot) &&
-									  (playerCharacteristicse.Model.HealthCurrent > _characteristics.Model.HealthCurrent && Time.time > _arcLightningPause + 5) && Random.Range(0, 100) < 40));
+									  (!enemyCharacteristics.IsCreep || enemyCharacteristics.IsBot) &&
+									  (enemyCharacteristics.Model.HealthCurrent > _characteristics.Model.HealthCurrent && Time.time > _arcLightningPause + 5) && Random.Range(0, 100) < 40));
 					}
 				}
 			}
 			if ((Time.time > _arcLightningPause + 1.6f) && condition && _characteristics.Model.Skill01Level > -1 && CanUseSkill[0]())
 			{
-				_arcLightningScript.SetCatchedEnemy(playerCharacteristicse.gameObject);
+				_arcLightningScript.SetCatchedEnemy(enemyCharacteristics.gameObject);
 				SkillStarters[0](false);
 				_arcLightningPause = Time.time;
 			}
 
-			condition = (!playerCharacteristicse.IsCreep || playerCharacteristicse.IsBot) && playerCharacteristicse.Model.HealthCurrent <= 220;
+			condition = (!enemyCharacteristics.IsCreep || enemyCharacteristics.IsBot) && enemyCharacteristics.Model.HealthCurrent <= 220;
 			if (!condition)
-				condition = (!playerCharacteristicse.IsCreep || playerCharacteristicse.IsBot) && playerCharacteristicse.Model.HealthCurrent < _characteristics.Model.HealthCurrent;
+				condition = (!enemyCharacteristics.IsCreep || enemyCharacteristics.IsBot) && enemyCharacteristics.Model.HealthCurrent < _characteristics.Model.HealthCurrent;
 
 			if ((distanceToEnemy < 12) && (Time.time > _boltPause + 6) && condition && _characteristics.Model.Skill02Level > -1 && CanUseSkill[1]())
 			{
-				_lightningBoltScript.SetCatchedEnemy(playerCharacteristicse.gameObject);
+				_lightningBoltScript.SetCatchedEnemy(enemyCharacteristics.gameObject);
 				SkillStarters[1](false);
 				_boltPause = Time.time;
 			}
