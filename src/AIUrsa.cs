@@ -574,10 +574,10 @@ public class AIUrsa : MonoBehaviour
                 return;
             }
 
-            var tmpPlayer = AttackingPlayer.GetComponentInParent<PlayerCharacteristics>();
+            var enemyCharacteristics = AttackingPlayer.GetComponentInParent<PlayerCharacteristics>();
             // Towers have no PlayerCharacteristics, so a tower target is dropped here before any
             // skill use.
-            if (tmpPlayer == null)
+            if (enemyCharacteristics == null)
             {
                 AttackingPlayer = null;
                 return;
@@ -590,10 +590,10 @@ public class AIUrsa : MonoBehaviour
             if (!condition)
             {
                 var hp = 40 + (_characteristics.Model.Skill01Level + 1) * 50;
-                condition = (!tmpPlayer.IsCreep || tmpPlayer.IsBot) && tmpPlayer.Model.HealthCurrent < hp;
+                condition = (!enemyCharacteristics.IsCreep || enemyCharacteristics.IsBot) && enemyCharacteristics.Model.HealthCurrent < hp;
                 if (!condition)
                 {
-                    condition = (!tmpPlayer.IsCreep || tmpPlayer.IsBot) && distanceToEnemy < 6 && tmpPlayer.Model.HealthCurrent < _characteristics.Model.HealthCurrent;
+                    condition = (!enemyCharacteristics.IsCreep || enemyCharacteristics.IsBot) && distanceToEnemy < 6 && enemyCharacteristics.Model.HealthCurrent < _characteristics.Model.HealthCurrent;
                 }
             }
             if (distanceToEnemy < 12 && Time.time > _earthShockPause + 5f && condition && _characteristics.Model.Skill01Level > -1 && CanUseSkill[0]())
@@ -602,14 +602,14 @@ public class AIUrsa : MonoBehaviour
                 _earthShockPause = Time.time;
             }
 
-            condition = (!tmpPlayer.IsCreep || tmpPlayer.IsBot) && tmpPlayer.Model.HealthCurrent < _characteristics.Model.HealthCurrent;
+            condition = (!enemyCharacteristics.IsCreep || enemyCharacteristics.IsBot) && enemyCharacteristics.Model.HealthCurrent < _characteristics.Model.HealthCurrent;
             if (distanceToEnemy < 20 && Time.time > _overpowerPause + 10f && condition && _characteristics.Model.Skill02Level > -1 && CanUseSkill[1]())
             {
                 SkillStarters[1](false);
                 _overpowerPause = Time.time;
             }
 
-            condition = (!tmpPlayer.IsCreep || tmpPlayer.IsBot) && distanceToEnemy < 6;
+            condition = (!enemyCharacteristics.IsCreep || enemyCharacteristics.IsBot) && distanceToEnemy < 6;
             if (!condition)
             {
                 // _lastHealth is updated only while a target is held, so this drop of 50 or more
