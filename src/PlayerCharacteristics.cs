@@ -828,35 +828,35 @@ public class PlayerCharacteristics : MonoBehaviour
 	/// </summary>
 	public void CalculateMaxExpCount()
 	{
-		int Level = Model.Level;
+		int level = Model.Level;
 		// The threshold is the experience needed for the next level. Levels up to 5 need 100 per
 		// level (level 3 needs 400). Level 25 and above leave the last value unchanged, and the
 		// Exp handler stops levelling at 25.
-		if (Level <= 5)
+		if (level <= 5)
 		{
-			_maxExpCount = (Level + 1) * 100;
+			_maxExpCount = (level + 1) * 100;
 		}
-		else if (Level > 5 && Level < 11)
+		else if (level > 5 && level < 11)
 		{
-			_maxExpCount = 600 + (Level - 5) * 15;
+			_maxExpCount = 600 + (level - 5) * 15;
 		}
-		else if (Level == 11)
+		else if (level == 11)
 		{
 			_maxExpCount = 775;
 		}
-		else if (Level > 11 && Level < 17)
+		else if (level > 11 && level < 17)
 		{
-			_maxExpCount = 1150 + (Level - 11) * 25;
+			_maxExpCount = 1150 + (level - 11) * 25;
 		}
-		else if (Level >= 17 && Level < 20)
+		else if (level >= 17 && level < 20)
 		{
-			_maxExpCount = 1375 + (Level - 17) * 25;
+			_maxExpCount = 1375 + (level - 17) * 25;
 		}
-		else if (Level >= 20 && Level <= 23)
+		else if (level >= 20 && level <= 23)
 		{
-			_maxExpCount = 1600 + (Level - 20) * 300;
+			_maxExpCount = 1600 + (level - 20) * 300;
 		}
-		else if (Level == 24)
+		else if (level == 24)
 		{
 			_maxExpCount = 2975;
 		}
