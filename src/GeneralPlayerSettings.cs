@@ -39,36 +39,36 @@ public class GeneralPlayerSettings : MonoBehaviour
 		{
 			// MainParent set means a real player picking from Picker; without it the hero is
 			// always Ursa.
-			string text = string.Empty;
+			string heroName = string.Empty;
 			if (MainParent)
 			{
-				text = Picker.pickedHero;
+				heroName = Picker.pickedHero;
 			}
 			else
 			{
-				text = "Ursa";
+				heroName = "Ursa";
 			}
-			switch (text)
+			switch (heroName)
 			{
 			case "Pudge":
-				PickHero(0);
+				PickHero(Pudge);
 				break;
 			case "Lina":
-				PickHero(1);
+				PickHero(Lina);
 				break;
 			case "Void":
-				PickHero(2);
+				PickHero(Void);
 				break;
 			case "Ursa":
-				PickHero(3);
+				PickHero(Ursa);
 				break;
 			case "Zeus":
-				PickHero(4);
+				PickHero(Zeus);
 				break;
 			}
-			// AllBuffered replays the pick to players who join later. Any text outside the five
+			// AllBuffered replays the pick to players who join later. Any name outside the five
 			// names sends an RPC that picks nothing.
-			_photonViewObject.RPC("PickHero", PhotonTargets.AllBuffered, text);
+			_photonViewObject.RPC("PickHero", PhotonTargets.AllBuffered, heroName);
 		}
 	}
 
@@ -90,23 +90,22 @@ public class GeneralPlayerSettings : MonoBehaviour
 		{
 			return;
 		}
-		string text = hero;
-		switch (text)
+		switch (hero)
 		{
 		case "Pudge":
-			PickHero(0);
+			PickHero(Pudge);
 			break;
 		case "Lina":
-			PickHero(1);
+			PickHero(Lina);
 			break;
 		case "Void":
-			PickHero(2);
+			PickHero(Void);
 			break;
 		case "Ursa":
-			PickHero(3);
+			PickHero(Ursa);
 			break;
 		case "Zeus":
-			PickHero(4);
+			PickHero(Zeus);
 			break;
 		}
 	}
@@ -120,7 +119,7 @@ public class GeneralPlayerSettings : MonoBehaviour
 	{
 		switch (heroCode)
 		{
-		case 0:
+		case Pudge:
 			if (MainParent)
 			{
 				PickedHero = MainParent.Find("pudge").gameObject;
@@ -154,7 +153,7 @@ public class GeneralPlayerSettings : MonoBehaviour
 				characteristics.Model.AttackStrengthMax = 33.0;
 			}
 			break;
-		case 1:
+		case Lina:
 			if (MainParent)
 			{
 				PickedHero = MainParent.Find("lina").gameObject;
@@ -188,7 +187,7 @@ public class GeneralPlayerSettings : MonoBehaviour
 				characteristics.Model.AttackStrengthMax = 30.0;
 			}
 			break;
-		case 2:
+		case Void:
 			if (MainParent)
 			{
 				PickedHero = MainParent.Find("void").gameObject;
@@ -222,7 +221,7 @@ public class GeneralPlayerSettings : MonoBehaviour
 				characteristics.Model.AttackStrengthMax = 39.0;
 			}
 			break;
-		case 3:
+		case Ursa:
 			if (MainParent)
 			{
 				PickedHero = MainParent.Find("ursa").gameObject;
@@ -256,7 +255,7 @@ public class GeneralPlayerSettings : MonoBehaviour
 				characteristics.Model.AttackStrengthMax = 28.0;
 			}
 			break;
-		case 4:
+		case Zeus:
 			if (MainParent)
 			{
 				PickedHero = MainParent.Find("zeus").gameObject;
@@ -299,24 +298,24 @@ public class GeneralPlayerSettings : MonoBehaviour
 	/// </summary>
 	public void PickHero(int heroCode)
 	{
-		PlayerCharacteristics component = GetComponent<PlayerCharacteristics>();
-		SetHeroCharacteristics(component, heroCode);
+		PlayerCharacteristics characteristics = GetComponent<PlayerCharacteristics>();
+		SetHeroCharacteristics(characteristics, heroCode);
 		// Without MainParent the economy reset runs every time; with it, only at level 0. Only the
 		// owner writes these values.
-		if (!MainParent || component.Model.Level == 0)
+		if (!MainParent || characteristics.Model.Level == 0)
 		{
 			if (_photonViewObject.isMine)
 			{
-				component.Model.Gold = 625;
+				characteristics.Model.Gold = 625;
 				// A level of -1 marks a skill as unlearned. The check below relies on this.
-				component.Model.Skill01Level = -1;
-				component.Model.Skill02Level = -1;
-				component.Model.Skill03Level = -1;
-				component.Model.UltimateLevel = -1;
-				component.Model.HealthRegenBonuses = 0.0;
+				characteristics.Model.Skill01Level = -1;
+				characteristics.Model.Skill02Level = -1;
+				characteristics.Model.Skill03Level = -1;
+				characteristics.Model.UltimateLevel = -1;
+				characteristics.Model.HealthRegenBonuses = 0.0;
 			}
 		}
-		if ((bool)MainParent)
+		if (MainParent)
 		{
 			PickedHero.SetActive(value: true);
 			if (_photonViewObject.isMine)
@@ -326,14 +325,14 @@ public class GeneralPlayerSettings : MonoBehaviour
 				_controller.PlayerAudio.PlaySound("Create");
 				// A hero above level 0 with all four skills unlearned is treated as fresh and
 				// restarted, so the first level-up is granted again.
-				if (component.Model.Level > 0 && component.Model.Skill01Level == -1 && component.Model.Skill02Level == -1 && component.Model.Skill03Level == -1 && component.Model.UltimateLevel == -1)
+				if (characteristics.Model.Level > 0 && characteristics.Model.Skill01Level == -1 && characteristics.Model.Skill02Level == -1 && characteristics.Model.Skill03Level == -1 && characteristics.Model.UltimateLevel == -1)
 				{
-					component.Model.Level = 0;
+					characteristics.Model.Level = 0;
 				}
 				// Going from 0 to 1 queues one skill point and opens the level-up picker.
-				if (component.Model.Level == 0)
+				if (characteristics.Model.Level == 0)
 				{
-					component.Model.Level = 1;
+					characteristics.Model.Level = 1;
 					SkillPicker.SkillPickerScript.LevelsToUp++;
 					SkillPicker.SkillPickerScript.StartLevelUp();
 				}
