@@ -213,13 +213,13 @@ public class ArcLightning : MonoBehaviour
             // Level 0 gives 70 damage per hit, level 2 gives 120.
             double damage = 70 + _playerCharacteristics.Model.Skill01Level * 25;
             // Jump count: level 0 gives 5, level 2 gives 9, level 3 and above is capped at 15.
-            int totalJumpsMade = _playerCharacteristics.Model.Skill01Level < 3 ? 5 + (_playerCharacteristics.Model.Skill01Level * 2) : 15;
+            int maxJumps = _playerCharacteristics.Model.Skill01Level < 3 ? 5 + (_playerCharacteristics.Model.Skill01Level * 2) : 15;
             if (_nextEnemyController && !_nextEnemyController.IsDie)
             {
                 // First hit is immediate; later hits wait 5/12 s (about 0.42 s). Without
                 // parentheses, && binds tighter than ||, so the jump limit applies only to later
                 // hits.
-                if (_totalJumpsMade == 0 || Time.time > _lastJumpingTime + 5f / 12f && _totalJumpsMade < totalJumpsMade)
+                if (_totalJumpsMade == 0 || Time.time > _lastJumpingTime + 5f / 12f && _totalJumpsMade < maxJumps)
                 {
                     Vector3 lastTargetPos = _nextEnemyController.transform.position;
                     _nextEnemyController.PhotonViewObject.RPC("SyncDamage", PhotonTargets.AllBuffered, _nextEnemyController.PhotonViewObject.viewID, damage, PlayerPhotonView.viewID);
@@ -260,7 +260,7 @@ public class ArcLightning : MonoBehaviour
             }
             // Ends the chain when the current target died, no next enemy was found, or the jump
             // limit was reached.
-            if (_nextEnemyController && _nextEnemyController.IsDie || (_nextEnemyController == null || _totalJumpsMade >= totalJumpsMade))
+            if (_nextEnemyController && _nextEnemyController.IsDie || (_nextEnemyController == null || _totalJumpsMade >= maxJumps))
             {
                 StopJumping();
             }
