@@ -33,7 +33,7 @@ public class LightningBolt : MonoBehaviour
     private float _lastAnimatorSpeed = -1;
     private float _startAnimationTime;
     private PhotonView _photonViewObject;
-    private GameObject _timeWalkEffect;
+    private GameObject _boltEffect;
     private bool _isStartedEffect;
 
     public void SetCatchedEnemy(GameObject enemyObject)
@@ -83,11 +83,11 @@ public class LightningBolt : MonoBehaviour
                 }
             }
         }
-        if (_timeWalkEffect == null && _playerController != null)
+        if (_boltEffect == null && _playerController != null)
         {
             GameObject pickedHeroInController = _playerController.GetComponent<GeneralPlayerSettings>().PickedHero;
             if (pickedHeroInController != null)
-                _timeWalkEffect = pickedHeroInController.GetComponent<MainElements>().SpecialElementForSkill2;
+                _boltEffect = pickedHeroInController.GetComponent<MainElements>().SpecialElementForSkill2;
         }
         if (_mainCameraMove)
         {
@@ -226,10 +226,10 @@ public class LightningBolt : MonoBehaviour
         if (_isBoltStarted)
         {
             // The impact fires once, 35% into the animation, guarded by _isStartedEffect.
-            if (Time.time > _startAnimationTime + TimeForEndingAnimation * 0.35 && _timeWalkEffect!=null && !_timeWalkEffect.activeSelf && !_isStartedEffect)
+            if (Time.time > _startAnimationTime + TimeForEndingAnimation * 0.35 && _boltEffect!=null && !_boltEffect.activeSelf && !_isStartedEffect)
             {
                 _isStartedEffect = true;
-                _timeWalkEffect.SetActive(true);
+                _boltEffect.SetActive(true);
                 _photonViewObject.RPC("ChangeWearing", PhotonTargets.AllBuffered, "SpecialForSkill2", true);
              
                 if (_enemyController != null)
