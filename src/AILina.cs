@@ -700,7 +700,7 @@ public class AILina : MonoBehaviour
                     if (Time.time > _dragonPause + 8f && isTarget && targetPosition != Vector3.zero
                         && _characteristics.Model.Skill01Level > -1 && CanUseSkill[0]())
                     {
-                        _dragonSlaveScript.SetCatchedEnemy(targetPosition);
+                        _dragonSlaveScript.SetTargetPosition(targetPosition);
                         SkillStarters[0](false);
                         _dragonPause = Time.time;
                     }
@@ -760,7 +760,7 @@ public class AILina : MonoBehaviour
                     if (Time.time > _lightPause + 7f && isTargetLow && targetPosition != Vector3.zero
                         && _characteristics.Model.Skill02Level > -1 && CanUseSkill[1]())
                     {
-                        _lightStrikeScript.SetCatchedEnemy(targetPosition);
+                        _lightStrikeScript.SetTargetPosition(targetPosition);
                         SkillStarters[1](false);
                         _lightPause = Time.time;
                     }

@@ -70,7 +70,7 @@ public class DragonSlave : MonoBehaviour
 	/// <summary>
 	/// Установка точки цели.
 	/// </summary>
-	public void SetCatchedEnemy(Vector3 positionTarget)
+	public void SetTargetPosition(Vector3 positionTarget)
 	{
 		_dragonPositionTarget = positionTarget;
 	}

@@ -53,7 +53,7 @@ public class LightStrikeArray : MonoBehaviour
     /// Установить цель каста
     /// </summary>
     /// <param name="positionTarget">Позиция цели</param>
-    public void SetCatchedEnemy(Vector3 positionTarget)
+    public void SetTargetPosition(Vector3 positionTarget)
     {
         _lightStrikePositionTarget = positionTarget;
     }
