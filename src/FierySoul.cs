@@ -13,8 +13,8 @@ public class FierySoul : MonoBehaviour
     public Button SkillButton;
     private Controller _playerController;
     private PlayerCharacteristics _playerCharacteristics;
-    private int _score;
-    private float _lastScoreActive;
+    private int _stacks;
+    private float _lastStackTime;
     public int AdditionalSpeedOfMove = 5;
     public int AdditionalSpeedOfAttack = 40;
     private float _lastSpeedOfAttack;
@@ -75,9 +75,9 @@ public class FierySoul : MonoBehaviour
             return;
         }
 
-        if (_playerCharacteristics.Model.Skill03Level > -1 && _score > 0)
+        if (_playerCharacteristics.Model.Skill03Level > -1 && _stacks > 0)
         {
-            if (Time.time <= _lastScoreActive + 10)
+            if (Time.time <= _lastStackTime + 10)
             {
                 // Recalculate when the skill level changes, or when something else has changed
                 // speed so that the current value minus the base no longer equals the bonus we
@@ -90,7 +90,7 @@ public class FierySoul : MonoBehaviour
             }
             else
             {
-                _score = 0;
+                _stacks = 0;
                 // Expiry removes only the bonus this script added, not speed granted by other
                 // sources.
                 _playerCharacteristics.Model.SpeedOfMove -= _lastSpeedOfMoveNew;
@@ -126,7 +126,7 @@ public class FierySoul : MonoBehaviour
         }
     }
 
-    public void SetScore()
+    public void AddStack()
     {
         if (_playerCharacteristics.Model.Skill03Level == -1)
         {
@@ -135,9 +135,9 @@ public class FierySoul : MonoBehaviour
 
         // The stack count is capped at three, but every cast still refreshes the ten second
         // window.
-        if (_score < 3)
+        if (_stacks < 3)
         {
-            if (_score == 0)
+            if (_stacks == 0)
             {
                 // Record the base values only on the first stack, so that later stacks do not
                 // count earlier bonuses as part of the base; no bonus is applied yet.
@@ -147,11 +147,11 @@ public class FierySoul : MonoBehaviour
                 _lastSpeedOfMoveNew = 0;
             }
 
-            _score++;
+            _stacks++;
             CalculateAttribs();
         }
 
-        _lastScoreActive = Time.time;
+        _lastStackTime = Time.time;
     }
 
     private void CalculateAttribs()
@@ -160,8 +160,8 @@ public class FierySoul : MonoBehaviour
 
         // Example at level 1 with 2 stacks: attack speed +(2*40 + 1*15*2) = +110, and move speed
         // +base*(2*5 + 1*2)/100 = +12% of base.
-        float speedOfAttackNew = _score * 40 + _playerCharacteristics.Model.Skill03Level * 15 * _score;
-        double speedOfMoveNew = _lastSpeedOfMove * (_score * 5 + _playerCharacteristics.Model.Skill03Level * _score) / 100;
+        float speedOfAttackNew = _stacks * 40 + _playerCharacteristics.Model.Skill03Level * 15 * _stacks;
+        double speedOfMoveNew = _lastSpeedOfMove * (_stacks * 5 + _playerCharacteristics.Model.Skill03Level * _stacks) / 100;
 
         // The bonus for the current stacks replaces the one applied before: only the difference is
         // added, so the stacks do not compound and other changes to the speeds are kept.

@@ -174,7 +174,7 @@ public class LightStrikeArray : MonoBehaviour
             }
 
             // Each cast adds a FierySoul stack before the mana is spent.
-            _fierySoul.SetScore();
+            _fierySoul.AddStack();
 
             _playerCharacteristics.Model.ManaCurrent -= (StartManaCost + 10 * _playerCharacteristics.Model.Skill02Level);
 
