@@ -17,18 +17,18 @@ public class FierySoul : MonoBehaviour
     private float _lastStackTime;
     public int AdditionalSpeedOfMove = 5;
     public int AdditionalSpeedOfAttack = 40;
-    private float _lastSpeedOfAttack;
+    private float _baseSpeedOfAttack;
     /// <summary>
     /// Move speed measured before the first stack; the percentage bonus is always computed from
     /// this base.
     /// </summary>
-    private double _lastSpeedOfMove;
-    private float _lastSpeedOfAttackNew;
+    private double _baseSpeedOfMove;
+    private float _speedOfAttackBonus;
     /// <summary>
     /// Total bonus currently applied on top of the base values, so it can be subtracted again
     /// exactly when the buff expires.
     /// </summary>
-    private double _lastSpeedOfMoveNew;
+    private double _speedOfMoveBonus;
     private int _lastLevel;
 
     private void Start()
@@ -82,8 +82,8 @@ public class FierySoul : MonoBehaviour
                 // Recalculate when the skill level changes, or when something else has changed
                 // speed so that the current value minus the base no longer equals the bonus we
                 // applied.
-                if (_lastLevel != _playerCharacteristics.Model.Skill03Level || !(_playerCharacteristics.Model.SpeedOfMove - _lastSpeedOfMove).Equals(_lastSpeedOfMoveNew) ||
-                    !(_playerCharacteristics.UppedSpeedOfAttack - _lastSpeedOfAttack).Equals(_lastSpeedOfAttackNew))
+                if (_lastLevel != _playerCharacteristics.Model.Skill03Level || !(_playerCharacteristics.Model.SpeedOfMove - _baseSpeedOfMove).Equals(_speedOfMoveBonus) ||
+                    !(_playerCharacteristics.UppedSpeedOfAttack - _baseSpeedOfAttack).Equals(_speedOfAttackBonus))
                 {
                     CalculateAttribs();
                 }
@@ -93,8 +93,8 @@ public class FierySoul : MonoBehaviour
                 _stacks = 0;
                 // Expiry removes only the bonus this script added, not speed granted by other
                 // sources.
-                _playerCharacteristics.Model.SpeedOfMove -= _lastSpeedOfMoveNew;
-                _playerCharacteristics.UppedSpeedOfAttack -= Convert.ToInt32(_lastSpeedOfAttackNew);
+                _playerCharacteristics.Model.SpeedOfMove -= _speedOfMoveBonus;
+                _playerCharacteristics.UppedSpeedOfAttack -= Convert.ToInt32(_speedOfAttackBonus);
             }
         }
 
@@ -141,10 +141,10 @@ public class FierySoul : MonoBehaviour
             {
                 // Record the base values only on the first stack, so that later stacks do not
                 // count earlier bonuses as part of the base; no bonus is applied yet.
-                _lastSpeedOfAttack = _playerCharacteristics.UppedSpeedOfAttack;
-                _lastSpeedOfMove = _playerCharacteristics.Model.SpeedOfMove;
-                _lastSpeedOfAttackNew = 0;
-                _lastSpeedOfMoveNew = 0;
+                _baseSpeedOfAttack = _playerCharacteristics.UppedSpeedOfAttack;
+                _baseSpeedOfMove = _playerCharacteristics.Model.SpeedOfMove;
+                _speedOfAttackBonus = 0;
+                _speedOfMoveBonus = 0;
             }
 
             _stacks++;
@@ -161,14 +161,14 @@ public class FierySoul : MonoBehaviour
         // Example at level 1 with 2 stacks: attack speed +(2*40 + 1*15*2) = +110, and move speed
         // +base*(2*5 + 1*2)/100 = +12% of base.
         float speedOfAttackNew = _stacks * 40 + _playerCharacteristics.Model.Skill03Level * 15 * _stacks;
-        double speedOfMoveNew = _lastSpeedOfMove * (_stacks * 5 + _playerCharacteristics.Model.Skill03Level * _stacks) / 100;
+        double speedOfMoveNew = _baseSpeedOfMove * (_stacks * 5 + _playerCharacteristics.Model.Skill03Level * _stacks) / 100;
 
         // The bonus for the current stacks replaces the one applied before: only the difference is
         // added, so the stacks do not compound and other changes to the speeds are kept.
-        _playerCharacteristics.UppedSpeedOfAttack += speedOfAttackNew - _lastSpeedOfAttackNew;
-        _playerCharacteristics.Model.SpeedOfMove += speedOfMoveNew - _lastSpeedOfMoveNew;
-        _lastSpeedOfAttackNew = speedOfAttackNew;
-        _lastSpeedOfMoveNew = speedOfMoveNew;
+        _playerCharacteristics.UppedSpeedOfAttack += speedOfAttackNew - _speedOfAttackBonus;
+        _playerCharacteristics.Model.SpeedOfMove += speedOfMoveNew - _speedOfMoveBonus;
+        _speedOfAttackBonus = speedOfAttackNew;
+        _speedOfMoveBonus = speedOfMoveNew;
     }
 
     private void StopSkill()
