@@ -160,8 +160,8 @@ public class FierySoul : MonoBehaviour
 
         // Example at level 1 with 2 stacks: attack speed +(2*40 + 1*15*2) = +110, and move speed
         // +base*(2*5 + 1*2)/100 = +12% of base.
-        float speedOfAttackNew = _stacks * 40 + _playerCharacteristics.Model.Skill03Level * 15 * _stacks;
-        double speedOfMoveNew = _baseSpeedOfMove * (_stacks * 5 + _playerCharacteristics.Model.Skill03Level * _stacks) / 100;
+        float speedOfAttackNew = _stacks * AdditionalSpeedOfAttack + _playerCharacteristics.Model.Skill03Level * 15 * _stacks;
+        double speedOfMoveNew = _baseSpeedOfMove * (_stacks * AdditionalSpeedOfMove + _playerCharacteristics.Model.Skill03Level * _stacks) / 100;
 
         // The bonus for the current stacks replaces the one applied before: only the difference is
         // added, so the stacks do not compound and other changes to the speeds are kept.
