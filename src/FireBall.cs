@@ -24,7 +24,7 @@ public class FireBall : MonoBehaviour
     private double _damage;
 
     private bool _isDestroyEarly;
-    private float _timeForLiving;
+    private float _startTime;
     public void Init(GameObject enemy, int level = 0, double damage = 0)
     {
         TargetEnemy = enemy;
@@ -43,7 +43,7 @@ public class FireBall : MonoBehaviour
             HeroPhotonView = PhotonViewObject;
         }
 
-        _timeForLiving = Time.time;
+        _startTime = Time.time;
     }
     void OnTriggerEnter(Collider target)
     {
@@ -54,10 +54,10 @@ public class FireBall : MonoBehaviour
         {
             if (target.gameObject == TargetEnemy)
             {
-                var player = TargetEnemy.GetComponentInParent<PhotonView>();
+                var targetView = TargetEnemy.GetComponentInParent<PhotonView>();
                 // Tower damage is random in 100–120 at level 0 and 142–182 otherwise. Other balls
                 // use the damage passed to Init.
-                player.RPC("SyncDamage", PhotonTargets.AllBuffered, player.viewID, IsTower ? System.Convert.ToDouble(UnityEngine.Random.Range(100f + (_level == 0 ? 0 : 42), 120f + (_level == 0 ? 0 : 62))) : _damage, 
+                targetView.RPC("SyncDamage", PhotonTargets.AllBuffered, targetView.viewID, IsTower ? System.Convert.ToDouble(UnityEngine.Random.Range(100f + (_level == 0 ? 0 : 42), 120f + (_level == 0 ? 0 : 62))) : _damage, 
                     HeroPhotonView.viewID);
 
                 // Set when FixedUpdate already destroyed the ball, which prevents a second
@@ -78,7 +78,7 @@ public class FireBall : MonoBehaviour
         {
             // A ball that was never started blows up 3 seconds after Start. Only its owner sends
             // the blast, once for everyone.
-            if (Time.time >= _timeForLiving + 3)
+            if (Time.time >= _startTime + 3)
             {
                 if (PhotonViewObject.isMine)
                 {
