@@ -56,22 +56,22 @@ public class LightStrikeEnemyFinder : MonoBehaviour
             var killColliders = Physics.OverlapSphere(transform.position, AttackRange / 35, KillMask);
             foreach (var killCollider in killColliders)
             {
-                var col = killCollider.transform;
-                if (col.name == "TowerShower")
+                var hitTransform = killCollider.transform;
+                if (hitTransform.name == "TowerShower")
                 {
                     continue;
                 }
 
-                var killerController = col.GetComponentInParent<Controller>();
+                var targetController = hitTransform.GetComponentInParent<Controller>();
                 // Skips colliders with no controller, dead units and allies.
-                if (!killerController || killerController.IsDie ||
-                    killerController.Characteristics.IsSentinel == PlayerController.Characteristics.IsSentinel)
+                if (!targetController || targetController.IsDie ||
+                    targetController.Characteristics.IsSentinel == PlayerController.Characteristics.IsSentinel)
                 {
                     continue;
                 }
 
                 var attackerId = PlayerController.PhotonViewObject.viewID;
-                var photonView = killerController.PhotonViewObject;
+                var photonView = targetController.PhotonViewObject;
                 photonView.RPC("SyncDamage", PhotonTargets.AllBuffered, photonView.viewID, _damage, attackerId);
                 photonView.RPC("SetDebuff", PhotonTargets.AllBuffered, "stun", _stunTime, attackerId);
             }
