@@ -61,12 +61,12 @@ public class DragonEnemyFinder : MonoBehaviour
 			return;
 		}
 
-		var tmpController = coll.GetComponent<Controller>();
-		if (tmpController && !tmpController.IsDie && tmpController.Characteristics.IsSentinel != PlayerController.Characteristics.IsSentinel)
+		var hitController = coll.GetComponent<Controller>();
+		if (hitController && !hitController.IsDie && hitController.Characteristics.IsSentinel != PlayerController.Characteristics.IsSentinel)
 		{
 			// Передаём урон, если колайдер - игрок и он жывой
-			var vController = tmpController.PhotonViewObject;
-			vController.RPC("SyncDamage", PhotonTargets.AllBuffered, vController.viewID, _dragonScript.DragonDamage, PlayerController.PhotonViewObject.viewID);
+			var hitView = hitController.PhotonViewObject;
+			hitView.RPC("SyncDamage", PhotonTargets.AllBuffered, hitView.viewID, _dragonScript.DragonDamage, PlayerController.PhotonViewObject.viewID);
 		}
 
 		_damagedColliders.Add(coll);
