@@ -205,8 +205,8 @@ public class DragonSlave : MonoBehaviour
 				_dragonEffect.SetActive(true);
 				_photonViewObject.RPC("ChangeWearing", PhotonTargets.AllBuffered, "SpecialForSkill", true);
 
-				var look = _dragonEffect.GetComponentInChildren<DragonEnemyFinder>();
-				look.DragonScript = this;
+				var enemyFinder = _dragonEffect.GetComponentInChildren<DragonEnemyFinder>();
+				enemyFinder.DragonScript = this;
 			}
 
 			if (Time.time >= _startAnimationTime + TimeForEndingAnimation)
