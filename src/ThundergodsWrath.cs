@@ -92,9 +92,9 @@ public class ThundergodsWrath : MonoBehaviour
 
         if (_thunderObject == null)
         {
-            var mainElements = _playerController.GetComponent<GeneralPlayerSettings>().PickedHero;
-            if (mainElements != null)
-                _thunderObject = mainElements.GetComponent<MainElements>().SpecialElementForSkill3;
+            var pickedHero = _playerController.GetComponent<GeneralPlayerSettings>().PickedHero;
+            if (pickedHero != null)
+                _thunderObject = pickedHero.GetComponent<MainElements>().SpecialElementForSkill3;
         }
 
         // During the cast, a Skill value of 2 is reset to 0 every step.
