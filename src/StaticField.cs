@@ -114,11 +114,11 @@ public class StaticField : MonoBehaviour
         {
             // The stamp is a counter stored per view id. -1 means never set, so the first cast
             // stores 1 and later casts add 1, e.g. 3 becomes 4.
-            var sum = Assets.Scripts.General.Helpers.PhotonHelper.GetCustomPropertyOrDefault(PhotonNetwork.player, "SpecialAttackUseStamp", -1, _playerController.PhotonViewObject.viewID);
+            var useStamp = Assets.Scripts.General.Helpers.PhotonHelper.GetCustomPropertyOrDefault(PhotonNetwork.player, "SpecialAttackUseStamp", -1, _playerController.PhotonViewObject.viewID);
 
-            if (sum != -1)
+            if (useStamp != -1)
             {
-                Assets.Scripts.General.Helpers.PhotonHelper.UpdateCustomProperty(PhotonNetwork.player, "SpecialAttackUseStamp", sum + 1, _playerController.PhotonViewObject.viewID);
+                Assets.Scripts.General.Helpers.PhotonHelper.UpdateCustomProperty(PhotonNetwork.player, "SpecialAttackUseStamp", useStamp + 1, _playerController.PhotonViewObject.viewID);
             }
             else
             {
