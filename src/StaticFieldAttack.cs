@@ -24,9 +24,9 @@ public class StaticFieldAttack : MonoBehaviour
         if (useStamp != -1 && useStamp > _lastUsedStamp)
         {
             _lastUsedStamp = useStamp;
-            float Area = 18.461538f;
+            float radius = 18.461538f;
 
-            Collider[] targets = Physics.OverlapSphere(PlayerController.transform.position, Area, TargetMask);
+            Collider[] targets = Physics.OverlapSphere(PlayerController.transform.position, radius, TargetMask);
 
             foreach (var target in targets)
             {
@@ -40,19 +40,19 @@ public class StaticFieldAttack : MonoBehaviour
 
                 if (hero.Characteristics.IsSentinel != PlayerController.Characteristics.IsSentinel && !hero.IsDie)
                 {
-                    GameObject Boom = Instantiate(EffectLightningBoom);
-                    Boom.transform.SetParent(hero.transform);
-                    Boom.transform.localPosition = Vector3.up * 1.5f;
+                    GameObject boomEffect = Instantiate(EffectLightningBoom);
+                    boomEffect.transform.SetParent(hero.transform);
+                    boomEffect.transform.localPosition = Vector3.up * 1.5f;
 
                     if (ThisView.isMine)
                     {
                         // Damage is a share of the target's current health: 4% plus 2% per level.
                         // For example, level 2 on 1000 health gives 8%, or 80.
-                        float MultiplePercent = 4 + (PlayerController.Characteristics.Model.Skill03Level) * 2;
-                        MultiplePercent *= 0.01f;
-                        double GettedDamage = hero.Characteristics.Model.HealthCurrent * MultiplePercent;
+                        float healthShare = 4 + (PlayerController.Characteristics.Model.Skill03Level) * 2;
+                        healthShare *= 0.01f;
+                        double damage = hero.Characteristics.Model.HealthCurrent * healthShare;
                         var photonView = hero.PhotonViewObject;
-                        photonView.RPC("SyncDamage", PhotonTargets.AllBuffered, photonView.viewID, GettedDamage,
+                        photonView.RPC("SyncDamage", PhotonTargets.AllBuffered, photonView.viewID, damage,
                             PlayerController.PhotonViewObject.viewID);
                     }
                 }
