@@ -39,16 +39,16 @@ public class ThunderEffect : MonoBehaviour
             GameObject BotDire = GameObject.Find("BotDire");
 
             GameObject heroes = GameObject.FindGameObjectWithTag("ZeroPointPlayers");
-            var list = heroes.GetComponentsInChildren<Controller>().ToList();
-            var hsent = BotSent.GetComponentsInChildren<Controller>().ToList();
-            var hdire = BotDire.GetComponentsInChildren<Controller>().ToList();
+            var units = heroes.GetComponentsInChildren<Controller>().ToList();
+            var sentinelBots = BotSent.GetComponentsInChildren<Controller>().ToList();
+            var direBots = BotDire.GetComponentsInChildren<Controller>().ToList();
 
-            list.AddRange(hsent);
-            list.AddRange(hdire);
+            units.AddRange(sentinelBots);
+            units.AddRange(direBots);
 
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < units.Count; i++)
             {
-                var item = list[i];
+                var item = units[i];
 
                 if (item.Characteristics.IsSentinel != PlayerController.Characteristics.IsSentinel && !item.IsDie)
                 {
@@ -67,12 +67,12 @@ public class ThunderEffect : MonoBehaviour
                             item.PhotonViewObject.RPC("SyncDamage", PhotonTargets.AllBuffered, item.PhotonViewObject.viewID, damage, PlayerController.PhotonViewObject.viewID);
                         }
 
-                        var g = Instantiate(Effect);
-                        g.transform.SetParent(item.transform);
-                        g.transform.localPosition = Vector3.up * 3.0f;
-                        g.SetActive(true);
+                        var hitEffect = Instantiate(Effect);
+                        hitEffect.transform.SetParent(item.transform);
+                        hitEffect.transform.localPosition = Vector3.up * 3.0f;
+                        hitEffect.SetActive(true);
 
-                        var fow = g.GetComponentInChildren<FieldOfView>();
+                        var fow = hitEffect.GetComponentInChildren<FieldOfView>();
                         fow.RenderVision();
                     }
                 }
