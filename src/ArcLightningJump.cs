@@ -66,9 +66,9 @@ using UnityEngine;
                 if (_enemyController)
                 {
                     _arcPoints.Add(_enemyController.gameObject);
-                    var effectLightingBOOM = Instantiate(EffectLightningBoom);
-                    effectLightingBOOM.transform.SetParent(_enemyController.transform);
-                    effectLightingBOOM.transform.localPosition = Vector3.up * 1.5f;
+                    var boomEffect = Instantiate(EffectLightningBoom);
+                    boomEffect.transform.SetParent(_enemyController.transform);
+                    boomEffect.transform.localPosition = Vector3.up * 1.5f;
                 }
                 _lastJumpedTime = Time.time;
                 // Data is erased after reading so the same hit is not appended again next tick.
