@@ -11,7 +11,7 @@ public class BoltEffect : MonoBehaviour
     public PhotonFX PhotonFXObject;
     public PhotonView PhotonViewObject;
     private bool _isStartedEffect;
-    private Vector3 _movingVector;
+    private Vector3 _effectPosition;
     private Controller _enemyController;
     private float _startedTime;
 
@@ -24,9 +24,9 @@ public class BoltEffect : MonoBehaviour
             if (!(PhotonFXObject.OnSyncData[0] is Vector3))
                 return;
            
-            _movingVector = (Vector3) PhotonFXObject.OnSyncData[0];
+            _effectPosition = (Vector3) PhotonFXObject.OnSyncData[0];
             var viewOfEnemyId = (int) PhotonFXObject.OnSyncData[1];
-            if (_movingVector == Vector3.zero)
+            if (_effectPosition == Vector3.zero)
             {
                 var pView = PhotonView.Find(viewOfEnemyId);
                 _enemyController = pView ? pView.GetComponentInChildren<Controller>() : null;
@@ -38,10 +38,10 @@ public class BoltEffect : MonoBehaviour
                     gameObject.SetActive(false);
                     return;
                 }
-                _movingVector = _enemyController.transform.position + Vector3.up * 3f;
+                _effectPosition = _enemyController.transform.position + Vector3.up * 3f;
             }
 
-            Effect.transform.position = _movingVector;
+            Effect.transform.position = _effectPosition;
             Effect.SetActive(true);
             // Vision reveal and the stun RPC are issued only by the owning client, so each happens
             // once.
