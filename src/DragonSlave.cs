@@ -70,7 +70,7 @@ public class DragonSlave : MonoBehaviour
 	/// <summary>
 	/// Установка точки цели.
 	/// </summary>
-	public void SetCatchedEnemy(Vector3 positionTarget)
+	public void SetTargetPosition(Vector3 positionTarget)
 	{
 		_dragonPositionTarget = positionTarget;
 	}
@@ -205,8 +205,8 @@ public class DragonSlave : MonoBehaviour
 				_dragonEffect.SetActive(true);
 				_photonViewObject.RPC("ChangeWearing", PhotonTargets.AllBuffered, "SpecialForSkill", true);
 
-				var look = _dragonEffect.GetComponentInChildren<DragonEnemyFinder>();
-				look.DragonScript = this;
+				var enemyFinder = _dragonEffect.GetComponentInChildren<DragonEnemyFinder>();
+				enemyFinder.DragonScript = this;
 			}
 
 			if (Time.time >= _startAnimationTime + TimeForEndingAnimation)

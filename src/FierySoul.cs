@@ -13,22 +13,22 @@ public class FierySoul : MonoBehaviour
     public Button SkillButton;
     private Controller _playerController;
     private PlayerCharacteristics _playerCharacteristics;
-    private int _score;
-    private float _lastScoreActive;
+    private int _stacks;
+    private float _lastStackTime;
     public int AdditionalSpeedOfMove = 5;
     public int AdditionalSpeedOfAttack = 40;
-    private float _lastSpeedOfAttack;
+    private float _baseSpeedOfAttack;
     /// <summary>
     /// Move speed measured before the first stack; the percentage bonus is always computed from
     /// this base.
     /// </summary>
-    private double _lastSpeedOfMove;
-    private float _lastSpeedOfAttackNew;
+    private double _baseSpeedOfMove;
+    private float _speedOfAttackBonus;
     /// <summary>
     /// Total bonus currently applied on top of the base values, so it can be subtracted again
     /// exactly when the buff expires.
     /// </summary>
-    private double _lastSpeedOfMoveNew;
+    private double _speedOfMoveBonus;
     private int _lastLevel;
 
     private void Start()
@@ -75,26 +75,26 @@ public class FierySoul : MonoBehaviour
             return;
         }
 
-        if (_playerCharacteristics.Model.Skill03Level > -1 && _score > 0)
+        if (_playerCharacteristics.Model.Skill03Level > -1 && _stacks > 0)
         {
-            if (Time.time <= _lastScoreActive + 10)
+            if (Time.time <= _lastStackTime + 10)
             {
                 // Recalculate when the skill level changes, or when something else has changed
                 // speed so that the current value minus the base no longer equals the bonus we
                 // applied.
-                if (_lastLevel != _playerCharacteristics.Model.Skill03Level || !(_playerCharacteristics.Model.SpeedOfMove - _lastSpeedOfMove).Equals(_lastSpeedOfMoveNew) ||
-                    !(_playerCharacteristics.UppedSpeedOfAttack - _lastSpeedOfAttack).Equals(_lastSpeedOfAttackNew))
+                if (_lastLevel != _playerCharacteristics.Model.Skill03Level || !(_playerCharacteristics.Model.SpeedOfMove - _baseSpeedOfMove).Equals(_speedOfMoveBonus) ||
+                    !(_playerCharacteristics.UppedSpeedOfAttack - _baseSpeedOfAttack).Equals(_speedOfAttackBonus))
                 {
                     CalculateAttribs();
                 }
             }
             else
             {
-                _score = 0;
+                _stacks = 0;
                 // Expiry removes only the bonus this script added, not speed granted by other
                 // sources.
-                _playerCharacteristics.Model.SpeedOfMove -= _lastSpeedOfMoveNew;
-                _playerCharacteristics.UppedSpeedOfAttack -= Convert.ToInt32(_lastSpeedOfAttackNew);
+                _playerCharacteristics.Model.SpeedOfMove -= _speedOfMoveBonus;
+                _playerCharacteristics.UppedSpeedOfAttack -= Convert.ToInt32(_speedOfAttackBonus);
             }
         }
 
@@ -126,7 +126,7 @@ public class FierySoul : MonoBehaviour
         }
     }
 
-    public void SetScore()
+    public void AddStack()
     {
         if (_playerCharacteristics.Model.Skill03Level == -1)
         {
@@ -135,23 +135,23 @@ public class FierySoul : MonoBehaviour
 
         // The stack count is capped at three, but every cast still refreshes the ten second
         // window.
-        if (_score < 3)
+        if (_stacks < 3)
         {
-            if (_score == 0)
+            if (_stacks == 0)
             {
                 // Record the base values only on the first stack, so that later stacks do not
                 // count earlier bonuses as part of the base; no bonus is applied yet.
-                _lastSpeedOfAttack = _playerCharacteristics.UppedSpeedOfAttack;
-                _lastSpeedOfMove = _playerCharacteristics.Model.SpeedOfMove;
-                _lastSpeedOfAttackNew = 0;
-                _lastSpeedOfMoveNew = 0;
+                _baseSpeedOfAttack = _playerCharacteristics.UppedSpeedOfAttack;
+                _baseSpeedOfMove = _playerCharacteristics.Model.SpeedOfMove;
+                _speedOfAttackBonus = 0;
+                _speedOfMoveBonus = 0;
             }
 
-            _score++;
+            _stacks++;
             CalculateAttribs();
         }
 
-        _lastScoreActive = Time.time;
+        _lastStackTime = Time.time;
     }
 
     private void CalculateAttribs()
@@ -160,15 +160,15 @@ public class FierySoul : MonoBehaviour
 
         // Example at level 1 with 2 stacks: attack speed +(2*40 + 1*15*2) = +110, and move speed
         // +base*(2*5 + 1*2)/100 = +12% of base.
-        float speedOfAttackNew = _score * 40 + _playerCharacteristics.Model.Skill03Level * 15 * _score;
-        double speedOfMoveNew = _lastSpeedOfMove * (_score * 5 + _playerCharacteristics.Model.Skill03Level * _score) / 100;
+        float speedOfAttackNew = _stacks * AdditionalSpeedOfAttack + _playerCharacteristics.Model.Skill03Level * 15 * _stacks;
+        double speedOfMoveNew = _baseSpeedOfMove * (_stacks * AdditionalSpeedOfMove + _playerCharacteristics.Model.Skill03Level * _stacks) / 100;
 
         // The bonus for the current stacks replaces the one applied before: only the difference is
         // added, so the stacks do not compound and other changes to the speeds are kept.
-        _playerCharacteristics.UppedSpeedOfAttack += speedOfAttackNew - _lastSpeedOfAttackNew;
-        _playerCharacteristics.Model.SpeedOfMove += speedOfMoveNew - _lastSpeedOfMoveNew;
-        _lastSpeedOfAttackNew = speedOfAttackNew;
-        _lastSpeedOfMoveNew = speedOfMoveNew;
+        _playerCharacteristics.UppedSpeedOfAttack += speedOfAttackNew - _speedOfAttackBonus;
+        _playerCharacteristics.Model.SpeedOfMove += speedOfMoveNew - _speedOfMoveBonus;
+        _speedOfAttackBonus = speedOfAttackNew;
+        _speedOfMoveBonus = speedOfMoveNew;
     }
 
     private void StopSkill()

@@ -53,7 +53,7 @@ public class LightStrikeArray : MonoBehaviour
     /// Установить цель каста
     /// </summary>
     /// <param name="positionTarget">Позиция цели</param>
-    public void SetCatchedEnemy(Vector3 positionTarget)
+    public void SetTargetPosition(Vector3 positionTarget)
     {
         _lightStrikePositionTarget = positionTarget;
     }
@@ -174,7 +174,7 @@ public class LightStrikeArray : MonoBehaviour
             }
 
             // Each cast adds a FierySoul stack before the mana is spent.
-            _fierySoul.SetScore();
+            _fierySoul.AddStack();
 
             _playerCharacteristics.Model.ManaCurrent -= (StartManaCost + 10 * _playerCharacteristics.Model.Skill02Level);
 
