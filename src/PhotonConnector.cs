@@ -23,9 +23,9 @@ public class PhotonConnector : MonoBehaviour
     {
         Connector = this;
 
-        int viewIdObj = PhotonHelper.GetCustomPropertyOrDefault(PhotonNetwork.player, "MainPlayerViewId", 0, -1);
+        int mainPlayerViewId = PhotonHelper.GetCustomPropertyOrDefault(PhotonNetwork.player, "MainPlayerViewId", 0, -1);
 
-        if (viewIdObj != 0)
+        if (mainPlayerViewId != 0)
         {
             WaitingForReConnecting = true;
         }
@@ -122,9 +122,9 @@ public class PhotonConnector : MonoBehaviour
 
     public void OnJoinedRoom()
     {
-        int viewIdObj = PhotonHelper.GetCustomPropertyOrDefault(PhotonNetwork.player, "MainPlayerViewId", 0, -1);
+        int mainPlayerViewId = PhotonHelper.GetCustomPropertyOrDefault(PhotonNetwork.player, "MainPlayerViewId", 0, -1);
 
-        if (viewIdObj != 0)
+        if (mainPlayerViewId != 0)
         {
             int teamId = PhotonHelper.GetCustomPropertyOrDefault(PhotonNetwork.player, "TeamID", 0, -1);
             Picker.TeamIndex = teamId % 2 == 0 ? 1 : 0;
@@ -144,35 +144,35 @@ public class PhotonConnector : MonoBehaviour
     public void ActivatePlayerObject()
     {
         GameObject[] players = GameObject.FindGameObjectsWithTag("Player");
-        int viewIdObj = PhotonHelper.GetCustomPropertyOrDefault(PhotonNetwork.player, "MainPlayerViewId", 0, -1);
+        int mainPlayerViewId = PhotonHelper.GetCustomPropertyOrDefault(PhotonNetwork.player, "MainPlayerViewId", 0, -1);
 
-        foreach (GameObject q in players)
+        foreach (GameObject playerObject in players)
         {
-            PhotonView security = q.GetPhotonView();
+            PhotonView playerView = playerObject.GetPhotonView();
 
-            if (security == null)
+            if (playerView == null)
             {
                 continue;
             }
 
-            Transform player = security.transform.Find("playerDefault");
+            Transform player = playerView.transform.Find("playerDefault");
 
-            if (security.viewID == viewIdObj)
+            if (playerView.viewID == mainPlayerViewId)
             {
                 MainGUI.SetActive(true);
-                ReSpawn.KeptPhotonPlayer = security.gameObject;
+                ReSpawn.KeptPhotonPlayer = playerView.gameObject;
                 
                 Picker.MainPlayer = player.gameObject;
                 Picker.MainCharacteristics = player.GetComponent<PlayerCharacteristics>();
                 Picker.MainController = player.GetComponent<Controller>();
                 Picker.MainCharacteristics.IsSentinel = (Picker.TeamIndex == 0);
 
-                security.RPC("SyncData", PhotonTargets.AllBuffered, "Team", false, (double)Picker.TeamIndex);
+                playerView.RPC("SyncData", PhotonTargets.AllBuffered, "Team", false, (double)Picker.TeamIndex);
 
                 if (!Picker.MainCharacteristics.Model.HealthCurrent.Equals(0))
                 {
-                    security.transform.parent = GameObject.FindGameObjectWithTag("ZeroPointPlayers").transform;
-                    security.transform.localPosition = Vector3.zero;
+                    playerView.transform.parent = GameObject.FindGameObjectWithTag("ZeroPointPlayers").transform;
+                    playerView.transform.localPosition = Vector3.zero;
 
                     GameObject spawn = Picker.TeamIndex == 0 ? GameObject.FindGameObjectWithTag("SpawnSent") : GameObject.FindGameObjectWithTag("SpawnDire");
                     Vector3 previousLocation = PhotonHelper.GetCustomPropertyOrDefault(PhotonNetwork.player, "CurrentPosition", spawn.transform.position, -1);
@@ -184,7 +184,7 @@ public class PhotonConnector : MonoBehaviour
 
                     Picker.MainPlayer.SetActive(true);
 
-                    security.RPC("SetPlayerActive", PhotonTargets.AllBuffered, security.viewID);
+                    playerView.RPC("SetPlayerActive", PhotonTargets.AllBuffered, playerView.viewID);
 
                     Picker.pickedHero = PhotonHelper.GetCustomPropertyOrDefault<string>(PhotonNetwork.player, "Hero", string.Empty, -1);
                     SkillPicker.SkillPickerScript.Pick(Picker.pickedHero);
@@ -196,8 +196,8 @@ public class PhotonConnector : MonoBehaviour
             }
             else
             {
-                Vector3 lastPosition = PhotonHelper.GetCustomPropertyOrDefault(security.owner, "CurrentPosition", Vector3.zero, -1);
-                Quaternion restoreRotation = PhotonHelper.GetCustomPropertyOrDefault(security.owner, "CurrentRotation", Quaternion.identity, -1);
+                Vector3 lastPosition = PhotonHelper.GetCustomPropertyOrDefault(playerView.owner, "CurrentPosition", Vector3.zero, -1);
+                Quaternion restoreRotation = PhotonHelper.GetCustomPropertyOrDefault(playerView.owner, "CurrentRotation", Quaternion.identity, -1);
 
                 player.transform.rotation = restoreRotation;
                 player.transform.localPosition = lastPosition;
