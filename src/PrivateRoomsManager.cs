@@ -61,8 +61,8 @@ public class PrivateRoomsManager: MonoBehaviour {
       if (!room.Name.StartsWith ("PRIV_ROOM_"))
         continue;
       if (!_currentRooms.Values.Contains (room)) {
-        var goback = ScrollView.AddNewElementRoom (room.Name.Replace ("PRIV_ROOM_", string.Empty));
-        _currentRooms.Add (goback, room);
+        var roomElement = ScrollView.AddNewElementRoom (room.Name.Replace ("PRIV_ROOM_", string.Empty));
+        _currentRooms.Add (roomElement, room);
       }
     }
     var roomsForRemove = new List < GameObject > ();
@@ -78,8 +78,8 @@ public class PrivateRoomsManager: MonoBehaviour {
   }
   public void JoinRoomByName () {
     _selectedRoom = _currentRooms[Group.GetActive ().gameObject];
-    var pass = _selectedRoom.CustomProperties;
-    if ((pass == null) || (!pass.ContainsKey ("PWD")) || ((pass.ContainsKey ("PWD")) && (pass["PWD"].Equals (string.Empty)))) {
+    var roomProperties = _selectedRoom.CustomProperties;
+    if ((roomProperties == null) || (!roomProperties.ContainsKey ("PWD")) || ((roomProperties.ContainsKey ("PWD")) && (roomProperties["PWD"].Equals (string.Empty)))) {
       ConnectAndWait.LoadingScreen.SetActive (true);
       PhotonNetwork.JoinRoom (_selectedRoom.Name);
     } else {
@@ -89,9 +89,9 @@ public class PrivateRoomsManager: MonoBehaviour {
   }
   public void JoinRoomByPassword () {
     var pass = JoinRoomInputField.text;
-    var roomPass = _selectedRoom.CustomProperties;
-    if (roomPass != null) {
-      if ((roomPass.ContainsKey ("PWD")) && (roomPass["PWD"].Equals (pass))) {
+    var roomProperties = _selectedRoom.CustomProperties;
+    if (roomProperties != null) {
+      if ((roomProperties.ContainsKey ("PWD")) && (roomProperties["PWD"].Equals (pass))) {
         ConnectAndWait.LoadingScreen.SetActive (true);
         PhotonNetwork.JoinRoom (_selectedRoom.Name);
       }
