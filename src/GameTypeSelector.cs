@@ -18,9 +18,9 @@ public class GameTypeSelector: MonoBehaviour {
     _gameTypesList[_lastSelectedGameType].isOn = true;
   }
   void Update () {
-    var selectedHeroIndex = _gameTypesList.IndexOf (GameTypeGroup.GetActive ());
-    if (selectedHeroIndex != _lastSelectedGameType) {
-      _lastSelectedGameType = selectedHeroIndex;
+    var selectedGameType = _gameTypesList.IndexOf (GameTypeGroup.GetActive ());
+    if (selectedGameType != _lastSelectedGameType) {
+      _lastSelectedGameType = selectedGameType;
       PlayerPrefs.SetInt ("GameType", _lastSelectedGameType);
     }
   }
