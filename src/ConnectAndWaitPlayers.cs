@@ -117,13 +117,13 @@ public class ConnectAndWaitPlayers : MonoBehaviour
         {
             // Quick game only starts the timer. Update then searches the lobby once the timer
             // passes 1 s.
-            case 0: //QUICKGAME
+            case (int)GameTypeSelector.GameTypes.PublicGame: //QUICKGAME
                 SettingsOpenScript.OpenGameSettingsWindow();
                 PlayerPrefs.SetInt("Offline", 1);
                 _isTimerStart = true;
                 FindingGameButton.SetActive(true);
                 break;
-            case 1: //PRIVATE
+            case (int)GameTypeSelector.GameTypes.PrivateGame: //PRIVATE
 
 
                 PlayerPrefs.SetInt("Offline", 0);
@@ -131,7 +131,7 @@ public class ConnectAndWaitPlayers : MonoBehaviour
                 SettingsOpenScript.OpenGameSettingsWindow();
                 SettingsOpenScript.PrivateLobbyOpen();
                 break;
-            case 2: //OFFLINE
+            case (int)GameTypeSelector.GameTypes.BotsGame: //OFFLINE
 
                 if (PhotonNetwork.connected)
                 {
