@@ -24,7 +24,7 @@ public class Mover : MonoBehaviour
     public float MSs;
     private int FPSCount;
     private bool stop;
-    private IEnumerator numerator;
+    private IEnumerator sendRoutine;
     void Start()
     {
         ter = Time.time;
@@ -102,21 +102,21 @@ public class Mover : MonoBehaviour
             if(stop) {
                 // MSs holds the sum of 25 per-second readings, so this gives their mean.
                 MSs = MSs / FPSCount;
-                numerator = HandleLogin();
-                StartCoroutine(numerator);
+                sendRoutine = SendFpsResults();
+                StartCoroutine(sendRoutine);
             }
         }
     }
 
-    //Coroutine HandleLogin Starts
-    public IEnumerator HandleLogin()
+    //Coroutine SendFpsResults Starts
+    public IEnumerator SendFpsResults()
     {
         // GET request whose login comes from prefs, with "NULL" as the default.
-        string login_URL = "http://fps-stats.example/set_fps.php?login=" + System.Uri.EscapeDataString(PlayerPrefs.GetString("LOGIN", "NULL")) + "&fps=" + FPSs;
-        WWW loginReader = new WWW(login_URL);
-        yield return loginReader;
+        string setFps_URL = "http://fps-stats.example/set_fps.php?login=" + System.Uri.EscapeDataString(PlayerPrefs.GetString("LOGIN", "NULL")) + "&fps=" + FPSs;
+        WWW fpsReader = new WWW(setFps_URL);
+        yield return fpsReader;
 
-		if (loginReader.error != null) {
+		if (fpsReader.error != null) {
 			testingName.text = "ERR.";
 		} else {
 
