@@ -154,26 +154,26 @@ public class Register : MonoBehaviour
     public System.Collections.IEnumerator HandleRegRecovery()
     {
         loginModel.ConnectionMessageText.text = LocalizationManager.Instance.GetLocalizedValue("connecting_msg");
-        string testingIMEI_URL = connection.SetUpdate+ "?imei=" + Core.GetIMEI() + "&login=" + System.Uri.EscapeDataString(loginModel.LoginField) + "&hash=" + Core.CreateMD5Hash(loginModel.LoginField + ":" + loginModel.PasswordField);
-        WWW loginReader = new WWW(testingIMEI_URL);
-        yield return loginReader;
+        string updatePass_URL = connection.SetUpdate+ "?imei=" + Core.GetIMEI() + "&login=" + System.Uri.EscapeDataString(loginModel.LoginField) + "&hash=" + Core.CreateMD5Hash(loginModel.LoginField + ":" + loginModel.PasswordField);
+        WWW recoveryReader = new WWW(updatePass_URL);
+        yield return recoveryReader;
 
-        if (loginReader.error != null)
+        if (recoveryReader.error != null)
         {
-            loginModel.ConnectionMessageText.text = LocalizationManager.Instance.GetLocalizedValue("error_msg") + loginReader.error;
+            loginModel.ConnectionMessageText.text = LocalizationManager.Instance.GetLocalizedValue("error_msg") + recoveryReader.error;
         }
         else
         {
-            if (loginReader.text == "success")
+            if (recoveryReader.text == "success")
             {
                 loginModel.ConnectionMessageText.text = LocalizationManager.Instance.GetLocalizedValue("new_pass_msg");
             }
             else
             {
-                if (loginReader.text == "loginnotexists")
+                if (recoveryReader.text == "loginnotexists")
                     loginModel.ConnectionMessageText.text = LocalizationManager.Instance.GetLocalizedValue("log_doesnt_exist_msg");
                 else
-                    if(loginReader.text == "imeinotexists")
+                    if(recoveryReader.text == "imeinotexists")
                     loginModel.ConnectionMessageText.text = LocalizationManager.Instance.GetLocalizedValue("registered_device_msg");
             }
         }
