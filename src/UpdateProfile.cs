@@ -29,7 +29,7 @@ public class UpdateProfile : MonoBehaviour
     public bool CheckCount;
     private float _lastTimeCheckedCount;
 
-    private IEnumerator _coroutineWins;
+    private IEnumerator _coroutineProfile;
 
     private void Start()
     {
@@ -40,17 +40,17 @@ public class UpdateProfile : MonoBehaviour
 
         if (Games != null)
         {
-            _coroutineWins = GetProfile();
-            StartCoroutine(_coroutineWins);
+            _coroutineProfile = GetProfile();
+            StartCoroutine(_coroutineProfile);
         }
     }
 
     public IEnumerator GetProfile()
     {
-        string getWins_URL = ConnectionCoreScript.GetPlayerInfo +
+        string getPlayerInfo_URL = ConnectionCoreScript.GetPlayerInfo +
                 "?login=" + Uri.EscapeDataString(PlayerPrefs.GetString("LOGIN","NULL"));
 
-        WWW profileReader = new WWW(getWins_URL);
+        WWW profileReader = new WWW(getPlayerInfo_URL);
 
         yield return profileReader;
 
@@ -93,10 +93,10 @@ public class UpdateProfile : MonoBehaviour
 
     public void SetInventory(string inventoryCodes)
     {
-        var mas = inventoryCodes.Split('/');
-        for (var i = 0; i < mas.Length; i++)
+        var itemCodes = inventoryCodes.Split('/');
+        for (var i = 0; i < itemCodes.Length; i++)
         {
-            var item = mas[i];
+            var item = itemCodes[i];
             if (!string.IsNullOrEmpty(item))
                 InventorySlots[i].SetItemSelf(item);
         }
