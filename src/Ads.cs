@@ -27,7 +27,7 @@ public class Ads : MonoBehaviour
         }
         else
         {
-            RequestBannerInterstitial();
+            RequestInterstitial();
         }
     }
 
@@ -65,7 +65,7 @@ public class Ads : MonoBehaviour
         bannerView.LoadAd(request);
     }
 
-    private void RequestBannerInterstitial()
+    private void RequestInterstitial()
     {
         _isShownInterstitial = false;
         // Initialize an InterstitialAd.
