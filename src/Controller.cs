@@ -20,7 +20,7 @@ public class Controller : MonoBehaviour
     public GameObject SelectEnemy;
     public bool IsAttackPaused;
     /// <summary>
-    /// Set to a new value from Core.CreateUniqeHash after every InitAttack call, even when no
+    /// Set to a new value from Core.CreateUniqueHash after every InitAttack call, even when no
     /// damage was sent.
     /// </summary>
     public ulong DamagedStamp;
@@ -681,7 +681,7 @@ public class Controller : MonoBehaviour
 
             }
         }
-        DamagedStamp = Core.CreateUniqeHash();
+        DamagedStamp = Core.CreateUniqueHash();
     }
 
     /// <summary>

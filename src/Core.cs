@@ -13,7 +13,7 @@ public class Core : MonoBehaviour
     /// </summary>
     public static int VersionCode = 16;
 
-    public static ulong CreateUniqeHash()
+    public static ulong CreateUniqueHash()
     {
         var dateTime = DateTime.Now;
         // The top two bits hold DateTimeKind and the low bits hold Ticks, which fit in 62 bits.

@@ -175,7 +175,7 @@ public class TouchCameraMove : MonoBehaviour
             ClickedPlayer = t1;
         }
 
-        ClickedStamp = Core.CreateUniqeHash();
+        ClickedStamp = Core.CreateUniqueHash();
     }
 
     public GameObject GetRayToTarget(Vector3 position)
