@@ -33,14 +33,14 @@ public class Core : MonoBehaviour
         var hashBytes = md5.ComputeHash(inputBytes);
 
         // Convert the byte array to hexadecimal string
-        var sb = string.Empty;
+        var hex = string.Empty;
         for (var i = 0; i < hashBytes.Length; i++)
         {
             // Each byte becomes two hex digits, for example 0x0a becomes "0a". Sixteen bytes
             // always give 32 characters, so the final PadLeft does nothing.
-            sb += Convert.ToString(hashBytes[i], toBase: 16).PadLeft(2, '0');
+            hex += Convert.ToString(hashBytes[i], toBase: 16).PadLeft(2, '0');
         }
-        return sb.PadLeft(32, '0');
+        return hex.PadLeft(32, '0');
     }
 
     public static string GetIMEI()
