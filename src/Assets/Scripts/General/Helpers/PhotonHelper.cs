@@ -19,11 +19,11 @@ namespace Assets.Scripts.General.Helpers
             // For example, "HP" with view id 1001 becomes "HP1001".
             propName += additionalPhotonViewId == -1 ? string.Empty : additionalPhotonViewId.ToString();
 
-            var pv = new Hashtable {{propName, propValue}};
+            var props = new Hashtable {{propName, propValue}};
             // Nothing is sent when there is no player and no master client, such as when not in a
             // room.
             if (player != null)
-                player.SetCustomProperties(pv);
+                player.SetCustomProperties(props);
         }
 
         public static T GetCustomPropertyOrDefault<T>(PhotonPlayer player,
@@ -38,8 +38,8 @@ namespace Assets.Scripts.General.Helpers
             propName += additionalPhotonViewId == -1 ? string.Empty : additionalPhotonViewId.ToString();
 
             // The cast throws if the stored value is of another type.
-            if (player != null && player.CustomProperties.TryGetValue(propName, out var obj))
-                return (T)obj;
+            if (player != null && player.CustomProperties.TryGetValue(propName, out var value))
+                return (T)value;
             return defaultValue;
         }
 
