@@ -22,7 +22,7 @@ public class Mover : MonoBehaviour
     public string FPSs = string.Empty;
 
     public float MSs;
-    private int FPSCount;
+    private int elapsedSecs;
     private bool stop;
     private IEnumerator sendRoutine;
     void Start()
@@ -34,22 +34,22 @@ public class Mover : MonoBehaviour
     {
         if (!stop)
         {
-            // FPSCount counts elapsed seconds, not frames.
+            // elapsedSecs counts seconds, not frames.
             if (Time.time > ter + 1)
             {
                 ter = Time.time;
 
-                FPSCount++;
+                elapsedSecs++;
                 MSs += fps.MS;
             }
 
-            if (FPSCount == 1)
+            if (elapsedSecs == 1)
             {
                 if (QualitySettings.GetQualityLevel() != 0)
                 QualitySettings.SetQualityLevel(0, true);
             }
 
-            if (FPSCount == 5)
+            if (elapsedSecs == 5)
             {
                 // The frame rate is read before switching, so it reflects the previous level.
                 if(QualitySettings.GetQualityLevel() != 1)
@@ -61,7 +61,7 @@ public class Mover : MonoBehaviour
                 }
             }
 
-            if (FPSCount == 10)
+            if (elapsedSecs == 10)
             {
                 if(QualitySettings.GetQualityLevel() != 2)
                 {
@@ -71,7 +71,7 @@ public class Mover : MonoBehaviour
                 }
             }
 
-            if (FPSCount == 15)
+            if (elapsedSecs == 15)
             {
                 if(QualitySettings.GetQualityLevel() != 3)
                 {
@@ -81,7 +81,7 @@ public class Mover : MonoBehaviour
                 }
             }
 
-            if (FPSCount == 20)
+            if (elapsedSecs == 20)
             {
                 if (QualitySettings.GetQualityLevel() != 4)
                 {
@@ -92,7 +92,7 @@ public class Mover : MonoBehaviour
             }
 
             // This step sets stop, so the averaging and the request below run once.
-            if (FPSCount == 25 && !stop)
+            if (elapsedSecs == 25 && !stop)
             {
                     FPSs += fps.FPS;
                     Debug.Log(FPSs);
@@ -101,7 +101,7 @@ public class Mover : MonoBehaviour
 
             if(stop) {
                 // MSs holds the sum of 25 per-second readings, so this gives their mean.
-                MSs = MSs / FPSCount;
+                MSs = MSs / elapsedSecs;
                 sendRoutine = SendFpsResults();
                 StartCoroutine(sendRoutine);
             }
