@@ -54,11 +54,11 @@ public class UpdatesLoader : MonoBehaviour {
     IEnumerator GetMainUpdateAction()
     {
         string mainUpdAction_URL = "http://sydario.example/thed2s/news/lastUpdateActionInfo.php?login=" + System.Uri.EscapeDataString(PlayerPrefs.GetString("LOGIN", "NULL"));
-        WWW mainUpdActionDescr = new WWW(mainUpdAction_URL);
-        yield return mainUpdActionDescr;
-        if(mainUpdActionDescr.error == null)
+        WWW mainUpdActionReader = new WWW(mainUpdAction_URL);
+        yield return mainUpdActionReader;
+        if(mainUpdActionReader.error == null)
         {
-            var updInfo = mainUpdActionDescr.text.Split(':');
+            var updInfo = mainUpdActionReader.text.Split(':');
             var currentAction = updInfo.First(x => x.Split('-')[0] == "A").Split('-');
             var actionParameter = updInfo.First(x => x.Split('-')[0] == "AO").Split('-');
             var description = updInfo.First(x => x.Split('-')[0] == "DE").Split('-');
@@ -76,11 +76,11 @@ public class UpdatesLoader : MonoBehaviour {
     IEnumerator GetMainUpdate()
     {
         string hasSawUpd_URL = "http://sydario.example/hasSawUpdate.php?login=" + System.Uri.EscapeDataString(PlayerPrefs.GetString("LOGIN", "NULL"));
-        WWW hasSawUpdDescr = new WWW(hasSawUpd_URL);
-        yield return hasSawUpdDescr;
-        if(hasSawUpdDescr.error == null)
+        WWW hasSawUpdReader = new WWW(hasSawUpd_URL);
+        yield return hasSawUpdReader;
+        if(hasSawUpdReader.error == null)
         {
-            if(hasSawUpdDescr.text == "Update")
+            if(hasSawUpdReader.text == "Update")
             {
                 string mainPageUpd_URL = LocalizationManager.SetDescriptionLanguage("http://sydario.example/thed2s/news/english.php", "http://sydario.example/thed2s/news/russian.php");
                 WWW mainUpdDescrReader = new WWW(mainPageUpd_URL);
