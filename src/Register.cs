@@ -12,7 +12,7 @@ public class Register : MonoBehaviour
 
     private bool _isEng;
 
-    private string[] logExceptions = new string[]
+    private string[] reservedLogins = new string[]
     {
         "aaaa",
         "bbbb",
@@ -89,8 +89,8 @@ public class Register : MonoBehaviour
         {
             if (loginReader.text == "no_entry")
             {
-                foreach (var logExc in logExceptions)
-                    if (loginModel.LoginField.ToString().ToUpper().Equals(logExc.ToUpper()))
+                foreach (var reservedLogin in reservedLogins)
+                    if (loginModel.LoginField.ToString().ToUpper().Equals(reservedLogin.ToUpper()))
                     {
                         loginModel.ConnectionMessageText.text = LocalizationManager.Instance.GetLocalizedValue("err_login_exists");
                         yield break;
