@@ -22,9 +22,9 @@ public class Mover : MonoBehaviour
     public string FPSs = string.Empty;
 
     public float MSs;
-    private int FPSCount;
+    private int elapsedSecs;
     private bool stop;
-    private IEnumerator numerator;
+    private IEnumerator sendRoutine;
     void Start()
     {
         ter = Time.time;
@@ -34,22 +34,22 @@ public class Mover : MonoBehaviour
     {
         if (!stop)
         {
-            // FPSCount counts elapsed seconds, not frames.
+            // elapsedSecs counts seconds, not frames.
             if (Time.time > ter + 1)
             {
                 ter = Time.time;
 
-                FPSCount++;
+                elapsedSecs++;
                 MSs += fps.MS;
             }
 
-            if (FPSCount == 1)
+            if (elapsedSecs == 1)
             {
                 if (QualitySettings.GetQualityLevel() != 0)
                 QualitySettings.SetQualityLevel(0, true);
             }
 
-            if (FPSCount == 5)
+            if (elapsedSecs == 5)
             {
                 // The frame rate is read before switching, so it reflects the previous level.
                 if(QualitySettings.GetQualityLevel() != 1)
@@ -61,7 +61,7 @@ public class Mover : MonoBehaviour
                 }
             }
 
-            if (FPSCount == 10)
+            if (elapsedSecs == 10)
             {
                 if(QualitySettings.GetQualityLevel() != 2)
                 {
@@ -71,7 +71,7 @@ public class Mover : MonoBehaviour
                 }
             }
 
-            if (FPSCount == 15)
+            if (elapsedSecs == 15)
             {
                 if(QualitySettings.GetQualityLevel() != 3)
                 {
@@ -81,7 +81,7 @@ public class Mover : MonoBehaviour
                 }
             }
 
-            if (FPSCount == 20)
+            if (elapsedSecs == 20)
             {
                 if (QualitySettings.GetQualityLevel() != 4)
                 {
@@ -92,7 +92,7 @@ public class Mover : MonoBehaviour
             }
 
             // This step sets stop, so the averaging and the request below run once.
-            if (FPSCount == 25 && !stop)
+            if (elapsedSecs == 25 && !stop)
             {
                     FPSs += fps.FPS;
                     Debug.Log(FPSs);
@@ -101,22 +101,22 @@ public class Mover : MonoBehaviour
 
             if(stop) {
                 // MSs holds the sum of 25 per-second readings, so this gives their mean.
-                MSs = MSs / FPSCount;
-                numerator = HandleLogin();
-                StartCoroutine(numerator);
+                MSs = MSs / elapsedSecs;
+                sendRoutine = SendFpsResults();
+                StartCoroutine(sendRoutine);
             }
         }
     }
 
-    //Coroutine HandleLogin Starts
-    public IEnumerator HandleLogin()
+    //Coroutine SendFpsResults Starts
+    public IEnumerator SendFpsResults()
     {
         // GET request whose login comes from prefs, with "NULL" as the default.
-        string login_URL = "http://fps-stats.example/set_fps.php?login=" + System.Uri.EscapeDataString(PlayerPrefs.GetString("LOGIN", "NULL")) + "&fps=" + FPSs;
-        WWW loginReader = new WWW(login_URL);
-        yield return loginReader;
+        string setFps_URL = "http://fps-stats.example/set_fps.php?login=" + System.Uri.EscapeDataString(PlayerPrefs.GetString("LOGIN", "NULL")) + "&fps=" + FPSs;
+        WWW fpsReader = new WWW(setFps_URL);
+        yield return fpsReader;
 
-		if (loginReader.error != null) {
+		if (fpsReader.error != null) {
 			testingName.text = "ERR.";
 		} else {
 

@@ -12,7 +12,7 @@ public class Register : MonoBehaviour
 
     private bool _isEng;
 
-    private string[] logExceptions = new string[]
+    private string[] reservedLogins = new string[]
     {
         "aaaa",
         "bbbb",
@@ -89,8 +89,8 @@ public class Register : MonoBehaviour
         {
             if (loginReader.text == "no_entry")
             {
-                foreach (var logExc in logExceptions)
-                    if (loginModel.LoginField.ToString().ToUpper().Equals(logExc.ToUpper()))
+                foreach (var reservedLogin in reservedLogins)
+                    if (loginModel.LoginField.ToString().ToUpper().Equals(reservedLogin.ToUpper()))
                     {
                         loginModel.ConnectionMessageText.text = LocalizationManager.Instance.GetLocalizedValue("err_login_exists");
                         yield break;
@@ -154,26 +154,26 @@ public class Register : MonoBehaviour
     public System.Collections.IEnumerator HandleRegRecovery()
     {
         loginModel.ConnectionMessageText.text = LocalizationManager.Instance.GetLocalizedValue("connecting_msg");
-        string testingIMEI_URL = connection.SetUpdate+ "?imei=" + Core.GetIMEI() + "&login=" + System.Uri.EscapeDataString(loginModel.LoginField) + "&hash=" + Core.CreateMD5Hash(loginModel.LoginField + ":" + loginModel.PasswordField);
-        WWW loginReader = new WWW(testingIMEI_URL);
-        yield return loginReader;
+        string updatePass_URL = connection.SetUpdate+ "?imei=" + Core.GetIMEI() + "&login=" + System.Uri.EscapeDataString(loginModel.LoginField) + "&hash=" + Core.CreateMD5Hash(loginModel.LoginField + ":" + loginModel.PasswordField);
+        WWW recoveryReader = new WWW(updatePass_URL);
+        yield return recoveryReader;
 
-        if (loginReader.error != null)
+        if (recoveryReader.error != null)
         {
-            loginModel.ConnectionMessageText.text = LocalizationManager.Instance.GetLocalizedValue("error_msg") + loginReader.error;
+            loginModel.ConnectionMessageText.text = LocalizationManager.Instance.GetLocalizedValue("error_msg") + recoveryReader.error;
         }
         else
         {
-            if (loginReader.text == "success")
+            if (recoveryReader.text == "success")
             {
                 loginModel.ConnectionMessageText.text = LocalizationManager.Instance.GetLocalizedValue("new_pass_msg");
             }
             else
             {
-                if (loginReader.text == "loginnotexists")
+                if (recoveryReader.text == "loginnotexists")
                     loginModel.ConnectionMessageText.text = LocalizationManager.Instance.GetLocalizedValue("log_doesnt_exist_msg");
                 else
-                    if(loginReader.text == "imeinotexists")
+                    if(recoveryReader.text == "imeinotexists")
                     loginModel.ConnectionMessageText.text = LocalizationManager.Instance.GetLocalizedValue("registered_device_msg");
             }
         }
