@@ -16,10 +16,10 @@ public class FoggerParts : MonoBehaviour
 				return;
 			}
 			// If no FogShower sibling exists, the MainRender set in the inspector is kept.
-			Transform transform = parent.Find("FogShower");
-			if (transform)
+			Transform fogShower = parent.Find("FogShower");
+			if (fogShower)
 			{
-				this.MainRender = transform.GetComponent<Renderer>();
+				this.MainRender = fogShower.GetComponent<Renderer>();
 			}
 		}
 	}
