@@ -22,11 +22,11 @@ public class PhotonCaster : MonoBehaviour
 
     void TryToFindGT()
     {
-        GameObject go = GameObject.Find("GameTime");
+        GameObject gameTimeObject = GameObject.Find("GameTime");
 
-        if (go)
+        if (gameTimeObject)
         {
-            _gameTime = go.GetComponent<Text>();
+            _gameTime = gameTimeObject.GetComponent<Text>();
         }
     }
 
@@ -47,9 +47,9 @@ public class PhotonCaster : MonoBehaviour
 
     void InitChat()
     {
-        GameObject go = GameObject.Find("Photon");
+        GameObject photonObject = GameObject.Find("Photon");
 
-        if (go && Picker.PickerScript)
+        if (photonObject && Picker.PickerScript)
         {
             _chatScript = Picker.PickerScript.ChatScript;
             if (!_chatScript.Photon || (PhotonViewObject.isMine && !Characteristics.IsCreep))
@@ -218,18 +218,18 @@ public class PhotonCaster : MonoBehaviour
             return;
         }
 
-        GeneralNPCScript gns = GetComponentInChildren<GeneralNPCScript>();
+        GeneralNPCScript npcScript = GetComponentInChildren<GeneralNPCScript>();
 
-        if (gns == null)
+        if (npcScript == null)
         {
             return;
         }
 
-        PhotonView pv = PhotonView.Find(ownerId);
-        PlayerCharacteristics pcR = pv.gameObject.GetComponentInChildren<PlayerCharacteristics>();
-        MainController.LastEnemyHitCharacteristics = pcR;
+        PhotonView attackerView = PhotonView.Find(ownerId);
+        PlayerCharacteristics attacker = attackerView.gameObject.GetComponentInChildren<PlayerCharacteristics>();
+        MainController.LastEnemyHitCharacteristics = attacker;
 
-        bool isDied = gns.SetDamage(damage, (pcR != null) && pcR.IsMelee, pcR);
+        bool isDied = npcScript.SetDamage(damage, (attacker != null) && attacker.IsMelee, attacker);
 
         if (!isDied)
         {
@@ -256,16 +256,16 @@ public class PhotonCaster : MonoBehaviour
 
         ExpGeneratorScript.GiveEveryHeroExp(expVal);
 
-        if (pcR != null)
+        if (attacker != null)
         {
-            ExpGeneratorScript.Killer = pcR.gameObject;
+            ExpGeneratorScript.Killer = attacker.gameObject;
 
-            if (!pcR.GetComponent<Controller>().IsDie)
+            if (!attacker.GetComponent<Controller>().IsDie)
             {
-                pv.RPC("SetExp", PhotonTargets.All, expVal);
+                attackerView.RPC("SetExp", PhotonTargets.All, expVal);
             }
 
-            pv.RPC("SetKill", PhotonTargets.All, PhotonViewObject.viewID);
+            attackerView.RPC("SetKill", PhotonTargets.All, PhotonViewObject.viewID);
 
             if (!Characteristics.IsCreep)
             {
@@ -273,12 +273,12 @@ public class PhotonCaster : MonoBehaviour
             }
         }
 
-        if (pcR == null || pcR.IsCreep || (Characteristics.IsCreep && !Characteristics.IsBot))
+        if (attacker == null || attacker.IsCreep || (Characteristics.IsCreep && !Characteristics.IsBot))
         {
             return;
         }
 
-        pv.RPC("SyncIncreasing", PhotonTargets.All, "kill", ownerId);
+        attackerView.RPC("SyncIncreasing", PhotonTargets.All, "kill", ownerId);
     }
 
     [PunRPC]
@@ -294,24 +294,24 @@ public class PhotonCaster : MonoBehaviour
             return;
         }
 
-        PhotonView pv = PhotonView.Find(viewId);
-        PlayerCharacteristics pcR = pv.gameObject.GetComponentInChildren<PlayerCharacteristics>();
+        PhotonView victimView = PhotonView.Find(viewId);
+        PlayerCharacteristics victim = victimView.gameObject.GetComponentInChildren<PlayerCharacteristics>();
 
-        if (pcR == null)
+        if (victim == null)
         {
             return;
         }
 
         int goldGain;
 
-        if (pcR.IsCreep && !pcR.IsBot)
+        if (victim.IsCreep && !victim.IsBot)
         {
             goldGain = Random.Range(35, 46);
         }
         else
         {
             int goldBonus = 0;
-            goldGain = (110 + goldBonus + (pcR.Model.Level * 8));
+            goldGain = (110 + goldBonus + (victim.Model.Level * 8));
         }
 
         Characteristics.Model.Gold += goldGain;
@@ -319,7 +319,7 @@ public class PhotonCaster : MonoBehaviour
         if (!Characteristics.IsBot)
         {
             GameObject goldDrop = MainController.GoldDropPrefab;
-            GameObject goldDropIns = Instantiate(goldDrop, pcR.transform.position + (Vector3.up * 4), goldDrop.transform.rotation);
+            GameObject goldDropIns = Instantiate(goldDrop, victim.transform.position + (Vector3.up * 4), goldDrop.transform.rotation);
             goldDropIns.GetComponentInChildren<TextMesh>().text = "+" + goldGain;
             goldDropIns.SetActive(true);
         }
@@ -441,9 +441,9 @@ public class PhotonCaster : MonoBehaviour
 
         for (int i = 0; i < MainController.ListOfDebuffs.Count; i++)
         {
-            KeyValuePair<KeyValuePair<int, string>, KeyValuePair<double, bool>> so = MainController.ListOfDebuffs[i];
+            KeyValuePair<KeyValuePair<int, string>, KeyValuePair<double, bool>> debuffEntry = MainController.ListOfDebuffs[i];
 
-            if (so.Key.Key != ownerId || so.Key.Value != debuff)
+            if (debuffEntry.Key.Key != ownerId || debuffEntry.Key.Value != debuff)
             {
                 continue;
             }
@@ -477,11 +477,11 @@ public class PhotonCaster : MonoBehaviour
     [PunRPC]
     void SetParent(int viewId)
     {
-        PhotonView go = PhotonView.Find(viewId);
+        PhotonView view = PhotonView.Find(viewId);
 
-        if (go != null)
+        if (view != null)
         {
-            go.transform.SetParent(MainController.transform);
+            view.transform.SetParent(MainController.transform);
         }
     }
 
