@@ -142,7 +142,7 @@ public class PhotonCaster : MonoBehaviour
     }
 
     [PunRPC]
-    void SyncData(string type, bool dataBool, double dataInt, PhotonMessageInfo info)
+    void SyncData(string type, bool dataBool, double dataNumber, PhotonMessageInfo info)
     {
         if (PhotonViewObject.isMine)
         {
@@ -160,7 +160,7 @@ public class PhotonCaster : MonoBehaviour
                 MainController.LastIsStunned = MainController.IsStunned;
                 break;
             case "Skill":
-                MainController.Skill = System.Convert.ToInt32(dataInt);
+                MainController.Skill = System.Convert.ToInt32(dataNumber);
                 MainController.LastSkill = MainController.Skill;
                 break;
             case "Move":
@@ -176,7 +176,7 @@ public class PhotonCaster : MonoBehaviour
                 MainController.LastIsStun = MainController.IsStun;
                 break;
             case "Index":
-                MainController.AttackIndex = System.Convert.ToInt32(dataInt);
+                MainController.AttackIndex = System.Convert.ToInt32(dataNumber);
                 MainController.LastAttackIndex = MainController.AttackIndex;
                 break;
             case "Die":
@@ -184,7 +184,7 @@ public class PhotonCaster : MonoBehaviour
                 MainController.LastIsDie = MainController.IsDie;
                 break;
             case "Team":
-                Characteristics.IsSentinel = (dataInt == 0);
+                Characteristics.IsSentinel = (dataNumber == 0);
                 break;
         }
     }
