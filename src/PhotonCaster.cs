@@ -310,8 +310,7 @@ public class PhotonCaster : MonoBehaviour
         }
         else
         {
-            int goldBonus = 0;
-            goldGain = (110 + goldBonus + (victim.Model.Level * 8));
+            goldGain = (110 + (victim.Model.Level * 8));
         }
 
         Characteristics.Model.Gold += goldGain;
