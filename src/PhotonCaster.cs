@@ -20,7 +20,7 @@ public class PhotonCaster : MonoBehaviour
 
     float _lastSyncTime;
 
-    void TryToFindGT()
+    void TryToFindGameTime()
     {
         GameObject gameTimeObject = GameObject.Find("GameTime");
 
@@ -86,7 +86,7 @@ public class PhotonCaster : MonoBehaviour
             }
             else if (MainController.isActiveAndEnabled)
             {
-                TryToFindGT();
+                TryToFindGameTime();
             }
         }
     }
