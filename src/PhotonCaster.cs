@@ -466,11 +466,11 @@ public class PhotonCaster : MonoBehaviour
     }
 
     [PunRPC]
-    void SetBlood(bool size)
+    void SetBlood(bool isBig)
     {
         Vector3 vectorBlood = MainController.gameObject.transform.position + (transform.up * 2);
 
-        Instantiate(size ? BloodPrefabBig : BloodPrefabSmall, vectorBlood, MainController.gameObject.transform.rotation);
+        Instantiate(isBig ? BloodPrefabBig : BloodPrefabSmall, vectorBlood, MainController.gameObject.transform.rotation);
     }
 
     [PunRPC]
