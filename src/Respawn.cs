@@ -123,8 +123,8 @@ public class ReSpawn : MonoBehaviour
 		{
 			if (isBots)
 			{
-				var nameBotBot = string.Empty;
-				var nameBotPlayer = string.Empty;
+				var firstBotName = string.Empty;
+				var laterBotName = string.Empty;
 				
 				// Random.Range with integer bounds excludes the upper bound, so rand is 0, 1 or 2
 				// and each switch always assigns a name.
@@ -132,13 +132,13 @@ public class ReSpawn : MonoBehaviour
 				switch (rand)
 				{
 					case 0:
-						nameBotBot = "LinaBot";
+						firstBotName = "LinaBot";
 						break;
 					case 1:
-						nameBotBot = "PlayerBot";		
+						firstBotName = "PlayerBot";		
 						break;
 					case 2:
-						nameBotBot = "ZeusBot";						
+						firstBotName = "ZeusBot";						
 						break;
 				}
 				
@@ -146,20 +146,20 @@ public class ReSpawn : MonoBehaviour
 				switch (rand)
 				{
 					case 0:
-						nameBotPlayer = "LinaBot";
+						laterBotName = "LinaBot";
 						break;
 					case 1:
-						nameBotPlayer = "PlayerBot";		
+						laterBotName = "PlayerBot";		
 						break;
 					case 2:
-						nameBotPlayer = "ZeusBot";						
+						laterBotName = "ZeusBot";						
 						break;
 				}
 
 				// The first bot of a batch uses the first random name and every later one the
 				// second, so a batch of 2 can hold two different heroes. IsDire is passed as
 				// instantiation data.
-				var photonObject = PhotonNetwork.Instantiate(i == 0 ? nameBotBot : nameBotPlayer,
+				var photonObject = PhotonNetwork.Instantiate(i == 0 ? firstBotName : laterBotName,
 					transform.position, Quaternion.identity, 0, new object[] { IsDire });
 
 				AddToPool(photonObject, true);
@@ -275,9 +275,9 @@ public class ReSpawn : MonoBehaviour
 		if (NavMesh.SamplePosition(transform.position, out closestHit, 10f, 1))
 		{
 			// Ссылка на реального игрока.
-			var redyPlayer = playerDefault.transform.GetChild(0);
-			redyPlayer.transform.position = closestHit.position;
-			redyPlayer.GetComponent<NavMeshAgent>().enabled = true;
+			var readyPlayer = playerDefault.transform.GetChild(0);
+			readyPlayer.transform.position = closestHit.position;
+			readyPlayer.GetComponent<NavMeshAgent>().enabled = true;
 
 			// Если за игрока, то присоединить глобальную ссылку к нему.
 			var viewToPlayer = playerDefault.GetComponent<PhotonView>();
@@ -286,19 +286,19 @@ public class ReSpawn : MonoBehaviour
 			// id.
 			if (viewToPlayer.isMine)
 			{
-				Picker.MainPlayer = redyPlayer.gameObject;
-				Picker.MainCharacteristics = redyPlayer.GetComponent<PlayerCharacteristics>();
-				Picker.MainController = redyPlayer.GetComponent<Controller>();
+				Picker.MainPlayer = readyPlayer.gameObject;
+				Picker.MainCharacteristics = readyPlayer.GetComponent<PlayerCharacteristics>();
+				Picker.MainController = readyPlayer.GetComponent<Controller>();
 
 				PhotonHelper.UpdateCustomProperty(PhotonNetwork.player, "MainPlayerViewId", viewToPlayer.viewID);
 			}
 			// Дефайн Team для игрока.
-			redyPlayer.gameObject.GetComponent<PlayerCharacteristics>().IsSentinel = Picker.TeamIndex == 0;
+			readyPlayer.gameObject.GetComponent<PlayerCharacteristics>().IsSentinel = Picker.TeamIndex == 0;
 			
 			// The team is sent buffered, so players who join later also receive it.
 			viewToPlayer.RPC("SyncData", PhotonTargets.AllBuffered, "Team", false, (double) Picker.TeamIndex);
 
-			redyPlayer.gameObject.SetActive(true);
+			readyPlayer.gameObject.SetActive(true);
 
 			viewToPlayer.RPC("SetPlayerActive", PhotonTargets.AllBuffered, viewToPlayer.viewID);
 		}
@@ -345,16 +345,16 @@ public class ReSpawn : MonoBehaviour
 			botReadyToShow.GetComponent<NavMeshAgent>().enabled = true;
 			botReadyToShow.gameObject.SetActive(true);
 
-			var vBot = botDefault.GetComponent<PhotonView>();
+			var botView = botDefault.GetComponent<PhotonView>();
 			var characteristics = botReadyToShow.GetComponent<PlayerCharacteristics>();
 			characteristics.IsSentinel = !IsDire;
 			// Health and mana are refilled so a pooled or respawned bot comes back at full.
 			characteristics.Model.HealthCurrent = characteristics.Model.HealthMax;
 			characteristics.Model.ManaCurrent = characteristics.Model.ManaMax;
 
-			vBot.RPC("SyncData", PhotonTargets.AllBuffered, "Team", false, (double) (IsDire ? 1 : 0));
+			botView.RPC("SyncData", PhotonTargets.AllBuffered, "Team", false, (double) (IsDire ? 1 : 0));
 
-			vBot.RPC("SetCreepActive", PhotonTargets.AllBuffered, vBot.viewID);
+			botView.RPC("SetCreepActive", PhotonTargets.AllBuffered, botView.viewID);
 		}
 	}
 
@@ -566,8 +566,8 @@ public class ReSpawn : MonoBehaviour
 				creepToShow.GetComponent<NavMeshAgent>().enabled = true;
 				creepToShow.gameObject.SetActive(true);
 
-				var vCreep = creepDefault.GetComponent<PhotonView>();
-				vCreep.RPC("SetCreepActive", PhotonTargets.AllBuffered, vCreep.viewID);
+				var creepView = creepDefault.GetComponent<PhotonView>();
+				creepView.RPC("SetCreepActive", PhotonTargets.AllBuffered, creepView.viewID);
 				
 				var characteristics = creepToShow.GetComponent<PlayerCharacteristics>();
 				characteristics.Model.HealthCurrent = characteristics.Model.HealthMax;
