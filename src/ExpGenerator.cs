@@ -25,7 +25,7 @@ public class ExpGenerator : MonoBehaviour
 	/// </summary>
 	private double _calculatedExp;
 
-	private List<GameObject> _givenExp = new List<GameObject>();
+	private List<GameObject> _receivers = new List<GameObject>();
 	
 	/// <summary>
 	/// Gives experience to living enemy heroes and bots within 25 m of this object, with the amount
@@ -35,7 +35,7 @@ public class ExpGenerator : MonoBehaviour
 	{
 		// Занятие area - чекаем сферу 25 метров в радиусе.
 		var cols = Physics.OverlapSphere(transform.position, 25.0f, TargetMask);
-		_givenExp.Clear();
+		_receivers.Clear();
 		
 		foreach (var targetCollider in cols)
 		{
@@ -57,33 +57,33 @@ public class ExpGenerator : MonoBehaviour
 
 			// One hero can have several colliders, so each hero is added only once, by the object
 			// that holds its characteristics (the one a killer is known by).
-			if (!_givenExp.Contains(tmpPlayerCharacteristics.gameObject))
+			if (!_receivers.Contains(tmpPlayerCharacteristics.gameObject))
 			{
-				_givenExp.Add(tmpPlayerCharacteristics.gameObject);
+				_receivers.Add(tmpPlayerCharacteristics.gameObject);
 			}
 		}
 
 		double defaultExp = 0;
 
 		// Example: for level 3 and two receivers, each receiver gets 45.
-		if (_givenExp.Count == 1) defaultExp = 20 * Characteristics.Model.Level;
-		else if (_givenExp.Count == 2) defaultExp = 15 * Characteristics.Model.Level;
-		else if (_givenExp.Count == 3) defaultExp = 10 * Characteristics.Model.Level;
-		else if (_givenExp.Count == 4) defaultExp = 7 * Characteristics.Model.Level;
-		else if (_givenExp.Count >= 5) defaultExp = 5 * Characteristics.Model.Level;
+		if (_receivers.Count == 1) defaultExp = 20 * Characteristics.Model.Level;
+		else if (_receivers.Count == 2) defaultExp = 15 * Characteristics.Model.Level;
+		else if (_receivers.Count == 3) defaultExp = 10 * Characteristics.Model.Level;
+		else if (_receivers.Count == 4) defaultExp = 7 * Characteristics.Model.Level;
+		else if (_receivers.Count >= 5) defaultExp = 5 * Characteristics.Model.Level;
 
 		// The exp parameter is used only when nobody is in range or the level is 0.
 		if (defaultExp == 0)
 		{
-			defaultExp = exp / (_givenExp.Count + 1);
+			defaultExp = exp / (_receivers.Count + 1);
 		}
 
-		foreach (var givenExp in _givenExp)
+		foreach (var receiver in _receivers)
 		{
 			// The killer is left out of this shared experience.
-			if ((Killer != null && givenExp != Killer) || Killer == null)
+			if ((Killer != null && receiver != Killer) || Killer == null)
 			{
-				givenExp.GetComponentInParent<PhotonView>().RPC("SetExp", PhotonTargets.AllBuffered, System.Convert.ToInt32(defaultExp));
+				receiver.GetComponentInParent<PhotonView>().RPC("SetExp", PhotonTargets.AllBuffered, System.Convert.ToInt32(defaultExp));
 			}
 		}
 	}
