@@ -61,20 +61,20 @@ public class FOGTransmitter : MonoBehaviour
             // The list is rebuilt from scratch each tick, so a target drops out as soon as no view
             // sees it.
             visibleTargets.Clear();
-            foreach (var fg in fovClasses)
+            foreach (var view in fovClasses)
             {
-                var ft = fg.FindVisibleTargets();
-                var fo = fg.FindVisibleObjects();
-                if (ft != null)
+                var targets = view.FindVisibleTargets();
+                var objects = view.FindVisibleObjects();
+                if (targets != null)
                 {
-                    visibleTargets.AddRange(ft);
+                    visibleTargets.AddRange(targets);
                     // A viewer counts itself as visible only when FindVisibleTargets returns a
                     // list, which may be empty.
-                    visibleTargets.Add(fg.MyTransform);
+                    visibleTargets.Add(view.MyTransform);
                 }
-                if (fo != null)
+                if (objects != null)
                 {
-                    visibleTargets.AddRange(fo);
+                    visibleTargets.AddRange(objects);
                 }
             }
 
