@@ -15,8 +15,8 @@ public class ReSpawnHealer : MonoBehaviour
 	{
 		// Only the owner of an object applies its regeneration, so each regen step is applied on a
 		// single client.
-		var member = collider.transform.GetComponentInParent<PhotonView>();
-		if (!member.isMine)
+		var view = collider.transform.GetComponentInParent<PhotonView>();
+		if (!view.isMine)
 		{
 			return;
 		}
