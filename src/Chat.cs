@@ -47,8 +47,8 @@ public class Chat : MonoBehaviour {
                 case "/disconnect":
                     {
                         PhotonNetwork.Disconnect();
-                        var photon = GameObject.Find("Photon").GetComponent<PhotonConnector>();
-                        photon.ImitateFailed();
+                        var connector = GameObject.Find("Photon").GetComponent<PhotonConnector>();
+                        connector.ImitateFailed();
                         return true;
                     }
                 case "/setexp":
