@@ -15,10 +15,10 @@ public class ImagesForNPC : MonoBehaviour
 
     private void OnEnable()
     {
-        var temp = new Sprite[4];
+        var sprites = new Sprite[4];
         // The four-slot array takes at most the first four sprites the atlas returns.
-        SpriteAtlasModule.GetSprites(temp);
-        SkillList = new List<Sprite>(temp);
+        SpriteAtlasModule.GetSprites(sprites);
+        SkillList = new List<Sprite>(sprites);
     }
     
 }
