@@ -107,7 +107,7 @@ public class SkillPicker : MonoBehaviour
         // Name must match a child object; an unknown hero still clears the starters but enables no
         // scripts.
         var pickedChild = transform.Find(name);
-        var script = pickedChild.GetComponent<ImagesForNPC>();
+        var images = pickedChild.GetComponent<ImagesForNPC>();
         SkillStarters.Clear();
 
         switch (name)
@@ -202,17 +202,17 @@ public class SkillPicker : MonoBehaviour
                 var arcLightningScript = pickedChild.GetComponent<ArcLightning>();
                 var lightningBoltScript = pickedChild.GetComponent<LightningBolt>();
                 var staticFieldScript = pickedChild.GetComponent<StaticField>();
-                var thundergodsWradtScript = pickedChild.GetComponent<ThundergodsWrath>();
+                var thundergodsWrathScript = pickedChild.GetComponent<ThundergodsWrath>();
                 
                 arcLightningScript.enabled = true;
                 lightningBoltScript.enabled = true;
                 staticFieldScript.enabled = true;
-                thundergodsWradtScript.enabled = true;
+                thundergodsWrathScript.enabled = true;
                 
                 SkillStarters.Add(arcLightningScript.StartArcLightning);
                 SkillStarters.Add(lightningBoltScript.StartLightningBolt);
                 SkillStarters.Add(null);
-                SkillStarters.Add(thundergodsWradtScript.StartThunder);
+                SkillStarters.Add(thundergodsWrathScript.StartThunder);
                 
                 SkillsDnDManagers[0].IsDnDEnabled = true;
                 SkillsDnDManagers[1].IsDnDEnabled = true;
@@ -223,13 +223,13 @@ public class SkillPicker : MonoBehaviour
         
         // В итоге конфигурируются показатели иконок скиллов способностей из инспектора в зависимости от героя, который
         // был ранее определён
-        if (script != null)
+        if (images != null)
         {
-            Avatar.sprite = script.Avatar;
-            SkillsDnD[0].sprite = script.SkillList[0];
-            SkillsDnD[1].sprite = script.SkillList[1];
-            SkillsDnD[2].sprite = script.SkillList[2];
-            SkillsDnD[3].sprite = script.SkillList[3];
+            Avatar.sprite = images.Avatar;
+            SkillsDnD[0].sprite = images.SkillList[0];
+            SkillsDnD[1].sprite = images.SkillList[1];
+            SkillsDnD[2].sprite = images.SkillList[2];
+            SkillsDnD[3].sprite = images.SkillList[3];
         }
 
         // Получение контроллера игрока. Всё связано с реконнектом
@@ -306,9 +306,9 @@ public class SkillPicker : MonoBehaviour
             // tick.
             if (!_isDisconnected)
             {
-                foreach (var skill in SkillButtons)
+                foreach (var button in SkillButtons)
                 {
-                    skill.gameObject.SetActive(false);
+                    button.gameObject.SetActive(false);
                 }
 
                 _isDisconnected = true;
@@ -317,9 +317,9 @@ public class SkillPicker : MonoBehaviour
         // Если Photon заново подключён, то кнопки обратно включаются
         if (_isDisconnected && PhotonNetwork.connectionState == ConnectionState.Connected && PhotonNetwork.inRoom)
         {
-            foreach (var skill in SkillButtons)
+            foreach (var button in SkillButtons)
             {
-                skill.gameObject.SetActive(true);
+                button.gameObject.SetActive(true);
             }
 
             _isDisconnected = false;
