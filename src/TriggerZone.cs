@@ -20,17 +20,17 @@ public class TriggerZone : MonoBehaviour {
         IsSafe = false;
         if (_enemyCharacteristics.Count > 0) {
             for (int i = 0; i < _enemyCharacteristics.Count; i++) {
-                var enemy = _enemyCharacteristics[i];
-                if (enemy.Model.HealthCurrent <= 0) {
+                var creep = _enemyCharacteristics[i];
+                if (creep.Model.HealthCurrent <= 0) {
                     // Removing inside the forward loop shifts the next entry into index i, so i
                     // steps back to check it in this pass.
-                    _enemyCharacteristics.Remove(enemy);
+                    _enemyCharacteristics.Remove(creep);
                     i--;
                     continue;
                 }
 
-                var isTargetTooOk = enemy.Model.HealthCurrent > enemy.Model.HealthMax * MinHPMultiBlocker;
-                if (!isTargetTooOk)
+                var isAboveMinHealth = creep.Model.HealthCurrent > creep.Model.HealthMax * MinHPMultiBlocker;
+                if (!isAboveMinHealth)
                     continue;
                 IsSafe = true;
                 break;
