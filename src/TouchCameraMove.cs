@@ -169,10 +169,10 @@ public class TouchCameraMove : MonoBehaviour
 
         LastTouchPosition = position;
 
-        var t1 = GetRayToTarget(position);
-        if (t1)
+        var target = GetRayToTarget(position);
+        if (target)
         {
-            ClickedPlayer = t1;
+            ClickedPlayer = target;
         }
 
         ClickedStamp = Core.CreateUniqeHash();
