@@ -138,10 +138,10 @@ public class AvatarClick : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
     public static Vector3 GetWorldPosAtViewportPoint(float vx, float vy)
     {
         var ray = Picker.MainCamera.ViewportPointToRay(new Vector3(vx, vy, 0));
-        var xy = new Plane(Vector3.up, Vector3.zero);
+        var ground = new Plane(Vector3.up, Vector3.zero);
 
         float distance;
-        xy.Raycast(ray, out distance);
+        ground.Raycast(ray, out distance);
 
         return ray.GetPoint(distance);
     }
