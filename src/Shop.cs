@@ -219,9 +219,9 @@ public class Shop : MonoBehaviour
     {
         // Take an inventory slot first. Gold is only charged when a slot comes back, and -1 means
         // none was given.
-        var index = InventoryScript.GetEmptyAndSet(_selectedIndex, ShopSprites[_selectedIndex],
+        var slotIndex = InventoryScript.GetEmptyAndSet(_selectedIndex, ShopSprites[_selectedIndex],
             _baseItems[_selectedIndex]);
-        if (index != -1)
+        if (slotIndex != -1)
         {
             // ReSharper disable once InvertIf
             if (Picker.MainCharacteristics.Model.Gold >= _baseItems[_selectedIndex].Price)
@@ -263,11 +263,11 @@ public class Shop : MonoBehaviour
         }
 
         var result = 0;
-        foreach (var it in GlobalInventoryScript.InventoryItems)
+        foreach (var slot in GlobalInventoryScript.InventoryItems)
         {
             // Net worth uses each slot's own Cost, not the shop Price, and slots with a count of 0
             // add nothing.
-            result += it.Cost * it.ItemsCount;
+            result += slot.Cost * slot.ItemsCount;
         }
 
         return result;
