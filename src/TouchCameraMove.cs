@@ -146,9 +146,9 @@ public class TouchCameraMove : MonoBehaviour
 
             // The axes are swapped and vertical is negated to match the camera's world
             // orientation. The same swap appears in Move, where screen y drives world x.
-            var H = -CnInputManager.GetAxis("Vertical");
-            var V = CnInputManager.GetAxis("Horizontal");
-            StickMovement = new Vector3(H, V, 0f);
+            var moveX = -CnInputManager.GetAxis("Vertical");
+            var moveZ = CnInputManager.GetAxis("Horizontal");
+            StickMovement = new Vector3(moveX, moveZ, 0f);
 
             if (!StickMovement.Equals(Vector3.zero))
                 IsStickMoves = true;
