@@ -209,13 +209,13 @@ public class TouchCameraMove : MonoBehaviour
         // Speed is added on top of the drag delta, so even a zero delta aims the camera Speed
         // units away. Lerp by deltaTime*CameraSpeed then covers only part of that distance each
         // frame.
-        var dx = transform.position.x + -(mode == 0 ? (Speed + touchDeltaPosition) : 0);
-        var dz = transform.position.z + (mode == 1 ? (Speed + touchDeltaPosition) : 0);
+        var targetX = transform.position.x + -(mode == 0 ? (Speed + touchDeltaPosition) : 0);
+        var targetZ = transform.position.z + (mode == 1 ? (Speed + touchDeltaPosition) : 0);
         var destinationPosition = Vector3.Lerp(transform.position,
             new Vector3(
-                dx,
+                targetX,
                 transform.position.y,
-                dz),
+                targetZ),
             Time.deltaTime * CameraSpeed);
 
         transform.position = destinationPosition;
@@ -234,13 +234,13 @@ public class TouchCameraMove : MonoBehaviour
         // GetSqrDist returns the real distance, not the squared one.
         var dist = Calc.GetSqrDist(top, mid);
 
-        var dx = position.x + dist / 2.5f;
-        var dz = position.z;
+        var targetX = position.x + dist / 2.5f;
+        var targetZ = position.z;
 
         Picker.MainCamera.transform.position = Vector3.SmoothDamp(Picker.MainCamera.transform.position,
-            new Vector3(dx,
+            new Vector3(targetX,
                 Picker.MainCamera.transform.position.y,
-                dz), ref camSmoothDampV, 0.5f);
+                targetZ), ref camSmoothDampV, 0.5f);
 
         isWin = true;
     }
