@@ -31,7 +31,7 @@ public class FHeap : MonoBehaviour
     _playerController = Picker.MainController;
     _playerCharacteristics = Picker.MainCharacteristics;
     var pickedHero = Picker.MainPlayer.GetComponent<GeneralPlayerSettings>().PickedHero;
-    if (pickedHero != (GameObject) null)
+    if (pickedHero != null)
     {
       _fHeapTrigger = pickedHero.GetComponent<MainElements>().SpecialElementForSkill.GetComponent<TriggerCallback>();
       _fHeapTrigger.TriggerStayAction = TriggerStayAction;

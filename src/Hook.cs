@@ -72,7 +72,7 @@ public class Hook : MonoBehaviour
     if (_hookObject == null)
     {
       var pickedHero = Picker.MainPlayer.GetComponent<GeneralPlayerSettings>().PickedHero;
-      if (pickedHero != (GameObject) null)
+      if (pickedHero != null)
       {
         _hookObject = pickedHero.GetComponent<MainElements>().ActiveSkillWeapon01;
         _hookObjectDuplicate = pickedHero.GetComponent<MainElements>().ActiveSkillWeapon02;

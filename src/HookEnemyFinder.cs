@@ -95,7 +95,7 @@ public class HookEnemyFinder : MonoBehaviour
     if (catchedObject || _hookGoesBack) return;
     var go = collider.gameObject;
     if (go == Parent) return;
-    if (go.GetComponent<PlayerCharacteristics>() == (PlayerCharacteristics) null) return;
+    if (go.GetComponent<PlayerCharacteristics>() == null) return;
     var controllerCollider = go.GetComponent<Controller>();
     if (controllerCollider.IsDie) return;
     _photonViewEnemy = go.GetComponentInParent<PhotonView>();
