@@ -80,9 +80,9 @@ public class Chronosphere : MonoBehaviour
 
         if (_chronosphereObject == null)
         {
-            var chronosphereObject = _playerController.GetComponent<GeneralPlayerSettings>().PickedHero;
-            if (chronosphereObject != null)
-                _chronosphereObject = chronosphereObject.GetComponent<MainElements>().SpecialElementForSkill3;
+            var pickedHero = _playerController.GetComponent<GeneralPlayerSettings>().PickedHero;
+            if (pickedHero != null)
+                _chronosphereObject = pickedHero.GetComponent<MainElements>().SpecialElementForSkill3;
         }
 
         if (IsChronosphereActive && !_isChronosphereStarted && _playerController != null)

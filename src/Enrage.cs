@@ -107,11 +107,11 @@ public class Enrage : MonoBehaviour
 
         if (_enrageEffectLeftArm == null && _playerController != null)
         {
-            var prefab = _playerController.GetComponent<GeneralPlayerSettings>().PickedHero;
-            if (prefab != null)
+            var pickedHero = _playerController.GetComponent<GeneralPlayerSettings>().PickedHero;
+            if (pickedHero != null)
             {
-                _enrageEffectLeftArm = prefab.GetComponent<MainElements>().ActiveSkillWeapon01;
-                _enrageEffectRightArm = prefab.GetComponent<MainElements>().ActiveSkillWeapon02;
+                _enrageEffectLeftArm = pickedHero.GetComponent<MainElements>().ActiveSkillWeapon01;
+                _enrageEffectRightArm = pickedHero.GetComponent<MainElements>().ActiveSkillWeapon02;
                 
             }
         }

@@ -103,9 +103,9 @@ public class Overpower : MonoBehaviour
 
         if (_overPowerEffect == null && _playerController != null)
         {
-            var overPowerEffectObject = _playerController.GetComponent<GeneralPlayerSettings>().PickedHero;
-            if (overPowerEffectObject != null)
-                _overPowerEffect = overPowerEffectObject.GetComponent<MainElements>().SpecialElementForSkill;
+            var pickedHero = _playerController.GetComponent<GeneralPlayerSettings>().PickedHero;
+            if (pickedHero != null)
+                _overPowerEffect = pickedHero.GetComponent<MainElements>().SpecialElementForSkill;
         }
 
         if (IsOverpowerActive && !_isOverpowerStarted && _playerController != null)

@@ -104,9 +104,9 @@ public class TimeWalk : MonoBehaviour
         }
         if (_timeWalkEffect == null && _playerController != null)
         {
-            var obj = _playerController.GetComponent<GeneralPlayerSettings>().PickedHero;
-            if (obj != null)
-                _timeWalkEffect = obj.GetComponent<MainElements>().SpecialElementForSkill;
+            var pickedHero = _playerController.GetComponent<GeneralPlayerSettings>().PickedHero;
+            if (pickedHero != null)
+                _timeWalkEffect = pickedHero.GetComponent<MainElements>().SpecialElementForSkill;
         }
         // A new tap after the target is chosen cancels the dash. Resetting ClickedStamp keeps the
         // same tap from counting again.
