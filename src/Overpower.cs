@@ -37,7 +37,7 @@ public class Overpower : MonoBehaviour
 
     private float _animationMaxTime = 0.24f;
 
-    private float _lastUSA;
+    private float _lastUppedSpeedOfAttack;
 
     private ulong _lastDamagedStamp;
 
@@ -117,7 +117,7 @@ public class Overpower : MonoBehaviour
                 SkillPickerScript.CoolDownForSkill(1, 10);
             _playerCharacteristics.Model.ManaCurrent -= StartManaCost + (_playerCharacteristics.Model.Skill02Level + 1) * 10;
             // The previous attack speed is saved so StopSkill can put back exactly that value.
-            _lastUSA = _playerCharacteristics.UppedSpeedOfAttack;
+            _lastUppedSpeedOfAttack = _playerCharacteristics.UppedSpeedOfAttack;
             _playerCharacteristics.UppedSpeedOfAttack += (float)OverpowerSpeedUp;
             _startedTime = Time.time;
             if (_playerController.PlayerAudio)
@@ -143,7 +143,7 @@ public class Overpower : MonoBehaviour
         if (_isOverpowerStarted && Time.time >= _startedTime + OverpowerTime)
         {
             StopSkill();
-            _playerCharacteristics.UppedSpeedOfAttack = _lastUSA;
+            _playerCharacteristics.UppedSpeedOfAttack = _lastUppedSpeedOfAttack;
         }
 
         // DamagedStamp changes once per landed hit; the first change after the cast is what gets
@@ -163,7 +163,7 @@ public class Overpower : MonoBehaviour
     {
         // Only a running skill has saved an attack speed to put back.
         if (_isOverpowerStarted)
-            _playerCharacteristics.UppedSpeedOfAttack = _lastUSA;
+            _playerCharacteristics.UppedSpeedOfAttack = _lastUppedSpeedOfAttack;
         _isOverpowerStarted = false;
         IsOverpowerActive = false;
         _damagesMade = 0;
