@@ -99,11 +99,11 @@ public class TimeDilation : MonoBehaviour
             }
 
             // Cooldown shrinks by 6 per level, e.g. level 0 gives 40 and level 3 gives 22.
-            int timeDilationDuration = 40 - _playerCharacteristics.Model.Skill02Level * 6;
+            int cooldown = 40 - _playerCharacteristics.Model.Skill02Level * 6;
 
             if (SkillPickerScript)
             {
-                SkillPickerScript.CoolDownForSkill(1, timeDilationDuration);
+                SkillPickerScript.CoolDownForSkill(1, cooldown);
             }
 
             TimeDilationSlowAttacking = 14;
