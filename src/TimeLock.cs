@@ -63,24 +63,24 @@ public class TimeLock : MonoBehaviour
             {
                 _playerCharacteristics.GetAdditionalDynamicDamage += (GameObject enemy) =>
                 {
-                    PlayerCharacteristics pCharacteristics = enemy.GetComponentInParent<PlayerCharacteristics>();
+                    PlayerCharacteristics enemyCharacteristics = enemy.GetComponentInParent<PlayerCharacteristics>();
                     // Units with no characteristics, or units on the caster's own team, get no
                     // bonus.
-                    if (pCharacteristics == null || pCharacteristics.IsSentinel == _playerCharacteristics.IsSentinel)
+                    if (enemyCharacteristics == null || enemyCharacteristics.IsSentinel == _playerCharacteristics.IsSentinel)
                     {
                         return 0;
                     }
 
                     // The int Range overload returns 0 to 99, so at level 0 with Chance 10 the
                     // test passes on 11 of 100 values.
-                    double temp = UnityEngine.Random.Range(0, 100);
-                    if (temp <= Chance + _playerCharacteristics.Model.Skill03Level * 5)
+                    double roll = UnityEngine.Random.Range(0, 100);
+                    if (roll <= Chance + _playerCharacteristics.Model.Skill03Level * 5)
                     {
-                        var controller = pCharacteristics.GetComponent<Controller>();
+                        var controller = enemyCharacteristics.GetComponent<Controller>();
                         var id = _playerController.PhotonViewObject.viewID;
                         // Bots and non-creeps are stunned for 1 second; creeps that are not bots
                         // are stunned for 2.
-                        if (pCharacteristics.IsBot || !pCharacteristics.IsCreep)
+                        if (enemyCharacteristics.IsBot || !enemyCharacteristics.IsCreep)
                         {
                             controller.PhotonViewObject.RPC("SetDebuff", PhotonTargets.AllBuffered, "stun", 1.0, id);
                         } else {
