@@ -14,7 +14,7 @@ public class FHeap : MonoBehaviour
   private Controller _playerController;
   private PlayerCharacteristics _playerCharacteristics;
   private TriggerCallback _fHeapTrigger;
-  private List<GameObject> _objectsToHit = new List<GameObject>();
+  private List<GameObject> _countedBodies = new List<GameObject>();
   private double Score;
   private double AcceptedScore;
   private int _lastLevel;
@@ -41,21 +41,21 @@ public class FHeap : MonoBehaviour
 
   private void TriggerExitAction(Collider collider)
   {
-    if (_objectsToHit.Contains(collider.gameObject))
-      _objectsToHit.Remove(collider.gameObject);
+    if (_countedBodies.Contains(collider.gameObject))
+      _countedBodies.Remove(collider.gameObject);
   }
 
   private void TriggerStayAction(Collider collider)
   {
     if (_playerCharacteristics == null) return;
-    var isEnemy = collider.gameObject.GetComponent<PlayerCharacteristics>();
+    var unitCharacteristics = collider.gameObject.GetComponent<PlayerCharacteristics>();
     // Each body counts once while it stays in the trigger; leaving and re-entering counts it
     // again.
-    if (isEnemy != null && isEnemy.IsSentinel != _playerCharacteristics.IsSentinel)
-      if ((!isEnemy.IsCreep || isEnemy.IsBot) && collider.gameObject.GetComponent<Controller>().IsDie)
-        if (!_objectsToHit.Contains(collider.gameObject))
+    if (unitCharacteristics != null && unitCharacteristics.IsSentinel != _playerCharacteristics.IsSentinel)
+      if ((!unitCharacteristics.IsCreep || unitCharacteristics.IsBot) && collider.gameObject.GetComponent<Controller>().IsDie)
+        if (!_countedBodies.Contains(collider.gameObject))
         {
-          _objectsToHit.Add(collider.gameObject);
+          _countedBodies.Add(collider.gameObject);
           Score += 1;
           UpdateBonus();
         }
