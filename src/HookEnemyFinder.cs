@@ -47,8 +47,7 @@ public class HookEnemyFinder : MonoBehaviour
     _photonViewEnemy = null;
     transform.position = _hookStartPosition = targetPosition;
 
-    var hookPositionTarget = targetPosition + Parent.transform.forward;
-    transform.LookAt(hookPositionTarget);
+    transform.LookAt(targetPosition + Parent.transform.forward);
     transform.GetChild(0).gameObject.SetActive(true);
     RopeHook.gameObject.SetActive(true);
     // Flight distance is range/18 minus 42, so 1100 gives about 19.1 units.
@@ -96,8 +95,7 @@ public class HookEnemyFinder : MonoBehaviour
     var go = collider.gameObject;
     if (go == Parent) return;
     if (go.GetComponent<PlayerCharacteristics>() == null) return;
-    var controllerCollider = go.GetComponent<Controller>();
-    if (controllerCollider.IsDie) return;
+    if (go.GetComponent<Controller>().IsDie) return;
     _photonViewEnemy = go.GetComponentInParent<PhotonView>();
     // Allies are pulled too; only enemies take damage.
     PhotonViewObject.RPC("SetCatchedObject", PhotonTargets.AllBuffered, _photonViewEnemy.viewID);
