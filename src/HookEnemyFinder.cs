@@ -38,16 +38,16 @@ public class HookEnemyFinder : MonoBehaviour
 
   private bool _hookGoesBack;
 
-  public Vector3 Init(Vector3 targetPosition)
+  public Vector3 Init(Vector3 startPosition)
   {
     _timeForEndingAnimation = (float)PhotonFXObject.OnSyncData[TimeForEndAnimInd];
     _startAnimationTime = Time.time;
     _hookGoesBack = false;
     catchedObject = null;
     _photonViewEnemy = null;
-    transform.position = _hookStartPosition = targetPosition;
+    transform.position = _hookStartPosition = startPosition;
 
-    transform.LookAt(targetPosition + Parent.transform.forward);
+    transform.LookAt(startPosition + Parent.transform.forward);
     transform.GetChild(0).gameObject.SetActive(true);
     RopeHook.gameObject.SetActive(true);
     // Flight distance is range/18 minus 42, so 1100 gives about 19.1 units.
