@@ -151,9 +151,9 @@ public class EarthShock : MonoBehaviour
             _earthShockObject.SetActive(true);
             PlayerPhotonView.RPC("ChangeWearing", PhotonTargets.AllBuffered, "SpecialForSkill2", true);
             
-            Collider[] playerToHit = Physics.OverlapSphere (_playerController.transform.position, 8f,
+            Collider[] collidersInRange = Physics.OverlapSphere (_playerController.transform.position, 8f,
                 TargetMask);
-            foreach (var target in playerToHit)
+            foreach (var target in collidersInRange)
             {
 		// Objects named TowerShower are skipped even when they are on the target layer.
 		if (target.name == "TowerShower")
