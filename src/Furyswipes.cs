@@ -94,9 +94,9 @@ public class Furyswipes : MonoBehaviour
             // the timestamp.
             List<GameObject> fadedObjects = _objectsToHit.Where(x => Time.time >= x.Value.Key + 20).Select(x => x.Key).ToList();//все враги, с которых пора убрать дебаф
 
-            foreach (var objToUnHit in fadedObjects)
+            foreach (var fadedObject in fadedObjects)
             {
-                var fx = _objToHitFX[objToUnHit];
+                var fx = _objToHitFX[fadedObject];
                 if (fx != null)
                 {
                     var photonView = fx.GetComponent<PhotonView>();
@@ -104,8 +104,8 @@ public class Furyswipes : MonoBehaviour
                     if (photonView != null && photonView.isMine)
                         PhotonNetwork.Destroy(photonView);
                 }
-                _objToHitFX.Remove(objToUnHit);
-                _objectsToHit.Remove(objToUnHit);
+                _objToHitFX.Remove(fadedObject);
+                _objectsToHit.Remove(fadedObject);
             }
         }
         if (SkillPickerScript && SkillPickerScript.PhotonConnectorScript.WaitingForReConnecting) StopSkill();
@@ -113,22 +113,22 @@ public class Furyswipes : MonoBehaviour
 
     private double GetAdditionalDynamicDamage(GameObject enemy)
     {
-        var hitedPlayer = enemy.GetComponentInParent<PlayerCharacteristics>();
+        var hitCharacteristics = enemy.GetComponentInParent<PlayerCharacteristics>();
         // Non-players and allies (same IsSentinel) take no extra damage and get no stacks.
-        if (hitedPlayer == null || (hitedPlayer.IsSentinel == _playerCharacteristics.IsSentinel))
+        if (hitCharacteristics == null || (hitCharacteristics.IsSentinel == _playerCharacteristics.IsSentinel))
             return 0;
 
-        var hitedController = enemy.GetComponentInParent<Controller>();
+        var hitController = enemy.GetComponentInParent<Controller>();
         if (!_objectsToHit.ContainsKey(enemy))
         {
             _objectsToHit.Add(enemy, new KeyValuePair<float, int>(Time.time, 1));
 
-            var fx_gameObject = PhotonNetwork.Instantiate("Ursa_FuryswipesFX",
-                               hitedPlayer.transform.position + hitedPlayer.transform.up * 6, Quaternion.identity, 0);
+            var fxObject = PhotonNetwork.Instantiate("Ursa_FuryswipesFX",
+                               hitCharacteristics.transform.position + hitCharacteristics.transform.up * 6, Quaternion.identity, 0);
 
             // Attaches the stack FX to the victim on every client so it follows them.
-            hitedController.PhotonViewObject.RPC("SetParent", PhotonTargets.All, fx_gameObject.GetPhotonView().viewID);
-            _objToHitFX.Add(enemy, fx_gameObject);
+            hitController.PhotonViewObject.RPC("SetParent", PhotonTargets.All, fxObject.GetPhotonView().viewID);
+            _objToHitFX.Add(enemy, fxObject);
         }
 
         var result = new KeyValuePair<float, int>();
