@@ -43,9 +43,7 @@ public class ChronosphereKeeper : MonoBehaviour
         // once.
         if (_isStartedEffect && _photonView.isMine)
         {
-            var gameObject = collider.gameObject;
-
-            var controller = gameObject.GetComponent<Controller>();
+            var controller = collider.gameObject.GetComponent<Controller>();
             if (controller == null)
                 return;
 
@@ -68,9 +66,7 @@ public class ChronosphereKeeper : MonoBehaviour
     {
         if (_isStartedEffect && _photonView.isMine)
         {
-            var gameObject = collider.gameObject;
-
-            var controller = gameObject.GetComponent<Controller>();
+            var controller = collider.gameObject.GetComponent<Controller>();
             if (controller == null)
                 return;
 
