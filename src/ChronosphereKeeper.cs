@@ -134,8 +134,8 @@ public class ChronosphereKeeper : MonoBehaviour
                     _isMainPlayerInView = false;
                 }
 
-                foreach (var con in FreezedUnits)
-                    con.PhotonViewObject.RPC("SetStunToEnemy", PhotonTargets.All, false);
+                foreach (var unit in FreezedUnits)
+                    unit.PhotonViewObject.RPC("SetStunToEnemy", PhotonTargets.All, false);
                 FreezedUnits.Clear();
 
                 Picker.MainController.PhotonViewObject.RPC("ChangeWearing", PhotonTargets.AllBuffered, "SpecialForSkill3", false);
