@@ -44,12 +44,12 @@ public class TimeWalkJump : MonoBehaviour
         // direction.
         if (Time.time >= _lastTimePuttedCopy + 0.05)
         {
-            var obj = Instantiate(gameObject, _lastCopyLocation + PlayerController.transform.forward * 3, 
+            var copy = Instantiate(gameObject, _lastCopyLocation + PlayerController.transform.forward * 3, 
                 PlayerController.transform.rotation, PlayerController.transform.parent);
             // The copies clean themselves up. This object is only hidden below, so it can be used
             // again.
-            obj.GetComponent<ParticlesAutoDestroyer>().enabled = true;
-            _lastCopyLocation = obj.transform.position;
+            copy.GetComponent<ParticlesAutoDestroyer>().enabled = true;
+            _lastCopyLocation = copy.transform.position;
             _lastTimePuttedCopy = Time.time;
             _lastLocationDistance = Calc.GetSqrDistLinear(_lastCopyLocation, _timeWalkPositionTarget);
         }
