@@ -49,14 +49,14 @@ public class TimeWalk : MonoBehaviour
     /// Entries are (time, damage). Each one is removed two seconds after it is added, so the sum
     /// covers only recent damage.
     /// </summary>
-    private  List<KeyValuePair<float, double>> _timeDamageArray = new List<KeyValuePair<float, double>>();
+    private  List<KeyValuePair<float, double>> _recentDamage = new List<KeyValuePair<float, double>>();
 
     private IEnumerator DamageCountdown(KeyValuePair<float, double> keyValue)
     {
         yield return new WaitForSeconds(2f);
         // Remove matches by value, so if two entries have the same time and damage, either one may
         // be removed first. The count still stays right.
-        _timeDamageArray.Remove(keyValue);
+        _recentDamage.Remove(keyValue);
 
     }
 
@@ -78,7 +78,7 @@ public class TimeWalk : MonoBehaviour
     private void SetDamageHandler(double damage, PlayerCharacteristics enemyCharacteristics)
     {
         var keyValue = new KeyValuePair<float, double>(Time.time, damage);
-        _timeDamageArray.Add(keyValue);
+        _recentDamage.Add(keyValue);
         StartCoroutine(DamageCountdown(keyValue));
 
     }
@@ -199,7 +199,7 @@ public class TimeWalk : MonoBehaviour
 
                 double damage = 0;
 
-                foreach (var item in _timeDamageArray)
+                foreach (var item in _recentDamage)
                 {
                     damage += item.Value;
                 }
