@@ -137,8 +137,7 @@ public class TimeDilation : MonoBehaviour
                         // are ignored.
                         if (controller.Characteristics.IsSentinel != _playerCharacteristics.IsSentinel && !controller.IsDie)
                         {
-                            var photonViewObject = controller.PhotonViewObject;
-                            photonViewObject.RPC("SetDebuff", PhotonTargets.AllBuffered, "slowAttackCoolDown",
+                            controller.PhotonViewObject.RPC("SetDebuff", PhotonTargets.AllBuffered, "slowAttackCoolDown",
                                 TimeDilationSlowAttacking + RechargeDuration / 100, _playerController.PhotonViewObject.viewID);
                         }
                     }
