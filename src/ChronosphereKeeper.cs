@@ -43,9 +43,7 @@ public class ChronosphereKeeper : MonoBehaviour
         // once.
         if (_isStartedEffect && _photonView.isMine)
         {
-            var gameObject = collider.gameObject;
-
-            var controller = gameObject.GetComponent<Controller>();
+            var controller = collider.gameObject.GetComponent<Controller>();
             if (controller == null)
                 return;
 
@@ -68,9 +66,7 @@ public class ChronosphereKeeper : MonoBehaviour
     {
         if (_isStartedEffect && _photonView.isMine)
         {
-            var gameObject = collider.gameObject;
-
-            var controller = gameObject.GetComponent<Controller>();
+            var controller = collider.gameObject.GetComponent<Controller>();
             if (controller == null)
                 return;
 
@@ -138,8 +134,8 @@ public class ChronosphereKeeper : MonoBehaviour
                     _isMainPlayerInView = false;
                 }
 
-                foreach (var con in FreezedUnits)
-                    con.PhotonViewObject.RPC("SetStunToEnemy", PhotonTargets.All, false);
+                foreach (var unit in FreezedUnits)
+                    unit.PhotonViewObject.RPC("SetStunToEnemy", PhotonTargets.All, false);
                 FreezedUnits.Clear();
 
                 Picker.MainController.PhotonViewObject.RPC("ChangeWearing", PhotonTargets.AllBuffered, "SpecialForSkill3", false);

@@ -38,17 +38,16 @@ public class HookEnemyFinder : MonoBehaviour
 
   private bool _hookGoesBack;
 
-  public Vector3 Init(Vector3 targetPosition)
+  public Vector3 Init(Vector3 startPosition)
   {
     _timeForEndingAnimation = (float)PhotonFXObject.OnSyncData[TimeForEndAnimInd];
     _startAnimationTime = Time.time;
     _hookGoesBack = false;
     catchedObject = null;
     _photonViewEnemy = null;
-    transform.position = _hookStartPosition = targetPosition;
+    transform.position = _hookStartPosition = startPosition;
 
-    var hookPositionTarget = targetPosition + Parent.transform.forward;
-    transform.LookAt(hookPositionTarget);
+    transform.LookAt(startPosition + Parent.transform.forward);
     transform.GetChild(0).gameObject.SetActive(true);
     RopeHook.gameObject.SetActive(true);
     // Flight distance is range/18 minus 42, so 1100 gives about 19.1 units.
@@ -95,9 +94,8 @@ public class HookEnemyFinder : MonoBehaviour
     if (catchedObject || _hookGoesBack) return;
     var go = collider.gameObject;
     if (go == Parent) return;
-    if (go.GetComponent<PlayerCharacteristics>() == (PlayerCharacteristics) null) return;
-    var controllerCollider = go.GetComponent<Controller>();
-    if (controllerCollider.IsDie) return;
+    if (go.GetComponent<PlayerCharacteristics>() == null) return;
+    if (go.GetComponent<Controller>().IsDie) return;
     _photonViewEnemy = go.GetComponentInParent<PhotonView>();
     // Allies are pulled too; only enemies take damage.
     PhotonViewObject.RPC("SetCatchedObject", PhotonTargets.AllBuffered, _photonViewEnemy.viewID);

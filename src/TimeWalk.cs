@@ -49,14 +49,14 @@ public class TimeWalk : MonoBehaviour
     /// Entries are (time, damage). Each one is removed two seconds after it is added, so the sum
     /// covers only recent damage.
     /// </summary>
-    private  List<KeyValuePair<float, double>> _timeDamageArray = new List<KeyValuePair<float, double>>();
+    private  List<KeyValuePair<float, double>> _recentDamage = new List<KeyValuePair<float, double>>();
 
     private IEnumerator DamageCountdown(KeyValuePair<float, double> keyValue)
     {
         yield return new WaitForSeconds(2f);
         // Remove matches by value, so if two entries have the same time and damage, either one may
         // be removed first. The count still stays right.
-        _timeDamageArray.Remove(keyValue);
+        _recentDamage.Remove(keyValue);
 
     }
 
@@ -78,7 +78,7 @@ public class TimeWalk : MonoBehaviour
     private void SetDamageHandler(double damage, PlayerCharacteristics enemyCharacteristics)
     {
         var keyValue = new KeyValuePair<float, double>(Time.time, damage);
-        _timeDamageArray.Add(keyValue);
+        _recentDamage.Add(keyValue);
         StartCoroutine(DamageCountdown(keyValue));
 
     }
@@ -104,9 +104,9 @@ public class TimeWalk : MonoBehaviour
         }
         if (_timeWalkEffect == null && _playerController != null)
         {
-            var obj = _playerController.GetComponent<GeneralPlayerSettings>().PickedHero;
-            if (obj != null)
-                _timeWalkEffect = obj.GetComponent<MainElements>().SpecialElementForSkill;
+            var pickedHero = _playerController.GetComponent<GeneralPlayerSettings>().PickedHero;
+            if (pickedHero != null)
+                _timeWalkEffect = pickedHero.GetComponent<MainElements>().SpecialElementForSkill;
         }
         // A new tap after the target is chosen cancels the dash. Resetting ClickedStamp keeps the
         // same tap from counting again.
@@ -199,7 +199,7 @@ public class TimeWalk : MonoBehaviour
 
                 double damage = 0;
 
-                foreach (var item in _timeDamageArray)
+                foreach (var item in _recentDamage)
                 {
                     damage += item.Value;
                 }
